@@ -20,12 +20,12 @@ public class AIController : AIAnimator
 
         // A left or right swipe starts a dialog, which interrupts the current action and turns the
         // character toward the Player.
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MsgID.SWIPE_LEFT_RIGHT).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_ROOM_DIALOGUE).Subscribe(msg =>
         {
             SetDialog();
         }).AddTo(this);
 
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MsgID.END_DIALOG).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_ROOM_MAIN).Subscribe(msg =>
         {
             EndDialog();
         }).AddTo(this);

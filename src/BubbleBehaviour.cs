@@ -56,7 +56,7 @@ public class BubbleBehaviour : MonoBehaviour {
   void OnCollisionEnter2D (Collision2D coll) {
     if (coll.gameObject.tag == "obstacle") {
       // The bubble's height at death goes out with the death message.
-      MessageBroker.Default.Publish (MessageBase.Create (this, GameFlowUtils.MessageTypeName.BUBBLE_DIED, transform.position.y));
+      MessageBroker.Default.Publish (MessageBase.Create (this, ServiceShareData.MSG_BUBBLE_DEAD, transform.position.y));
       animator.SetBool ("died", true);
       // Hiding is delayed to leave time for the death animation. AddTo ends the timer if this
       // object is destroyed.
@@ -69,7 +69,7 @@ public class BubbleBehaviour : MonoBehaviour {
   void OnTriggerEnter2D (Collider2D other) {
     if (other.gameObject.tag == "coin") {
       other.gameObject.SetActive (false);
-      MessageBroker.Default.Publish (MessageBase.Create (this, GameFlowUtils.MessageTypeName.ADD_COIN, null));
+      MessageBroker.Default.Publish (MessageBase.Create (this, ServiceShareData.MSG_BUBBLE_COIN, null));
     }
   }
 }

@@ -242,7 +242,7 @@ public class CustomizerPlayer : MonoBehaviour
                 // customize-tutor room state.
                 if (ServiceShareData.gameObjectNameUnderFinger == player.name && (ServiceShareData.roomState == RoomState.player || ServiceShareData.roomState == RoomState.charCustomizeTutor))
                 {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, Protocol.COLLECTION_CLOSE));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_START_LONG_TAP_CHAR));
                     player.agent.updatePosition = true;
                     player.agent.updateRotation = true;
                     // Stopping the agent at its own position halts walking before the menu opens.
@@ -304,9 +304,9 @@ public class CustomizerPlayer : MonoBehaviour
         // session.
         LoadSaveCloths();
         ServiceShareData.roomState = interactionState;
-        MessageBroker.Default.Publish(MessageBase.Create(this, Protocol.LAYOUTROOM_CUSTOM_PLAYER));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_CHARACTER_CUSTOMIZATION));
         // The menu becomes active only after the camera move reports completion.
-        MessageBroker.Default.Publish(MessageBase.Create(this, Protocol.CAMERA_CONTROLLER, new CameraData("CMCustomize", delegate {
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_CAMERA_MOVE, new CameraData("CMCustomize", delegate {
             menu.SetActive(true);
         })));
     }
@@ -314,9 +314,9 @@ public class CustomizerPlayer : MonoBehaviour
     {
         menu.SetActive(false);
         // The layout is switched back only once the camera returns to the main view.
-        MessageBroker.Default.Publish(MessageBase.Create(this, Protocol.CAMERA_CONTROLLER, new CameraData("CMMain", delegate
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_CAMERA_MOVE, new CameraData("CMMain", delegate
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, Protocol.HIDE_CUSTOM_PLAYER));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_MAIN));
         })));
     }
     /// <summary>

@@ -10,6 +10,6 @@ public class DanceInteraction : PropBehaviour
 {
     public override void Interact()
     {
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)TouchEvent.Dance));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)ServiceShareData.MSG_ROOM_DANCE_INTERACT));
     }
 }

@@ -418,7 +418,7 @@ using TMPro;
                     // positive.
                     if (ServiceFirebaseAnalytics.Instance.GetAdsRate() > 0)
                     {
-                        ServiceIronSource.Instance.CallShowInterstitial();
+                        ServiceGoogleMobileAds.Instance.CallShowInterstitial();
                     }
 
                 }

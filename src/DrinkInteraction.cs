@@ -8,6 +8,6 @@ public class DrinkInteraction : PropBehaviour
 {
     public override void Interact()
     {
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)TouchEvent.Drink));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)ServiceShareData.MSG_ROOM_DRINK_INTERACT));
     }
 }

@@ -185,7 +185,7 @@ public class DroneBehaviour : MonoBehaviour
 
 	private void ShowAd()
 	{
-		if (ServiceIronSource.Instance.CallShowRewardedVideo(this, null))
+		if (ServiceGoogleMobileAds.Instance.CallShowRewardedVideo(this, null))
 		{
 			MessageBroker.Default.Publish(MessageBase.Create(this, 1037, null));
 			window.SetActive(false);

@@ -65,7 +65,7 @@ public class EventGenerator : MonoBehaviour
     {
         MessageBroker.Default
             .Receive<MessageBase>()
-            .Where(msg => msg.id == (int)TouchEvent.Selected)
+            .Where(msg => msg.id == (int)ServiceShareData.MSG_ROOM_SET_SCALE)
             .Subscribe(a =>
             {
                 // Assumes the Selected message's sender is a RewardTransformation; any other
@@ -111,7 +111,7 @@ public class EventGenerator : MonoBehaviour
 
         MessageBroker.Default
             .Receive<MessageBase>()
-            .Where(msg => msg.id == (int)TouchEvent.Deleted)
+            .Where(msg => msg.id == (int)ServiceShareData.MSG_ROOM_SWAP_SPRITE_ANCHOR)
             .Subscribe(a =>
             {
                 // The Deleted payload must be a boxed int; 0 or 1 switch the sprite, other values
@@ -124,7 +124,7 @@ public class EventGenerator : MonoBehaviour
 
         MessageBroker.Default
             .Receive<MessageBase>()
-            .Where(msg => msg.id == (int)TouchEvent.SelectObject)
+            .Where(msg => msg.id == (int)ServiceShareData.MSG_ROOM_TRANSFORMATION_ITEM)
             .Subscribe(a =>
             {
                 // Expects a GameObject payload that has a MeshFilter, otherwise the lookups below
@@ -147,7 +147,7 @@ public class EventGenerator : MonoBehaviour
 
         MessageBroker.Default
             .Receive<MessageBase>()
-            .Where(msg => msg.id == (int)TouchEvent.StartScene)
+            .Where(msg => msg.id == (int)ServiceShareData.MSG_ROOM_DEFAULT_POSITION_ANCHOR)
             .Subscribe(a =>
             {
                 startPosAnchor = anchor.transform.position;
@@ -176,7 +176,7 @@ public class EventGenerator : MonoBehaviour
 
         MessageBroker.Default
             .Receive<MessageBase>()
-            .Where(msg => msg.id == (int)TouchEvent.Cancel)
+            .Where(msg => msg.id == (int)ServiceShareData.MSG_ROOM_MAIN)
             .Subscribe(_ =>
             {
                 // StartCoroutine cannot run on an inactive object, so the restore is skipped while
@@ -191,7 +191,7 @@ public class EventGenerator : MonoBehaviour
 
         MessageBroker.Default
             .Receive<MessageBase>()
-            .Where(msg => msg.id == (int)TouchEvent.CloseCustomBar)
+            .Where(msg => msg.id == (int)ServiceShareData.MSG_HARDWARE_BACK)
             .Subscribe(_ =>
             {
                 rewardPlacement.SetActive(false);

@@ -92,34 +92,34 @@ public class FacebookPresenter : MonoBehaviour
 
         // These subscriptions are tied to the GameObject, not to the disposable, so they last
         // across disable and enable. Each OnEnable adds another set.
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) UIMessageNames.OpenFacebookPanel).Subscribe(_ => OpenPanel()).AddTo(this);
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) UIMessageNames.UpdateFriendPanel).Subscribe(_ => UpdateItems()).AddTo(this);
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) UIMessageNames.ItemFoundByFriend).Subscribe(_ => 
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FRIENDS_PANEL_OPEN).Subscribe(_ => OpenPanel()).AddTo(this);
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FRIENDS_PANEL_UPDATE).Subscribe(_ => UpdateItems()).AddTo(this);
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FRIENDS_PANEL_REVEAL_ITEM).Subscribe(_ => 
         {
             // Reveals the claimed item only when ClaimRequest has stored an id, so this message
             // does nothing unless a claim came from this screen. The panel is closed first, and
             // the reveal screen is told to reopen it by passing OpenFacebookPanel.
             if(!string.IsNullOrEmpty(itemIdToReveal)) {
-                ShowItemPack sip = new ShowItemPack(ShowItemEntry.ShowItemType.Item, itemIdToReveal, (int) UIMessageNames.OpenFacebookPanel);
+                ShowItemPack sip = new ShowItemPack(ShowItemEntry.ShowItemType.Item, itemIdToReveal, (int) ServiceShareData.MSG_FRIENDS_PANEL_OPEN);
                 ClosePanel();
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int) UIMessageNames.ShowItem, sip));
+                MessageBroker.Default.Publish(MessageBase.Create(this, (int) ServiceShareData.MSG_SHOW_ITEM, sip));
                 itemIdToReveal = string.Empty;
             }
         }).AddTo(this);
 
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) UIMessageNames.FullyClosePanels).Subscribe(_ =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FRIENDS_PANEL_CLOSE).Subscribe(_ =>
         {
             ClosePanel();
         }).AddTo(this);
 
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) UIMessageNames.Facebook_LogOutSuccessful).Subscribe(_ =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FACEBOOK_LOGOUT).Subscribe(_ =>
         {
             LogOutFacebook();
         }).AddTo(this);
 
         // Escape closes only the topmost layer: the dialog first, then the request panel, then the
         // whole screen.
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) UIMessageNames.EscapeButtonPressed).Subscribe(msg => {
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_HARDWARE_BACK).Subscribe(msg => {
             if(panel.activeSelf) {
                 if(dialogBoxPanel.activeSelf) {
                     DialogBoxNo();

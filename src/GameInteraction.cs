@@ -20,7 +20,7 @@ public class GameInteraction : MonoBehaviour
     {
         MessageBroker.Default
             .Receive<MessageBase>()
-            .Where(msg => msg.id == (int)TouchEvent.HideUpdate)
+            .Where(msg => msg.id == (int)ServiceShareData.MSG_ROOM_GAME_INTERACT)
             .Subscribe(a =>
             {
                 notificationGame.SetActive(true);
@@ -43,14 +43,14 @@ public class GameInteraction : MonoBehaviour
                 // any panel is open.
                 if(!GameObject.FindGameObjectWithTag("View").GetComponent<ViewMenu>().CheckIfAnyPanelOpened())
                 {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, (int)TouchEvent.PlaySlots));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, (int)ServiceShareData.MSG_ROOM_SLOTS_INTERACT));
                 }
                 break;
             case "BubbleUp":
                 gameName = string.Empty;
                 if (!GameObject.FindGameObjectWithTag("View").GetComponent<ViewMenu>().CheckIfAnyPanelOpened())
                 {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, (int)TouchEvent.PlayBubbleUp));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, (int)ServiceShareData.MSG_ROOM_BUBBLE_UP_INTERACT));
                 }
                 break;
             default:

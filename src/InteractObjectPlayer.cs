@@ -80,7 +80,7 @@ public class InteractObjectPlayer : MonoBehaviour
 		disposable = new CompositeDisposable();
 		MessageBroker.Default
 			.Receive<MessageBase>()
-			.Where(msg => msg.id == (int) Messages.SitAtTheTable)
+			.Where(msg => msg.id == (int) ServiceShareData.MSG_ROOM_SITTING_INTERACT)
 			.Subscribe(a =>
 			{
 				interactObject = a.sender as PropBehaviour;
@@ -90,7 +90,7 @@ public class InteractObjectPlayer : MonoBehaviour
 		
 		MessageBroker.Default
 			.Receive<MessageBase>()
-			.Where(msg => msg.id == (int) Messages.Observe)
+			.Where(msg => msg.id == (int) ServiceShareData.MSG_ROOM_OBSERVE_INTERACT)
 			.Subscribe(a =>
 			{
 				interactObject = a.sender as PropBehaviour;
@@ -100,7 +100,7 @@ public class InteractObjectPlayer : MonoBehaviour
 		
 		MessageBroker.Default
 			.Receive<MessageBase>()
-			.Where(msg => msg.id == (int) Messages.Drinking)
+			.Where(msg => msg.id == (int) ServiceShareData.MSG_ROOM_DRINK_INTERACT)
 			.Subscribe(a =>
 			{
 				interactObject = a.sender as PropBehaviour;
@@ -110,7 +110,7 @@ public class InteractObjectPlayer : MonoBehaviour
 		
 		MessageBroker.Default
 			.Receive<MessageBase>()
-			.Where(msg => msg.id == (int) Messages.Weapons)
+			.Where(msg => msg.id == (int) ServiceShareData.MSG_ROOM_WEAPONS_INTERACT)
 			.Subscribe(a =>
 			{
 				interactObject = a.sender as PropBehaviour;
@@ -121,7 +121,7 @@ public class InteractObjectPlayer : MonoBehaviour
 		
 		MessageBroker.Default
 			.Receive<MessageBase>()
-			.Where(msg => msg.id == (int) Messages.Dance)
+			.Where(msg => msg.id == (int) ServiceShareData.MSG_ROOM_DANCE_INTERACT)
 			.Subscribe(a =>
 			{
 				interactObject = a.sender as PropBehaviour;
@@ -131,7 +131,7 @@ public class InteractObjectPlayer : MonoBehaviour
 		
 		MessageBroker.Default
 			.Receive<MessageBase>()
-			.Where(msg => msg.id == (int) Messages.StartCommunication)
+			.Where(msg => msg.id == (int) ServiceShareData.MSG_ROOM_DIALOGUE)
 			.Subscribe(a =>
 			{
 				interactObject = a.sender as PropBehaviour;
@@ -141,7 +141,7 @@ public class InteractObjectPlayer : MonoBehaviour
 		
 		MessageBroker.Default
 			.Receive<MessageBase>()
-			.Where(msg => msg.id == (int) Messages.Magnet)
+			.Where(msg => msg.id == (int) ServiceShareData.MSG_ROOM_BUBBLE_UP_INTERACT)
 			.Subscribe(a =>
 			{
 				interactObject = a.sender as PropBehaviour;
@@ -151,7 +151,7 @@ public class InteractObjectPlayer : MonoBehaviour
 		
 		MessageBroker.Default
 			.Receive<MessageBase>()
-			.Where(msg => msg.id == (int) Messages.FruitSlot)
+			.Where(msg => msg.id == (int) ServiceShareData.MSG_ROOM_SLOTS_INTERACT)
 			.Subscribe(a =>
 			{
 				interactObject = a.sender as PropBehaviour;
@@ -163,7 +163,7 @@ public class InteractObjectPlayer : MonoBehaviour
 		// hide the held weapon and reset the index.
 		MessageBroker.Default
 			.Receive<MessageBase>()
-			.Where(msg => msg.id == (int) Messages.UINotMove)
+			.Where(msg => msg.id == (int) ServiceShareData.MSG_PLAYER_MOVE)
 			.Subscribe(_ =>
 			{
 				if (indexWeapon != -1)
@@ -288,7 +288,7 @@ public class InteractObjectPlayer : MonoBehaviour
 	/// </summary>
 	private void SetEnableWeapons()
 	{
-		MessageBroker.Default.Publish(MessageBase.Create(this, Messages.UINotMove, null));
+		MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_PLAYER_MOVE, null));
 	}
 
 	public void InteractObserve(GameObject interactObj)

@@ -10,6 +10,6 @@ public class ObserveInteraction : PropBehaviour
 {
     public override void Interact()
     {
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)TouchEvent.Observing));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)ServiceShareData.MSG_ROOM_OBSERVE_INTERACT));
     }
 }

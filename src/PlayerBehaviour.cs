@@ -62,7 +62,7 @@ public class PlayerBehaviour : MonoBehaviour
 		disposable = new CompositeDisposable();
 		MessageBroker.Default
 			.Receive<MessageBase>()
-			.Where(msg => msg.id == (int) Messages.MoveTo)
+			.Where(msg => msg.id == (int) ServiceShareData.MSG_PLAYER_COMMAND_GO)
 			.Subscribe(a =>
 			{
 				if (!InteractObjectPlayer.isInteractionObjects)
@@ -300,13 +300,13 @@ public class PlayerBehaviour : MonoBehaviour
 
 			if (ServiceShareData.gameObjectUnderFinger.GetComponent<SlotsInteraction>() != null)
 			{
-				MessageBroker.Default.Publish(MessageBase.Create(this, Messages.SceneLoading, 
+				MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_GAME_INTERACT, 
 					"Slots"));
 			}
 
 			if (ServiceShareData.gameObjectUnderFinger.GetComponent<BubbleUpInteraction>() != null)
 			{
-				MessageBroker.Default.Publish(MessageBase.Create(this, Messages.SceneLoading, 
+				MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_GAME_INTERACT, 
 					"BubbleUp"));
 			}
 		}
@@ -344,7 +344,7 @@ public class PlayerBehaviour : MonoBehaviour
 			SetTarget(ServiceShareData.pointUnderFinger);	
 		}
 
-		MessageBroker.Default.Publish(MessageBase.Create(this, Messages.CancelInteraction, null));
+		MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_PLAYER_CANCEL_INTERACTION, null));
 	}
 
 	void SetTarget(Vector3 target)
@@ -392,7 +392,7 @@ public class PlayerBehaviour : MonoBehaviour
 		
 		if (!animator.GetCurrentAnimatorStateInfo(0).IsName("Weapon") && !animator.GetBool("WeaponInteraction"))
 		{
-			MessageBroker.Default.Publish(MessageBase.Create(this, Messages.UINotMove));	
+			MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_PLAYER_MOVE));	
 		}
 		
 	}

@@ -126,7 +126,7 @@ public class PreloaderScene : MonoBehaviour {
             if ((nameScene == "Room" && previousScene == "Unboxing") ||
                 (nameScene == "Unboxing" && previousScene == "Room")) {
                 if ((System.DateTime.Now - lastInterstitial).TotalSeconds > 120) {
-                    ServiceIronSource.Instance.CallShowInterstitial ();
+                    ServiceGoogleMobileAds.Instance.CallShowInterstitial ();
                     lastInterstitial = System.DateTime.Now;
                 }
             }

@@ -32,7 +32,7 @@ public class PresenterGirl : MonoBehaviour {
     private void Awake() {
 
         MessageBroker.Default.Receive<MessageBase>()
-            .Where(msg => msg.id == (int)ID_MODEL.CLAIM_NEW_COLLECTION || msg.id == (int)ID_MODEL.SET_GIRLFRIEND_ACTIVE || msg.id == (int)ID_MODEL.NOTIFICATION_CHANGE)
+            .Where(msg => msg.id == (int)ServiceShareData.MSG_GIRL_CLAIMED || msg.id == (int)ServiceShareData.MSG_ROOM_BREAK_UP || msg.id == (int)ServiceShareData.MSG_GIRL_NOTIFICATION)
             .Subscribe(msg =>
                 OnMessage(msg)
             )
@@ -75,7 +75,7 @@ public class PresenterGirl : MonoBehaviour {
     }
 
     private void OnMessage (MessageBase msg) {
-        if (msg.id == (int)ID_MODEL.CLAIM_NEW_COLLECTION) {
+        if (msg.id == (int)ServiceShareData.MSG_GIRL_CLAIMED) {
 
             SaveReward girlReward = MainRoot.Instance.mainModel.saveReward.Find(x => x.GetName.StartsWith("girlfriend"));
             // If we have not already have girl
@@ -89,7 +89,7 @@ public class PresenterGirl : MonoBehaviour {
                 SetNotificationActive(true);
             }
         }
-        else if (msg.id == (int)ID_MODEL.SET_GIRLFRIEND_ACTIVE) {
+        else if (msg.id == (int)ServiceShareData.MSG_ROOM_BREAK_UP) {
             SetNotificationActive(false);
             SaveReward saveReward = MainRoot.Instance.mainModel.saveReward.Find(x => x.GetName.StartsWith("girlfriend"));
 
@@ -106,7 +106,7 @@ public class PresenterGirl : MonoBehaviour {
             string newGirlName = girls.Find(x => !x.name.Equals(saveReward.GetName)).name;
             StartCoroutine(CreateGirl(newGirlName));
         }
-        else if(msg.id == (int)ID_MODEL.NOTIFICATION_CHANGE) {
+        else if(msg.id == (int)ServiceShareData.MSG_GIRL_NOTIFICATION) {
             SetNotificationActive((bool)msg.data);
         }
     }
@@ -127,7 +127,7 @@ public class PresenterGirl : MonoBehaviour {
         // Wait while level up panel is active
         yield return new WaitWhile(()=> view.levelUpPanel.activeSelf);
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)ID_MODEL.LOCK_PLAYER_CONTROL, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)ServiceShareData.MSG_LOCK_PLAYER_CONTROL, false));
         
         // Finally create new girl
         StartCoroutine(CreateGirl(_girlName));
@@ -170,7 +170,7 @@ public class PresenterGirl : MonoBehaviour {
             }
         }
         
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)ID_MODEL.SET_GIRLFRIEND_TUTORIAL_PROGRESS, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)ServiceShareData.MSG_ROOM_CUTSCENE, false));
 
         ServiceShareData.roomState = RoomState.cutscene;
 
@@ -204,7 +204,7 @@ public class PresenterGirl : MonoBehaviour {
         }
         ServiceShareData.roomState = RoomState.nothing;
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)ID_MODEL.SET_GIRLFRIEND_TUTORIAL_PROGRESS, true));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)ServiceShareData.MSG_ROOM_CUTSCENE, true));
     }
 
     void RemoveRTs (Vector3 newGirlPosition, Quaternion newGirlRotation) {

@@ -26,14 +26,14 @@ public class PresenterStore : MonoBehaviour
 	void OnEnable()
 	{
 		disposable = new CompositeDisposable();
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameEvents.STORE_PAGE_ARROW_CLICK).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameEvents.STORE_BUY_COLLECTION).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameEvents.STORE_BUY_PACK).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameEvents.STORE_BUY_HOUSE).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameEvents.STORE_SHOW_ITEM).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameEvents.SCREEN_RETURN_BUTTON_CLICK).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameEvents.STORE_CURRENT_INVENTORY_CHANGED).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameEvents.CLOSE_COLLECTION_CLAIM_PANEL).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_CHOSE_COLLECTION_PAGE).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_COLLECTION_BUY).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_STORE_BUY_GOLDBOX).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_BUY_NEW_HOUSE).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_SCROLL_TO_POSITION).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_HARDWARE_BACK).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_STORE_HARD_CURRENCY_ADDED).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_STORE_CLOSE_GOLDBOX).Subscribe(msg => OnMessage(msg)).AddTo(disposable);
 	}
 
 	void Start()
@@ -69,30 +69,30 @@ public class PresenterStore : MonoBehaviour
 	{
 		switch (msg.id)
 		{
-			case GameEvents.STORE_SHOW_ITEM:
+			case ServiceShareData.MSG_SCROLL_TO_POSITION:
 				var neededPosition = (string)msg.data;
 				view.ScrollToPosition(neededPosition);
 				break;
-			case GameEvents.STORE_BUY_PACK:
+			case ServiceShareData.MSG_STORE_BUY_GOLDBOX:
 				ServiceAchievementSystem.Instance.UpdateAchievement("achcontaineroftypegold");
 				view.HideConfirmationPanel();
 				BuyBox((int)msg.data);
-				MessageBroker.Default.Publish(MessageBase.Create(this, GameEvents.STATUSES_PANEL_VISIBILITY, null));
+				MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_MODEL_VALUES_CHANGED, null));
 				break;
-			case GameEvents.STORE_BUY_COLLECTION:
+			case ServiceShareData.MSG_COLLECTION_BUY:
 				var collection = (Collection)msg.data;
 				BuyCollection(collection);
 				break;
-			case GameEvents.STORE_PAGE_ARROW_CLICK:
+			case ServiceShareData.MSG_CHOSE_COLLECTION_PAGE:
 				// The message data is a page delta, for example -1 or +1. ShowPageNumber clamps
 				// the result to the valid range.
 				currentPageNumber += (int)msg.data;
 				ShowPageNumber(currentPageNumber);
 				break;
-			case GameEvents.STORE_BUY_HOUSE:
+			case ServiceShareData.MSG_BUY_NEW_HOUSE:
 				BuyHouse();
 				break;
-			case GameEvents.SCREEN_RETURN_BUTTON_CLICK:
+			case ServiceShareData.MSG_HARDWARE_BACK:
 				if (view.notAvailablePanel.activeSelf)
 				{
 					view.notAvailablePanel.SetActive(false);
@@ -109,23 +109,23 @@ public class PresenterStore : MonoBehaviour
 					}
 				}
 				break;
-			case GameEvents.STORE_CURRENT_INVENTORY_CHANGED:
+			case ServiceShareData.MSG_STORE_HARD_CURRENCY_ADDED:
 				view.FlyHardCurrency((int)msg.data);
 				break;
-			case GameEvents.CLOSE_COLLECTION_CLAIM_PANEL:
+			case ServiceShareData.MSG_STORE_CLOSE_GOLDBOX:
 				// Claim results queued by BuyBox are shown after the box panel closes. When the
 				// collection panel is shown, the level-up is reported with
 				// SHOW_SCORE_CHANGE_PANEL; without it, SHOW_SCORE_CHANGE_BEGIN_PANEL is used.
 				if (claimedCollections.Count > 0)
 				{
-					MessageBroker.Default.Publish(MessageBase.Create(this, GameEvents.SHOW_CLAIM_COLLECTION_PANEL, claimedCollections));
+					MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_COLLECTION_CLAIMED, claimedCollections));
 					// Replaced rather than cleared, because the published message still references
 					// the old list.
 					claimedCollections = new List<Collection>();
 					if (hasLeveledUp)
 					{
 						hasLeveledUp = false;
-						MessageBroker.Default.Publish(MessageBase.Create(this, GameEvents.SHOW_SCORE_CHANGE_PANEL));
+						MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_UP));
 					}
 				}
 				else
@@ -133,7 +133,7 @@ public class PresenterStore : MonoBehaviour
 					if (hasLeveledUp)
 					{
 						hasLeveledUp = false;
-						MessageBroker.Default.Publish(MessageBase.Create(this, GameEvents.SHOW_SCORE_CHANGE_BEGIN_PANEL));
+						MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_UP_PREVIEW));
 					}
 				}
 				break;
@@ -290,18 +290,18 @@ public class PresenterStore : MonoBehaviour
 			{
 				var tempList = new List<Collection>();
 				tempList.Add(collection);
-				MessageBroker.Default.Publish(MessageBase.Create(this, GameEvents.SHOW_CLAIM_COLLECTION_PANEL, tempList));
+				MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_COLLECTION_CLAIMED, tempList));
 
 				// CollectionClaimed returns true when the claim caused a level-up.
 				if (MainRoot.Instance.CollectionClaimed(collection))
 				{
-					MessageBroker.Default.Publish(MessageBase.Create(this, GameEvents.SHOW_SCORE_CHANGE_PANEL));
+					MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_UP));
 				}
 			}
 
 			ShowPageNumber(currentPageNumber);
-			MessageBroker.Default.Publish(MessageBase.Create(this, GameEvents.STATUSES_PANEL_VISIBILITY));
-			MessageBroker.Default.Publish(MessageBase.Create(this, GameEvents.STORE_ACTIVE_BUTTONS_SET));
+			MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_MODEL_VALUES_CHANGED));
+			MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORE_ACTIVE_BUTTONS));
 			ServiceFirebaseAnalytics.Instance.LogRareCollectionBought(collection.id);
 			ServiceFirebaseAnalytics.Instance.LogSpendSoftCurrency("rare_collection", collection.price);
 

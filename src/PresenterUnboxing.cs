@@ -353,7 +353,7 @@ public class PresenterUnboxing : MonoBehaviour
                 itemPopUpParticle.Play();
 
                 // Trigger Animation
-                MessageBroker.Default.Publish(MessageBase.Create(this, MsgType.OPENBOX_COINS, null));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_REVEAL_ITEM, null));
             })
             .AddTo(this);
 
@@ -407,7 +407,7 @@ public class PresenterUnboxing : MonoBehaviour
             unboxingView.SetBoostPanel(false);
         }
 
-        ServiceIronSource.Instance.lastUnboxingInterstitial = DateTime.Now;
+        ServiceGoogleMobileAds.Instance.lastUnboxingInterstitial = DateTime.Now;
     }
 
     /// <summary>
@@ -456,24 +456,24 @@ public class PresenterUnboxing : MonoBehaviour
 
         MessageBroker.Default.Receive<MessageBase>()
             .Where(msg => 
-                msg.id == MsgType.OPENBOX_NEW         ||
-                msg.id == MsgType.OPENBOX_COINS       ||
-                msg.id == MsgType.BOOST_CLICK         ||
-                msg.id == MsgType.BOXTAP              ||
-                msg.id == MsgType.OPENBOX_ITEMS       ||
-                msg.id == MsgType.NOTIF_ACHIEVEMENT   ||
-                msg.id == MsgType.CLAIM_IDLE_ITEMS    ||
-                msg.id == MsgType.STORE_OPEN_CLOSE    ||
-                msg.id == MsgType.ACH_OPEN_CLOSE      ||
-                msg.id == MsgType.SETTINGS_OPEN_CLOSE ||
-                msg.id == MsgType.LEVELAREA_SHOW      ||
-                msg.id == MsgType.UPGRADE_OPEN_CLOSE  ||
-                msg.id == MsgType.QUEST_OPEN_CLOSE    ||
-                msg.id == MsgType.QUEST_NOTIF         ||
-                msg.id == MsgType.RECYCLE_OPEN_CLOSE  ||
-                msg.id == MsgType.RECYCLE_NOT_AVAIL   ||
-                msg.id == MsgType.RECYCLE_NOTIFICATION||
-                msg.id == MsgType.STORE_NOT_AVAIL)
+                msg.id == ServiceShareData.MSG_START_TAPPING         ||
+                msg.id == ServiceShareData.MSG_REVEAL_ITEM       ||
+                msg.id == ServiceShareData.MSG_BOOST         ||
+                msg.id == ServiceShareData.MSG_CLICK_AREA              ||
+                msg.id == ServiceShareData.MSG_OPENBOX_ITEMS       ||
+                msg.id == ServiceShareData.MSG_ACHIEVEMENT_GOTTEN   ||
+                msg.id == ServiceShareData.MSG_IDLE_ITEMS_PREVIEW    ||
+                msg.id == ServiceShareData.MSG_STORE    ||
+                msg.id == ServiceShareData.MSG_ACHIEVEMENT      ||
+                msg.id == ServiceShareData.MSG_SETTINGS ||
+                msg.id == ServiceShareData.MSG_LEVEL_INFO      ||
+                msg.id == ServiceShareData.MSG_UPGRADE  ||
+                msg.id == ServiceShareData.MSG_QUESTS    ||
+                msg.id == ServiceShareData.MSG_NOTIFICATION_QUESTS         ||
+                msg.id == ServiceShareData.MSG_RECYCLE  ||
+                msg.id == ServiceShareData.MSG_RECYCLE_NOT_AVAILABLE   ||
+                msg.id == ServiceShareData.MSG_NOTIFICATION_ACHIEVEMENT||
+                msg.id == ServiceShareData.MSG_STORE_NOT_AVAILABLE)
             .Subscribe(msg =>
             {
                 OnMessage(msg);
@@ -483,7 +483,7 @@ public class PresenterUnboxing : MonoBehaviour
         // The game is saved before the scene switch so the time stamp and model are stored while
         // this object is still alive.
         MessageBroker.Default.Receive<MessageBase>()
-            .Where(msg => msg.id == MsgType.SWITCH_SCENE)
+            .Where(msg => msg.id == ServiceShareData.CHANGE_SCENE)
             .Subscribe(msg =>
             {
                 Save();
@@ -523,7 +523,7 @@ public class PresenterUnboxing : MonoBehaviour
     private void OnMessage(MessageBase msg)
     {
         // Tap
-        if (msg.id == MsgType.BOXTAP)
+        if (msg.id == ServiceShareData.MSG_CLICK_AREA)
         {
             // Screen coordinates are scaled by the parent rect size, so a tap at half the screen
             // width lands at half the rect width. This assumes the rect's pivot is at its
@@ -614,7 +614,7 @@ public class PresenterUnboxing : MonoBehaviour
         }
 
         // Set boost!
-        else if (msg.id == MsgType.BOOST_CLICK)
+        else if (msg.id == ServiceShareData.MSG_BOOST)
         {
             string boostName = (string)msg.data;
             if (!String.IsNullOrEmpty(boostName) && isUnboxing)
@@ -624,7 +624,7 @@ public class PresenterUnboxing : MonoBehaviour
         }
 
         //Collect coins mes
-        else if (msg.id == MsgType.OPENBOX_COINS)
+        else if (msg.id == ServiceShareData.MSG_REVEAL_ITEM)
         {
             unboxingView.SetUpgradePanel(false);
             unboxingView.SetBoostPanel(false);
@@ -705,19 +705,19 @@ public class PresenterUnboxing : MonoBehaviour
                 {
                     if (recentlyClaimedCollections.Count > 0)
                     {
-                        MessageBroker.Default.Publish(MessageBase.Create(this, MsgType.OPENBOX_COLLECT, recentlyClaimedCollections));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_COLLECTION_CLAIMED, recentlyClaimedCollections));
                         recentlyClaimedCollections = new List<Collection>();
 
                         if (hasLeveledUp)
                         {
                             hasLeveledUp = false;
-                            MessageBroker.Default.Publish(MessageBase.Create(this, MsgType.REPORT_LVLUP, null));
+                            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_UP, null));
                         }
                     }
                     else if (hasLeveledUp)
                     {
                         hasLeveledUp = false;
-                        MessageBroker.Default.Publish(MessageBase.Create(this, MsgType.NO_LEVELUP, null));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_UP_PREVIEW, null));
                     }
                 });
             }
@@ -727,7 +727,7 @@ public class PresenterUnboxing : MonoBehaviour
         }
 
         // New box
-        else if (msg.id == MsgType.OPENBOX_NEW)
+        else if (msg.id == ServiceShareData.MSG_START_TAPPING)
         {
             unboxingView.helpers.ForEach(h => h.Rest());
 
@@ -740,12 +740,12 @@ public class PresenterUnboxing : MonoBehaviour
             unboxingView.SetBoosts(MainRoot.Instance.unboxingModel);
         }
 
-        else if (msg.id == MsgType.NOTIF_ACHIEVEMENT)
+        else if (msg.id == ServiceShareData.MSG_ACHIEVEMENT_GOTTEN)
         {
             StartCoroutine(WaitUntilReadyAch());
         }
         // IdleItems
-        else if (msg.id == MsgType.CLAIM_IDLE_ITEMS)
+        else if (msg.id == ServiceShareData.MSG_IDLE_ITEMS_PREVIEW)
         {
             // true credits the offline items and experience. false is the dismissal that sends the
             // held collection and level-up messages and hides the panel. The items must be
@@ -807,19 +807,19 @@ public class PresenterUnboxing : MonoBehaviour
             {
                 if (recentlyClaimedCollections.Count > 0)
                 {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, MsgType.OPENBOX_COLLECT, recentlyClaimedCollections));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_COLLECTION_CLAIMED, recentlyClaimedCollections));
                     recentlyClaimedCollections = new List<Collection>();
 
                     if (hasLeveledUp)
                     {
                         hasLeveledUp = false;
-                        MessageBroker.Default.Publish(MessageBase.Create(this, MsgType.REPORT_LVLUP, null));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_UP, null));
                     }
                 }
                 else if (hasLeveledUp)
                 {
                     hasLeveledUp = false;
-                    MessageBroker.Default.Publish(MessageBase.Create(this, MsgType.NO_LEVELUP, null));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_UP_PREVIEW, null));
                 }
 
                 unboxingView.ToggleIdleItemButton(false);
@@ -828,24 +828,24 @@ public class PresenterUnboxing : MonoBehaviour
         }
 
         // Quests show/Hide msg
-        else if (msg.id == MsgType.QUEST_OPEN_CLOSE)
+        else if (msg.id == ServiceShareData.MSG_QUESTS)
         {
         }
 
         // Store show/hide msg
-        else if (msg.id == MsgType.STORE_OPEN_CLOSE)
+        else if (msg.id == ServiceShareData.MSG_STORE)
         {
             bool val = (bool)msg.data;
             unboxingView.ToggleStore(val);
         }
 
-        else if (msg.id == MsgType.STORE_NOT_AVAIL)
+        else if (msg.id == ServiceShareData.MSG_STORE_NOT_AVAILABLE)
         {
             unboxingView.ToggleStoreNotAvailable((bool)msg.data);
         }
 
         // Upgrades show/hide msg
-        else if (msg.id == MsgType.UPGRADE_OPEN_CLOSE)
+        else if (msg.id == ServiceShareData.MSG_UPGRADE)
         {
             if (msg.data != null)
             {
@@ -858,46 +858,46 @@ public class PresenterUnboxing : MonoBehaviour
         }
 
         // Achievements show/hide msg
-        else if (msg.id == MsgType.ACH_OPEN_CLOSE)
+        else if (msg.id == ServiceShareData.MSG_ACHIEVEMENT)
         {
             bool val = (bool)msg.data;
             unboxingView.ToggleAchievements(val);
         }
 
         // Settings show/hide msg
-        else if (msg.id == MsgType.SETTINGS_OPEN_CLOSE)
+        else if (msg.id == ServiceShareData.MSG_SETTINGS)
         {
             bool val = (bool)msg.data;
             unboxingView.ToggleSettings(val);
         }
 
         // Level Area Show
-        else if (msg.id == MsgType.LEVELAREA_SHOW)
+        else if (msg.id == ServiceShareData.MSG_LEVEL_INFO)
         {
             bool val = (bool)msg.data;
             unboxingView.ToggleLevelInfo(val);
         }
 
         // Quest Notify
-        else if (msg.id == MsgType.QUEST_NOTIF)
+        else if (msg.id == ServiceShareData.MSG_NOTIFICATION_QUESTS)
         {
             unboxingView.ToggleQuestsNotification((bool)msg.data);
         }
 
         // Recycle show/Hide msg
-        else if (msg.id == MsgType.RECYCLE_OPEN_CLOSE)
+        else if (msg.id == ServiceShareData.MSG_RECYCLE)
         {
             bool val = (bool)msg.data;
             unboxingView.ToggleRecycle(val);
         }
 
         // Recycle locked
-        else if (msg.id == MsgType.RECYCLE_NOT_AVAIL)
+        else if (msg.id == ServiceShareData.MSG_RECYCLE_NOT_AVAILABLE)
         {
             unboxingView.ToggleRecycleNotAvailable((bool)msg.data);
         }
 
-        else if (msg.id == MsgType.RECYCLE_NOTIFICATION)
+        else if (msg.id == ServiceShareData.MSG_NOTIFICATION_ACHIEVEMENT)
         {
             unboxingView.AchievementsNotification((int)msg.data);
         }
@@ -916,7 +916,7 @@ public class PresenterUnboxing : MonoBehaviour
 
         yield return new WaitWhile(() => cameraBrain.ActiveBlend != null);
         isUnboxing = true;
-        MessageBroker.Default.Publish(MessageBase.Create(this, MsgType.TAPNOW_SHOW, null));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_READY_TO_TAP, null));
     }
 
     /// <summary>
@@ -1230,7 +1230,7 @@ public class PresenterUnboxing : MonoBehaviour
                     // slightly below 0 would ignore the click even though the button is enabled.
                     if (MainRoot.Instance.unboxingModel.boostsCooldowns[boost].Value == 0)
                     {
-                        MessageBroker.Default.Publish(MessageBase.Create(this, MsgType.BOOST_CLICK, view.boostName));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_BOOST, view.boostName));
                     }
                 })
                 .AddTo(disposable);

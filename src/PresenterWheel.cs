@@ -19,10 +19,10 @@ public class PresenterWheel : MonoBehaviour
 	private void OnEnable()
 	{
 		disposables = new CompositeDisposable();
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MessageEnum.ViewWheelLoadedInitiateSpin).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MessageEnum.DismissWheelButtonClicked).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MessageEnum.OpenWheelWindow).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
-		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MessageEnum.WatchAdvertForWheelBoosterClicked).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_WHEEL_OF_FORTUNE).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_CLOSE_WHEEL).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_OPEN_WHEEL_WINDOW).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
+		MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_AD_WATCHED).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
 	}
 
 	private void OnDisable()
@@ -86,7 +86,7 @@ public class PresenterWheel : MonoBehaviour
 
 	private void OnMessage(MessageBase msg)
 	{
-		if (msg.id == MessageEnum.ViewWheelLoadedInitiateSpin)
+		if (msg.id == ServiceShareData.MSG_WHEEL_OF_FORTUNE)
 		{
 			// Values are rebuilt on every opening so soft prizes follow the player's current
 			// level. Weights and the box values are not rebuilt.
@@ -112,7 +112,7 @@ public class PresenterWheel : MonoBehaviour
 			view.ToggleCloseWheelButton(false);
 			StartCoroutine(view.LightsEffect());
 		}
-		else if (msg.id == MessageEnum.WatchAdvertForWheelBoosterClicked)
+		else if (msg.id == ServiceShareData.MSG_AD_WATCHED)
 		{
 			var presenter = msg.data as PresenterWheel;
 			// Ad completion messages are shared, so only the one addressed to this presenter
@@ -125,27 +125,27 @@ public class PresenterWheel : MonoBehaviour
 				ServiceFirebaseAnalytics.Instance.LogRewardedAdsWatched("wheel");
 			}
 		}
-		else if (msg.id == MessageEnum.DismissWheelButtonClicked)
+		else if (msg.id == ServiceShareData.MSG_CLOSE_WHEEL)
 		{
 			// The collection window takes priority. A pending level-up then opens the level window
 			// normally; without collections it opens silently. The flags are cleared first so the
 			// windows are not shown twice.
 			if (claimedCollections.Count > 0)
 			{
-				MessageBroker.Default.Publish(MessageBase.Create(this, MessageEnum.ShowCollectionClaimedWindow, claimedCollections));
+				MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_COLLECTION_CLAIMED, claimedCollections));
 				// A new list is assigned instead of clearing the old one, because the published
 				// message still refers to the old list.
 				claimedCollections = new List<Collection>();
 				if (hasLeveledUp)
 				{
 					hasLeveledUp = false;
-					MessageBroker.Default.Publish(MessageBase.Create(this, MessageEnum.ShowLvlWindow, null));
+					MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_UP, null));
 				}
 			}
 			else if (hasLeveledUp)
 			{
 				hasLeveledUp = false;
-				MessageBroker.Default.Publish(MessageBase.Create(this, MessageEnum.ShowLvlWindowSilently, null));
+				MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_UP_PREVIEW, null));
 			}
 			view.CloseWheel();
 		}

@@ -30,7 +30,7 @@ public class QuestManager : MonoBehaviour
 
     void Start()
     {
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MsgID.ASSIGN_NEW_QUESTS).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_REQUEST_NEW_QUESTS).Subscribe(msg =>
         {
             AssignNewQuests();
 
@@ -75,12 +75,12 @@ public class QuestManager : MonoBehaviour
                     Reward();
                 }
             }
-            MessageBroker.Default.Publish(MessageBase.Create(this, MsgID.QUEST_COLLECTED, currentQuest));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_QUEST_DATA_UPDATED, currentQuest));
         }
 
         // OPEN_CHEST is published on every call, even when no quest matched or progress did not
         // change.
-        MessageBroker.Default.Publish(MessageBase.Create(this, MsgID.OPEN_CHEST));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_QUEST_OPEN_CHEST));
     }
 
     void Reward()
@@ -242,9 +242,9 @@ public class QuestManager : MonoBehaviour
             MainRoot.Instance.mainModel.currentQuests.Add(q);
             availableQuests.Remove(q);
         }
-        MessageBroker.Default.Publish(MessageBase.Create(this, MsgID.QUESTS_UPDATED));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_NEW_QUESTS_ASSIGNED));
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, MsgID.POINTER_CONTROLL_EVENT, true));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_NOTIFICATION_QUESTS, true));
     }
 
     /// <summary>

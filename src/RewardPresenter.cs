@@ -129,13 +129,13 @@ public sealed class RewardPresenter : MonoBehaviour
         listRewardTransformation = new List<RewardTransformation>();
 
         MessageBroker.Default.Receive<MessageBase>().Where(msg =>
-        msg.id == EventID.SHOWSTICKERSLIST ).Subscribe(msg =>
+        msg.id == ServiceShareData.MSG_ROOM_SHOW_STICKERS_LIST ).Subscribe(msg =>
         {
             DeleteObjectListRewards();
         }).AddTo(this);
 
         MessageBroker.Default.Receive<MessageBase>().Where(msg =>
-        msg.id == EventID.SHOWTRANSFORMATIONBAR).Subscribe(msg =>
+        msg.id == ServiceShareData.MSG_SHOW_BAR_CUSTOMIZE).Subscribe(msg =>
         {
             ShowRewardTransformationBar();
         }).AddTo(this);
@@ -178,7 +178,7 @@ public sealed class RewardPresenter : MonoBehaviour
         // each further press until FingerUp resets it.
         if (countFinger <= 1 && !isLongTap)
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, EventID.LONGTAP, null));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_START_LONG_TAP_REWARD, null));
 
             // After 0.3 s the indicator appears if the same press is still held on a reward that
             // is not already being transformed.
@@ -266,7 +266,7 @@ public sealed class RewardPresenter : MonoBehaviour
 
                     longTouchAnimator.gameObject.SetActive(false);
 
-                    MessageBroker.Default.Publish(MessageBase.Create(this, EventID.SELECTEDOBJECT, rw.gameObject));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_TRANSFORMATION_ITEM, rw.gameObject));
 
                     rw.CheckPerson(rw.gameObject.name);
                     rw.saveCurrentScale = new Vector3(scale, scale, scale);
@@ -342,7 +342,7 @@ public sealed class RewardPresenter : MonoBehaviour
             ServiceShareData.OnFingerTap += FingerTap;
             bar.gameObject.SetActive(true);
             bar.DOAnchorPosY(0, 0.7f).SetEase(Ease.OutBounce, 0.3f);
-            MessageBroker.Default.Publish(MessageBase.Create (this, EventID.OPENSHOPBAR, null));
+            MessageBroker.Default.Publish(MessageBase.Create (this, ServiceShareData.MSG_ROOM_SHOP_BAR_OPEN, null));
 
 
             // Creates only the missing list items; existing children of scroll are reused.
@@ -445,7 +445,7 @@ public sealed class RewardPresenter : MonoBehaviour
         bar.DOAnchorPosY(-bar.rect.height, 0.7f).SetEase(Ease.OutBounce, 0.3f).OnComplete(() =>
         {
             bar.gameObject.SetActive(false);
-            MessageBroker.Default.Publish(MessageBase.Create (this, EventID.CLOSESHOPBAR, null));
+            MessageBroker.Default.Publish(MessageBase.Create (this, ServiceShareData.MSG_ROOM_SHOP_BAR_CLOSE, null));
         });
 
 		// Destroy is deferred to frame end, so childCount stays constant during this loop.

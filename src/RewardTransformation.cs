@@ -138,13 +138,13 @@ public class RewardTransformation : MonoBehaviour {
     /// </summary>
     void OnEnable () {
         MessageBroker.Default.Receive<MessageBase> ()
-            .Where (msg => msg.id == (int) MESSAGE_ID.EnableTransformationRewards)
+            .Where (msg => msg.id == (int) ServiceShareData.MSG_REMOVE_CUSTOMIZE_ITEM)
             .Subscribe (a => {
                 CheckPerson (((Reward) a.data).prefab);
             }).AddTo (this);
 
         MessageBroker.Default.Receive<MessageBase> ()
-            .Where (msg => msg.id == (int) MESSAGE_ID.DestroyReward)
+            .Where (msg => msg.id == (int) ServiceShareData.MSG_ROOM_DESTROY_REWARD)
             .Subscribe (_ => {
                 if (isActiveTransformation) {
                     DestroyReward ();
@@ -355,7 +355,7 @@ public class RewardTransformation : MonoBehaviour {
                         int valueIncome = ServiceXml.Instance.GetReward (gameObject.name).softreward;
                         MainRoot.Instance.mainModel.hardCurrency += countIncome;
                         MainRoot.Instance.AddSoftCurrencyWithQuestAndAchievementProgress (valueIncome);
-                        MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.NotifyChangeHardValueWithItem));
+                        MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_FLY_CURRENCY));
                         ServiceFirebaseAnalytics.Instance.LogEarnHardCurrency ("place_reward", countIncome);
                         ServiceFirebaseAnalytics.Instance.LogEarnSoftCurrency ("place_reward", valueIncome);
                     }
@@ -391,15 +391,15 @@ public class RewardTransformation : MonoBehaviour {
             }
         }
         if (!isDelayedMessage) {
-            MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.MarketDisableButtons));
+            MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_MAIN));
         }
         RewardPresenter.isLongTap = false;
-        MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ChangeSaveReward));
+        MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_STORAGE_UPDATE));
     }
 
     IEnumerator SendMSGRoomMain () {
         yield return new WaitForSeconds (1f);
-        MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.MarketDisableButtons));
+        MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_MAIN));
     }
 
     /// <summary>
@@ -441,7 +441,7 @@ public class RewardTransformation : MonoBehaviour {
                 }
             }
         }
-        MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.MarketDisableButtons));
+        MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_MAIN));
         // Must run before Destroy: seated characters inside the seat's box are told to stop their
         // action, which would otherwise keep using a removed object.
         CheckPerson (gameObject.name);
@@ -453,7 +453,7 @@ public class RewardTransformation : MonoBehaviour {
         }
         RewardPresenter.RemoveHolder (gameObject.name);
         RewardPresenter.isLongTap = false;
-        MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ChangeSaveReward));
+        MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_STORAGE_UPDATE));
         Destroy (gameObject);
     }
 
@@ -523,9 +523,9 @@ public class RewardTransformation : MonoBehaviour {
             // Message value 0 reports a blocked state and 1 a free one. The same convention is
             // used after rotate and move.
             if (thisRenderer != null && thisRenderer.material.color == itemRed) {
-                MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ScaleObjectSuccessfully, 0));
+                MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SWAP_SPRITE_ANCHOR, 0));
             } else if (thisRenderer != null && thisRenderer.material.color != itemRed) {
-                MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ScaleObjectSuccessfully, 1));
+                MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SWAP_SPRITE_ANCHOR, 1));
             }
         }
     }
@@ -587,9 +587,9 @@ public class RewardTransformation : MonoBehaviour {
                 }
 
                 if (thisRenderer != null && thisRenderer.material.color == itemRed) {
-                    MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ScaleObjectSuccessfully, 0));
+                    MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SWAP_SPRITE_ANCHOR, 0));
                 } else if (thisRenderer != null && thisRenderer.material.color != itemRed) {
-                    MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ScaleObjectSuccessfully, 1));
+                    MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SWAP_SPRITE_ANCHOR, 1));
                 }
             } else if (typeRotation == TypeRotation.RotateZ) {
                 if (!isShelf) {
@@ -623,9 +623,9 @@ public class RewardTransformation : MonoBehaviour {
                 transform.localEulerAngles = new Vector3 (transform.localEulerAngles.x, transform.localEulerAngles.y, rotation);
 
                 if (thisRenderer != null && thisRenderer.material.color == itemRed) {
-                    MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ScaleObjectSuccessfully, 0));
+                    MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SWAP_SPRITE_ANCHOR, 0));
                 } else if (thisRenderer != null && thisRenderer.material.color != itemRed) {
-                    MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ScaleObjectSuccessfully, 1));
+                    MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SWAP_SPRITE_ANCHOR, 1));
                 }
             }
         }
@@ -729,8 +729,8 @@ public class RewardTransformation : MonoBehaviour {
                     if (saveCurrentScale != Vector3.zero) {
                         if (transform.position.y == boxSizeItem.y) {
                             transform.localScale = saveCurrentScale;
-                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.HidenAnimationInventory));
-                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.SliderScaleChange, saveCurrentScale));
+                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_HIDE_ADDITIONAL));
+                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SET_SCALE, saveCurrentScale));
 
                             saveCurrentScale = Vector3.zero;
                             size = GetComponent<MeshFilter> ().sharedMesh.bounds.extents * transform.localScale.x;
@@ -791,8 +791,8 @@ public class RewardTransformation : MonoBehaviour {
                     if (saveCurrentScale != Vector3.zero) {
                         if (transform.position.y == boxSizeItem.y) {
                             transform.localScale = saveCurrentScale;
-                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.HidenAnimationInventory));
-                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.SliderScaleChange, saveCurrentScale));
+                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_HIDE_ADDITIONAL));
+                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SET_SCALE, saveCurrentScale));
                             saveCurrentScale = Vector3.zero;
                             size = GetComponent<MeshFilter> ().sharedMesh.bounds.extents * transform.localScale.x;
                         }
@@ -848,8 +848,8 @@ public class RewardTransformation : MonoBehaviour {
                     if (saveCurrentScale != Vector3.zero) {
                         if (transform.position.y == boxSizeItem.y) {
                             transform.localScale = saveCurrentScale;
-                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.HidenAnimationInventory));
-                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.SliderScaleChange, saveCurrentScale));
+                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_HIDE_ADDITIONAL));
+                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SET_SCALE, saveCurrentScale));
 
                             saveCurrentScale = Vector3.zero;
                             size = GetComponent<MeshFilter> ().sharedMesh.bounds.extents * transform.localScale.x;
@@ -878,8 +878,8 @@ public class RewardTransformation : MonoBehaviour {
                     if (saveCurrentScale != Vector3.zero) {
                         if (transform.position.y == boxSizeItem.y) {
                             transform.localScale = saveCurrentScale;
-                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.HidenAnimationInventory));
-                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.SliderScaleChange, saveCurrentScale));
+                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_HIDE_ADDITIONAL));
+                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SET_SCALE, saveCurrentScale));
 
                             saveCurrentScale = Vector3.zero;
                             size = GetComponent<MeshFilter> ().sharedMesh.bounds.extents * transform.localScale.x;
@@ -901,8 +901,8 @@ public class RewardTransformation : MonoBehaviour {
                     if (saveCurrentScale != Vector3.zero) {
                         if (transform.position.y == boxSizeItem.y) {
                             transform.localScale = saveCurrentScale;
-                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.HidenAnimationInventory));
-                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.SliderScaleChange, saveCurrentScale));
+                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_HIDE_ADDITIONAL));
+                            MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SET_SCALE, saveCurrentScale));
 
                             saveCurrentScale = Vector3.zero;
                             size = GetComponent<MeshFilter> ().sharedMesh.bounds.extents * transform.localScale.x;
@@ -928,8 +928,8 @@ public class RewardTransformation : MonoBehaviour {
                 if (saveCurrentScale != Vector3.zero) {
                     if (transform.position.y == boxSizeItem.y) {
                         transform.localScale = saveCurrentScale;
-                        MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.HidenAnimationInventory));
-                        MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.SliderScaleChange, saveCurrentScale));
+                        MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_HIDE_ADDITIONAL));
+                        MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SET_SCALE, saveCurrentScale));
 
                         saveCurrentScale = Vector3.zero;
                         size = GetComponent<MeshFilter> ().sharedMesh.bounds.extents * transform.localScale.x;
@@ -946,22 +946,22 @@ public class RewardTransformation : MonoBehaviour {
                 }
             }
             if (thisRenderer != null && thisRenderer.material.color == itemRed) {
-                MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ScaleObjectSuccessfully, 0));
+                MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SWAP_SPRITE_ANCHOR, 0));
             } else if (thisRenderer != null && thisRenderer.material.color != itemRed) {
-                MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ScaleObjectSuccessfully, 1));
+                MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_SWAP_SPRITE_ANCHOR, 1));
             }
         }
     }
 
     void OnAnchorDown () {
         isOverGui = false;
-        MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.SetCurrentItem, gameObject));
+        MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_CLICK_REWARD, gameObject));
         EnableTransformation ();
     }
 
     void OnMouseDown () {
         isOverGui = false;
-        MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.SetCurrentItem, gameObject));
+        MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_CLICK_REWARD, gameObject));
         EnableTransformation ();
     }
 
@@ -1133,16 +1133,16 @@ public class RewardTransformation : MonoBehaviour {
                 Transform target = GameObject.Find ("BoxSizeItem").transform;
                 transform.position = target.position;
 
-                MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.SetCurrentItemScale, gameObject));
+                MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_DEFAULT_POSITION_ANCHOR, gameObject));
             }
 
             // ItemNonSelected is sent with false for a parked item, which is also forced white,
             // and with true for a placed one.
             if (transform.position.y == boxSizeItem.y) {
-                MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ItemNonSelected, false));
+                MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_CUSTOMIZE_PLACED, false));
                 thisRenderer.material.color = Color.white;
             } else {
-                MessageBroker.Default.Publish (MessageBase.Create (this, (int) MESSAGE_ID.ItemNonSelected, true));
+                MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_CUSTOMIZE_PLACED, true));
             }
         }
         isOverGui = false;

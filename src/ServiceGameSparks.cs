@@ -476,7 +476,7 @@ public class ServiceGameSparks : MonoBehaviour
                     MainRoot.Instance.mainModel.itemStorage.Remove(itemReward.id); 
                     requestUser.itemRequest.isRewarded = true;
                         ServiceAchievementSystem.Instance.UpdateAchievement("achitemssendedtofriends");
-                        MessageBroker.Default.Publish(MessageBase.Create(this, EventID.FriendListUpdated));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_FRIENDS_PANEL_UPDATE));
                         ServiceGameAnalytics.Instance.LogFulfillRequest(itemReward.id);
                 }
             });
@@ -505,8 +505,8 @@ public class ServiceGameSparks : MonoBehaviour
                     Item reward = ServiceXml.Instance.GetItemById(mainUserInfo.itemRequest.itemID);
 
                     MainRoot.Instance.mainModel.itemStorage.Add(reward.id);
-                    MessageBroker.Default.Publish(MessageBase.Create(this, EventID.FriendListUpdated));
-                    MessageBroker.Default.Publish(MessageBase.Create(this, EventID.ClaimFriendsItem));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_FRIENDS_PANEL_UPDATE));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_FRIENDS_PANEL_REVEAL_ITEM));
                     ServiceGameAnalytics.Instance.LogClaimRequest(reward.id);
                 }
             });
@@ -548,7 +548,7 @@ public class ServiceGameSparks : MonoBehaviour
                     mainUserInfo.itemRequest.timeLeft = 28800L;
                     mainUserInfo.itemRequest.requestID = requestId;
                     mainUserInfo.itemRequest.dateCooldownReady = GetTimeLong() + mainUserInfo.itemRequest.timeLeft;
-                        MessageBroker.Default.Publish(MessageBase.Create(this, EventID.FriendListUpdated));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_FRIENDS_PANEL_UPDATE));
                         ServiceGameAnalytics.Instance.LogCreateRequest(itemID);
                 }
             });
@@ -590,7 +590,7 @@ public class ServiceGameSparks : MonoBehaviour
                         // unit it came in, so its unit depends on which method set it last; only
                         // dateCooldownReady is in seconds both times.
                         mainUserInfo.itemRequest.dateCooldownReady = GetTimeLong() + mainUserInfo.itemRequest.timeLeft/1000;
-                            MessageBroker.Default.Publish(MessageBase.Create(this, EventID.FriendListUpdated));
+                            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_FRIENDS_PANEL_UPDATE));
                     }
                 }
             });
@@ -1173,7 +1173,7 @@ public class ServiceGameSparks : MonoBehaviour
                     MainRoot.Instance.SaveProgress();
                     // RewardsWereInited is raised only after both models are in place, so
                     // listeners see the restored save.
-                    MessageBroker.Default.Publish(MessageBase.Create(this, EventID.RewardsWereInited));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_POST_LOAD));
 
                     if(mainUserInfo != null){
                         mainUserInfo.level = modelMain.level;
@@ -1233,7 +1233,7 @@ public class ServiceGameSparks : MonoBehaviour
                             
                         }
                     }
-                        MessageBroker.Default.Publish(MessageBase.Create(this, EventID.FriendListUpdated));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_FRIENDS_PANEL_UPDATE));
                 }
             });
 

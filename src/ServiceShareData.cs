@@ -137,6 +137,14 @@ public class ServiceShareData
     public const int MSG_START_LONG_TAP_CHAR = 1102;
 	public const int MSG_BLOCK_EVERY_BUTTON = 1103;
     public const int MSG_LEVEL_INFO = 1104;
+    public const int MSG_STORAGE_CANCEL = 1105;
+    public const int MSG_PLAYER_CANCEL_INTERACTION = 1106;
+    public const int MSG_ROOM_DESTROY_REWARD = 1107;
+    public const int MSG_ROOM_SHOW_STICKERS_LIST = 1108;
+    public const int MSG_ROOM_SHOP_BAR_OPEN = 1109;
+    public const int MSG_ROOM_SHOP_BAR_CLOSE = 1110;
+    public const int MSG_LOCK_PLAYER_CONTROL = 1111;
+    public const int MSG_OPEN_WHEEL_WINDOW = 1112;
     
     //GOLD BOX
     public const int MSG_COLLECTION_BUY     = 5044;
@@ -150,6 +158,7 @@ public class ServiceShareData
     public const int MSG_BUY_NEW_HOUSE_YES      = 5051;
     public const int MSG_BUY_NEW_HOUSE_NO       = 5052;
     public const int MSG_STORE_HARD_CURRENCY_ADDED = 5053;
+    public const int MSG_STORE_ACTIVE_BUTTONS = 5054;
     //UNBOXING SPECIFIC
     public const int MSG_BOOST = 2001;
     public const int MSG_REVEAL_ITEM = 2002;
@@ -158,6 +167,9 @@ public class ServiceShareData
     public const int MSG_EFFECT = 2005;
     public const int MSG_ACHIEVEMENT_GOTTEN = 2006;
     public const int MSG_GOTO_UNBOXING_ANIMATION = 2007;
+    public const int MSG_FORCE_STOP_TAPPING = 2013;
+    public const int MSG_TRACK_SWIPES = 2014;
+    public const int MSG_OPENBOX_ITEMS = 2015;
 
 
     //QUEST
@@ -166,6 +178,7 @@ public class ServiceShareData
     //QUEST
     public const int MSG_NEW_QUESTS_ASSIGNED = 2010;
     public const int MSG_REQUEST_NEW_QUESTS = 2011;
+    public const int MSG_QUEST_OPEN_CHEST = 2012;
 
     //SLOTS SPECIFIC
     public const int MSG_REEL_SPINNED = 3001;

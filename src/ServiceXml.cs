@@ -39,6 +39,47 @@ public class ServiceXml : MonoBehaviour
     public List<StoreBox> listStoreBoxes;
 
     /// <summary>
+    /// Loads every table once from the XML files under Resources. Each box list and each collection
+    /// list gets its own copy of the same file, so every variant id finds the same rows.
+    /// </summary>
+    void Awake()
+    {
+        Instance = this;
+
+        listBox = BoxContainer.LoadFromText(ReadText("TextAssets/boxes")).boxes;
+        listBox2 = BoxContainer.LoadFromText(ReadText("TextAssets/boxes")).boxes;
+        listBox3 = BoxContainer.LoadFromText(ReadText("TextAssets/boxes")).boxes;
+        rewards = RewardContainer.Load(ReadText("rewards")).rewards;
+        achievements = AchievementContainer.Load(ReadText("achievements")).achievements;
+        helpersData = HelperDataContainer.Load(ReadText("helpers")).helpersData;
+        listCollection = CollectionContainer.LoadFromText(ReadText("TextAssets/collections")).collections;
+        listCollection2 = CollectionContainer.LoadFromText(ReadText("TextAssets/collections")).collections;
+        listItem = ItemContainer.LoadFromText(ReadText("TextAssets/items")).items;
+        listLevel = LevelContainer.LoadFromText(ReadText("TextAssets/levels")).levels;
+        listTapActive = TapUpgradeContainer.LoadFromText(ReadText("TextAssets/tapActive")).upgrades;
+        listTapPassive = TapUpgradeContainer.LoadFromText(ReadText("TextAssets/tapPassive")).upgrades;
+        listBoost = BoostContainer.LoadFromText(ReadText("TextAssets/boosts")).upgrades;
+        listFortune = FortuneContainer.LoadFromText(ReadText("TextAssets/fortunes")).fortunes;
+        listDuration = IdleDurationContainer.LoadFromText(ReadText("TextAssets/idleDurations")).durations;
+        dialogueList = DialogueContainer.LoadFromText(ReadText("TextAssets/dialogues")).dialogues;
+        listQuest = QuestContainer.LoadFromText(ReadText("TextAssets/quests")).quests;
+        listCombination = CombinationContainer.LoadFromText(ReadText("TextAssets/combinations")).combinations;
+        listLevelPart = LevelPartContainer.LoadFromText(ReadText("TextAssets/levelParts")).levelParts;
+        listCriticalHits = CriticalHitContainer.LoadFromText(ReadText("TextAssets/criticalHits")).hits;
+        listRecycleLevel = RecycleLevelContainer.LoadFromText(ReadText("TextAssets/recycleLevels")).recycleLevels;
+        listRecycleReward = RecycleRewardContainer.LoadFromText(ReadText("TextAssets/recycleRewards")).recycleRewards;
+        listStoreBoxes = StoreBoxContainer.LoadFromText(ReadText("TextAssets/storeBoxes")).boxes;
+    }
+
+    /// <summary>
+    /// The text of a TextAsset under Resources; the path has no extension.
+    /// </summary>
+    private static string ReadText(string path)
+    {
+        return Resources.Load<TextAsset>(path).text;
+    }
+
+    /// <summary>
     /// Empties every table in place, so references handed out by the getters become empty too.
     /// </summary>
     public void Clear()

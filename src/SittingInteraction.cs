@@ -10,6 +10,6 @@ public class SittingInteraction : PropBehaviour
 {
     public override void Interact()
     {
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)TouchEvent.Sit));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)ServiceShareData.MSG_ROOM_SITTING_INTERACT));
     }
 }

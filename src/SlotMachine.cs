@@ -348,7 +348,7 @@ public class SlotMachine : MonoBehaviour
         #endregion
 
         #region System Events
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MessageId.SLOT_MACHINE_HANDLE_ACTIVATE).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_BTN_SPIN).Subscribe(msg =>
         {
             handleIcon.SetActive(false);
             StartCoroutine(PlaySlotsHandle());
@@ -428,12 +428,12 @@ public class SlotMachine : MonoBehaviour
         // for the object's lifetime.
         disposables = new CompositeDisposable();
 
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MessageId.REEL_SPIN_COMPLETE).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_REEL_SPINNED).Subscribe(msg =>
         {
             OnMessage(msg);
         }).AddTo(disposables);
 
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MessageId.SLOT_CELL_DATAS).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_CELL_DATA).Subscribe(msg =>
         {
             OnMessage(msg);
         }).AddTo(disposables);
@@ -448,7 +448,7 @@ public class SlotMachine : MonoBehaviour
 
     public void OnMessage(MessageBase msg)
     {
-        if (msg.id == MessageId.REEL_SPIN_COMPLETE)
+        if (msg.id == ServiceShareData.MSG_REEL_SPINNED)
         {
             AkSoundEngine.PostEvent("RollStop", gameObject);
 
@@ -483,14 +483,14 @@ public class SlotMachine : MonoBehaviour
 
                 // Asks the reels for the nine visible cells. The answers arrive as SLOT_CELL_DATAS
                 // messages, and the payout check runs once all of them are in.
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageId.SLOT_CELL_DATAS_REQUEST, null));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_SPIN_END, null));
 
                 btnSpin.isInteractable = true;
                 btnBet.isInteractable.Value = true;
                 btnLines.isInteractable.Value = true;
             }
         }
-        else if (msg.id == MessageId.SLOT_CELL_DATAS)
+        else if (msg.id == ServiceShareData.MSG_CELL_DATA)
         {
             CellData cData = (CellData)msg.data;
 
@@ -540,7 +540,7 @@ public class SlotMachine : MonoBehaviour
 
         AkSoundEngine.PostEvent("Roll", gameObject);
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageId.SLOT_MACHINE_HANDLE_ACTIVATE, null));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_BTN_SPIN, null));
 
         if (winAnimationIsActive == true)
         {

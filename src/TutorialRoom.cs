@@ -127,10 +127,10 @@ public class TutorialRoom : MonoBehaviour {
             // room_show_magazines message followed by a room_collect_magazines message. Both share
             // claimedGFDisposable, so disposing it on the first collect makes this fire once.
             MessageBroker.Default.Receive<MessageBase> ()
-                .Where (msg => msg.id == MessageType.room_show_magazines)
+                .Where (msg => msg.id == ServiceShareData.MSG_GIRL_CLAIMED)
                 .Subscribe (__ => {
                     MessageBroker.Default.Receive<MessageBase> ()
-                        .Where(msg2 => msg2.id == MessageType.room_collect_magazines)
+                        .Where(msg2 => msg2.id == ServiceShareData.MSG_LOCK_PLAYER_CONTROL)
                         .Subscribe(___ => {
                             StartCoroutine(StartTutorAfterGirl());
                             claimedGFDisposable.Dispose();
@@ -188,7 +188,7 @@ public class TutorialRoom : MonoBehaviour {
                                                     // out before RecycleTutor. It lets listeners waiting
                                                     // on that message, such as the companion chain
                                                     // above, continue.
-                                                    MessageBroker.Default.Publish (MessageBase.Create (this, MessageType.room_collect_magazines, false));
+                                                    MessageBroker.Default.Publish (MessageBase.Create (this, ServiceShareData.MSG_LOCK_PLAYER_CONTROL, false));
                                                     RecycleTutor ();
                                                     lvlUpDisposable.Dispose ();
                                                 }).AddTo (lvlUpDisposable);
@@ -197,7 +197,7 @@ public class TutorialRoom : MonoBehaviour {
                                     else {
                                         recycleButtons.Find (b => b.name == "btnOk").OnClickAsObservable ()
                                             .Subscribe (__ => {
-                                                MessageBroker.Default.Publish (MessageBase.Create (this, MessageType.room_collect_magazines, false));
+                                                MessageBroker.Default.Publish (MessageBase.Create (this, ServiceShareData.MSG_LOCK_PLAYER_CONTROL, false));
                                                 RecycleTutor ();
                                                 lvlUpDisposable.Dispose ();
                                             }).AddTo (lvlUpDisposable);
@@ -208,7 +208,7 @@ public class TutorialRoom : MonoBehaviour {
                                 if (!MainRoot.Instance.mainModel.collectionClaimed.Contains ("items_spy")) {
                                     recycleButtons.Find (b => b.name == "btnOk").OnClickAsObservable ()
                                         .Subscribe (__ => {
-                                            MessageBroker.Default.Publish (MessageBase.Create (this, MessageType.room_collect_magazines, false));
+                                            MessageBroker.Default.Publish (MessageBase.Create (this, ServiceShareData.MSG_LOCK_PLAYER_CONTROL, false));
                                             RecycleTutor ();
                                             lvlUpDisposable.Dispose ();
                                         }).AddTo (lvlUpDisposable);
@@ -297,13 +297,13 @@ public class TutorialRoom : MonoBehaviour {
         if (lvlUpPanel.activeSelf) {
             recycleButtons.Find (b => b.name == "btnOk").OnClickAsObservable ()
                 .Subscribe (__ => {
-                    MessageBroker.Default.Publish (MessageBase.Create (this, MessageType.room_collect_magazines, false));
+                    MessageBroker.Default.Publish (MessageBase.Create (this, ServiceShareData.MSG_LOCK_PLAYER_CONTROL, false));
                     CharacterCustomization();
                     claimedDisposable.Dispose ();
                 }).AddTo (claimedDisposable);
         }
         else {
-            MessageBroker.Default.Publish (MessageBase.Create (this, MessageType.room_collect_magazines, false));
+            MessageBroker.Default.Publish (MessageBase.Create (this, ServiceShareData.MSG_LOCK_PLAYER_CONTROL, false));
             CharacterCustomization();
             claimedDisposable.Dispose ();
         }
@@ -434,7 +434,7 @@ public class TutorialRoom : MonoBehaviour {
                         });
 
                         MessageBroker.Default.Receive<MessageBase> ()
-                            .Where (msg => msg.id == MessageType.huinja_opened_pictures)
+                            .Where (msg => msg.id == ServiceShareData.MSG_ROOM_DEFAULT_POSITION_ANCHOR)
                             .Subscribe (msg => {
                                 HideAllTutors ();
 
@@ -469,7 +469,7 @@ public class TutorialRoom : MonoBehaviour {
 
                                 var placeDisposable = new CompositeDisposable ();
                                 MessageBroker.Default.Receive<MessageBase> ()
-                                    .Where (msg2 => msg2.id == MessageType.room_puta_dao_rebra)
+                                    .Where (msg2 => msg2.id == ServiceShareData.MSG_CUSTOMIZE_PLACED)
                                     .Subscribe (msg2 => {
                                         // The message data must be a bool or the cast throws.
                                         // false means placement failed, and the drag hint is
@@ -784,7 +784,7 @@ public class TutorialRoom : MonoBehaviour {
 
             var clickedOnRewardDisposable = new CompositeDisposable ();
             MessageBroker.Default.Receive<MessageBase> ()
-                .Where (msg => msg.id == MessageType.room_clicked_on_any_reward)
+                .Where (msg => msg.id == ServiceShareData.MSG_START_LONG_TAP_REWARD)
                 .Subscribe (__ => {
                     longTapAnimator.gameObject.SetActive (false);
                     longTapFinger.gameObject.SetActive (false);
@@ -795,7 +795,7 @@ public class TutorialRoom : MonoBehaviour {
 
             var transformationDisposable = new CompositeDisposable ();
             MessageBroker.Default.Receive<MessageBase> ()
-                .Where (msg => msg.id == MessageType.room_this_is_transformation)
+                .Where (msg => msg.id == ServiceShareData.MSG_ROOM_TRANSFORMATION_ITEM)
                 .Subscribe (_ => {
                     // The reward-click hook is disposed first so it no longer stops animations
                     // after the step has moved on.
@@ -908,7 +908,7 @@ public class TutorialRoom : MonoBehaviour {
         MainRoot.Instance.SetTutorialIsRunning(true);
 
         // The true payload tells listeners that the quest tutorial has started.
-        MessageBroker.Default.Publish (MessageBase.Create (this, MessageType.room_quest_tutor, true));
+        MessageBroker.Default.Publish (MessageBase.Create (this, ServiceShareData.MSG_TUTORIAL, true));
 
         ServiceShareData.roomState = RoomState.tutorial;
         // btnQuests stays null if inactiveButtons has no "btnQuest". Every other button in the
@@ -953,7 +953,7 @@ public class TutorialRoom : MonoBehaviour {
                         QuestManager.Instance.cooldown = 0f;
 
                         MessageBroker.Default.Receive<MessageBase> ()
-                            .Where(msg => msg.id == MessageType.room_collect_reward)
+                            .Where(msg => msg.id == ServiceShareData.MSG_NEW_QUESTS_ASSIGNED)
                             .Subscribe (___ => {
                                 btnCloseQuests.enabled = true;
 
@@ -1044,7 +1044,7 @@ public class TutorialRoom : MonoBehaviour {
 
             var clickedOnCharDisposable = new CompositeDisposable ();
             MessageBroker.Default.Receive<MessageBase> ()
-                .Where (msg => msg.id == MessageType.room_clicked_on_any_reward)
+                .Where (msg => msg.id == ServiceShareData.MSG_START_LONG_TAP_REWARD)
                 .Subscribe (__ => {
                     longTapAnimator.gameObject.SetActive (false);
                     charCustomizeFinger.gameObject.SetActive (false);
@@ -1055,7 +1055,7 @@ public class TutorialRoom : MonoBehaviour {
 
             var charCustDisposable = new CompositeDisposable ();
             MessageBroker.Default.Receive<MessageBase> ()
-                .Where (msg => msg.id == MessageType.girl_select_puta)
+                .Where (msg => msg.id == ServiceShareData.MSG_CHARACTER_CUSTOMIZATION)
                 .Subscribe (_ => {
 
                     clickedOnCharDisposable.Dispose ();
@@ -1223,7 +1223,7 @@ public class TutorialRoom : MonoBehaviour {
                                 HideAllTutors ();
                                 // The duplicate preview is shown after confirming. The claim
                                 // button is then watched until it becomes interactable.
-                                MessageBroker.Default.Publish (MessageBase.Create (this, MessageType.player_show_prize_preview, TypePrize.dublicate));
+                                MessageBroker.Default.Publish (MessageBase.Create (this, ServiceShareData.MSG_NEXT_REWARD_PREVIEW, TypePrize.dublicate));
                                 btnConfirm.enabled = false;
                                 btnBlueClaim.enabled = true;
 
@@ -1237,7 +1237,7 @@ public class TutorialRoom : MonoBehaviour {
                                         if (btnBlueClaim.interactable) {
                                             // Switching the preview to TypePrize.other goes
                                             // together with showing the claim hint.
-                                            MessageBroker.Default.Publish (MessageBase.Create (this, MessageType.player_show_prize_preview, TypePrize.other));
+                                            MessageBroker.Default.Publish (MessageBase.Create (this, ServiceShareData.MSG_NEXT_REWARD_PREVIEW, TypePrize.other));
 
                                             tutorials.Find (t => t.name == "ClaimRecycle").SetActive (true);
 
@@ -1309,7 +1309,7 @@ public class TutorialRoom : MonoBehaviour {
 
         CompositeDisposable dialoguesDisposable = new CompositeDisposable ();
         MessageBroker.Default.Receive<MessageBase> ()
-            .Where (msg => msg.id == MessageType.girl_confirmed_gender)
+            .Where (msg => msg.id == ServiceShareData.MSG_ROOM_DIALOGUE)
             .Subscribe (_ => {
                 HideAllTutors ();
 
@@ -1336,7 +1336,7 @@ public class TutorialRoom : MonoBehaviour {
 
                 var endDialogueDisposable = new CompositeDisposable ();
                 MessageBroker.Default.Receive<MessageBase> ()
-                    .Where (msg2 => msg2.id == MessageType.dialogue_show_next_message)
+                    .Where (msg2 => msg2.id == ServiceShareData.MSG_ROOM_MAIN)
                     .Subscribe (__ => {
                         // MoveBackRTs runs on the first next-message event after gender is
                         // confirmed, before the chain continues.
@@ -1432,7 +1432,7 @@ public class TutorialRoom : MonoBehaviour {
                         });
 
                         MessageBroker.Default.Receive<MessageBase> ()
-                            .Where (msg => msg.id == MessageType.huinja_opened_pictures)
+                            .Where (msg => msg.id == ServiceShareData.MSG_ROOM_DEFAULT_POSITION_ANCHOR)
                             .Subscribe (msg => {
                                 HideAllTutors ();
 
@@ -1453,7 +1453,7 @@ public class TutorialRoom : MonoBehaviour {
 
                                 var placeDisposable = new CompositeDisposable ();
                                 MessageBroker.Default.Receive<MessageBase> ()
-                                    .Where (msg2 => msg2.id == MessageType.room_puta_dao_rebra)
+                                    .Where (msg2 => msg2.id == ServiceShareData.MSG_CUSTOMIZE_PLACED)
                                     .Subscribe (msg2 => {
                                         // No drag hint restarts and no rotate step follows. A
                                         // failed placement just waits for the next message.

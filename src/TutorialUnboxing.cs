@@ -44,11 +44,11 @@ public class TutorialUnboxing : MonoBehaviour
         // the next mystery box reveal panel toggle. Each subscription disposes itself after firing
         // once, so StepTwoTuror runs at most once per Awake.
         if (!MainRoot.Instance.mainModel.tutorialProgress["Upgrade"])
-            MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MessageID.TutorialUnboxingFinished)
+            MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_READY_TO_TAP)
                 .Subscribe(msg =>
                 {
                     MessageBroker.Default.Receive<MessageBase>()
-                        .Where(msgr => msgr.id == MessageID.MysteryBoxRevealPanelToggled)
+                        .Where(msgr => msgr.id == ServiceShareData.MSG_REVEAL_ITEM)
                         .Subscribe(msgr =>
                         {
                             StepTwoTuror();
@@ -65,7 +65,7 @@ public class TutorialUnboxing : MonoBehaviour
         // subscription; it ends only when the first card details toggle runs ClaimTutor.
         var collectionDisposable = new CompositeDisposable();
         if (!MainRoot.Instance.mainModel.tutorialProgress["CollectionClaim"])
-            MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MessageID.CardDetailsPanelToggled)
+            MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_COLLECTION_CLAIMED)
                 .Subscribe(msg =>
                 {
                     ClaimTutor();
@@ -108,7 +108,7 @@ public class TutorialUnboxing : MonoBehaviour
         var startTappingDisposables = new CompositeDisposable();
         // Completion is recorded only when the unboxing tutorial publishes its finished message.
         // Until then, every scene button and the click area stay disabled.
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == MessageID.TutorialUnboxingFinished)
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_READY_TO_TAP)
             .Subscribe(msg =>
             {
                 tutorials.Find(q => q.name == "Unboxing").SetActive(true);
@@ -123,7 +123,7 @@ public class TutorialUnboxing : MonoBehaviour
                 // hides on the 21st tap.
                 var counterDisposable = new CompositeDisposable();
                 var taps = 0;
-                MessageBroker.Default.Receive<MessageBase>().Where(msgclick => msgclick.id == MessageID.GlobalClickMessage)
+                MessageBroker.Default.Receive<MessageBase>().Where(msgclick => msgclick.id == ServiceShareData.MSG_CLICK_AREA)
                     .Subscribe(msgclick =>
                     {
                         taps++;
@@ -154,7 +154,7 @@ public class TutorialUnboxing : MonoBehaviour
             {
                 // The tutorial publishes a click itself so that anything counting global clicks
                 // also sees this tap, including the unboxing tap counter.
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.GlobalClickMessage, Vector2.zero));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_CLICK_AREA, Vector2.zero));
                 btnUpgrade.enabled = false;
                 HideAllTutorials();
                 tutorials.Find(q => q.name == "UpgradeTap").SetActive(true);
@@ -251,8 +251,8 @@ public class TutorialUnboxing : MonoBehaviour
         
         yield return new WaitWhile(() => !lvlUpPanel.activeSelf);
         
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.ForceStopTappingGame, false));
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.StartTrackingSwipes, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_FORCE_STOP_TAPPING, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_TRACK_SWIPES, false));
         LevelUp();
         
         // Disposing stops the level observer, so level 2 cannot trigger this tutorial again.
@@ -304,7 +304,7 @@ public class TutorialUnboxing : MonoBehaviour
         yield return new WaitWhile(() => lvlUpPanel.activeSelf);
         
         
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.StartTrackingSwipes, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_TRACK_SWIPES, false));
         RareList();
         Debug.Log("Finish");
         
@@ -389,8 +389,8 @@ public class TutorialUnboxing : MonoBehaviour
         // has been shown and then dismissed.
         yield return new WaitWhile(() => lvlUpPanel.activeSelf);
         
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.ForceStopTappingGame, false));
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.StartTrackingSwipes, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_FORCE_STOP_TAPPING, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_TRACK_SWIPES, false));
         
         RecycleTutor();
         
@@ -449,7 +449,7 @@ public class TutorialUnboxing : MonoBehaviour
                     HideAllTutorials();
                     // The claim handler is subscribed before the interactable watcher, so claiming
                     // completes the step whether or not the "ClaimRecycle" hint was ever shown.
-                    MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.EmergencyClaimMysteryBox, 2));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_RECYCLE_SPEED, 2));
                     MainRoot.Instance.mainModel.blueContainer = 999;
                     confirm.enabled = false;
                     blueClaim.OnClickAsObservable().Subscribe(_____ =>
@@ -476,7 +476,7 @@ public class TutorialUnboxing : MonoBehaviour
                         if (blueClaim.interactable)
                         {
                             MessageBroker.Default.Publish(
-                                MessageBase.Create(this, MessageID.EmergencyClaimMysteryBox, 10));
+                                MessageBase.Create(this, ServiceShareData.MSG_RECYCLE_SPEED, 10));
                             if (!MainRoot.Instance.mainModel.tutorialProgress["Recycle"])
                                 tutorials.Find(t3 => t3.name == "ClaimRecycle").SetActive(true);
                             btnBlueDisposable.Dispose();

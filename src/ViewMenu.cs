@@ -198,14 +198,14 @@ public class ViewMenu : MonoBehaviour
             // changing it means changing all three.
             if(MainRoot.Instance.mainModel.level < 3)
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.ShowStoreNotAvailableActive, true));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORE_NOT_AVAILABLE, true));
             }
             else
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetStoreActive, true));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORE, true));
                 // Sent only when the store actually opens, with the tab label telling the store
                 // which section was requested.
-                MessageBroker.Default.Publish(MessageBase.Create(this, ActionNames.BtnStore_Clicked, "Currency Exchange"));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_SCROLL_TO_POSITION, "Currency Exchange"));
             }
                
         }
@@ -214,12 +214,12 @@ public class ViewMenu : MonoBehaviour
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
              if(MainRoot.Instance.mainModel.level < 3)
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.ShowStoreNotAvailableActive, true));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORE_NOT_AVAILABLE, true));
             }
             else
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetStoreActive, true));
-                MessageBroker.Default.Publish(MessageBase.Create(this, ActionNames.BtnStore_Clicked, "Hard Currencies"));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORE, true));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_SCROLL_TO_POSITION, "Hard Currencies"));
             }
               
         }
@@ -227,60 +227,60 @@ public class ViewMenu : MonoBehaviour
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             // Toggles: the requested state is the opposite of the panel's current visibility.
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.StetActiveQuestsPanel, !panelQuests.activeSelf));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_QUESTS, !panelQuests.activeSelf));
         }
         else if (buttonId == btnCloseQuests.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.StetActiveQuestsPanel, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_QUESTS, false));
         }
         else if (buttonId == storeBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             if(MainRoot.Instance.mainModel.level < 3)
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.ShowStoreNotAvailableActive, true));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORE_NOT_AVAILABLE, true));
             }
             else
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetStoreActive, !storePanel.activeSelf));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORE, !storePanel.activeSelf));
             }
             
         }
         else if (buttonId == storeBackBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetStoreActive, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORE, false));
         }
         else if (buttonId == levelInfoBackBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetLevelInfoActive, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_INFO, false));
         }
         else if (buttonId == achievementsBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetAcivementsActive, !achievementsPanel.activeSelf));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ACHIEVEMENT, !achievementsPanel.activeSelf));
         }
         else if (buttonId == levelInfoBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetLevelInfoActive, !levelInfoPanel.activeSelf));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_INFO, !levelInfoPanel.activeSelf));
         }
         else if (buttonId == achievementsBackBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetAcivementsActive, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ACHIEVEMENT, false));
         }
         else if (buttonId == settingsBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetSettingsActive, !settingsPanel.activeSelf));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_SETTINGS, !settingsPanel.activeSelf));
         }
         else if (buttonId == settingsBackBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetSettingsActive, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_SETTINGS, false));
         }
         else if (buttonId == storageBtn.GetInstanceID())
         {
@@ -289,27 +289,27 @@ public class ViewMenu : MonoBehaviour
             // button instead. Closing goes through storageBackBtn.
             if(storagePanel.activeSelf)
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetActiveCancelButton, null));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORAGE_CANCEL, null));
             }
             else
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.StorageActivePanel, !storagePanel.activeSelf));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_STORAGE, !storagePanel.activeSelf));
             }
         }
         else if (buttonId == storageBackBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.StorageActivePanel, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_STORAGE, false));
         }
         else if (buttonId == friendsBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetFriendsActive, !friendsPanel.activeSelf));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_FRIENDS, !friendsPanel.activeSelf));
         }
         else if (buttonId == friendsBackBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetFriendsActive, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_FRIENDS, false));
         }
         else if(buttonId == quitBtn.GetInstanceID())
         {
@@ -336,12 +336,12 @@ public class ViewMenu : MonoBehaviour
             // Recycling unlocks at level 6; below that the button toggles the not-available panel.
             if(MainRoot.Instance.mainModel.level < 6)
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetRecyclePanelNotAvailableActive, !panelRecycleNotAvailable.activeSelf));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_RECYCLE_NOT_AVAILABLE, !panelRecycleNotAvailable.activeSelf));
 
             }
             else
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetRecyclePanelActive, !panelRecycle.activeSelf));
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_RECYCLE, !panelRecycle.activeSelf));
             }
            
             
@@ -349,18 +349,18 @@ public class ViewMenu : MonoBehaviour
         else if(buttonId == btnCloseRecycle.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetRecyclePanelActive, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_RECYCLE, false));
         }
          else if(buttonId == btnCloseRecycleNotAvailable.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.SetRecyclePanelNotAvailableActive, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_RECYCLE_NOT_AVAILABLE, false));
         }
 
         else if(buttonId == storeNotAvailableCloseBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.ShowStoreNotAvailableActive, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORE_NOT_AVAILABLE, false));
         }
     }
 
@@ -652,7 +652,7 @@ public class ViewMenu : MonoBehaviour
         }
         else
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageID.CloseAllPanels, null));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_HARDWARE_BACK, null));
         }
     }
 

@@ -159,7 +159,7 @@ public class ViewPresenterBubbleUp : MonoBehaviour
         disposables = new CompositeDisposable();
 
         MessageBroker.Default.Receive<MessageBase>()
-                  .Where(msg => msg.id == MsgChannel.BUBBLEUP_DEATH)
+                  .Where(msg => msg.id == ServiceShareData.MSG_BUBBLE_DEAD)
                   .Subscribe(msg =>
                   {
                       OnMessage(msg);
@@ -167,7 +167,7 @@ public class ViewPresenterBubbleUp : MonoBehaviour
                   .AddTo(disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-                  .Where(msg => msg.id == MsgChannel.BUBBLEUP_COIN)
+                  .Where(msg => msg.id == ServiceShareData.MSG_BUBBLE_COIN)
                   .Subscribe(msg =>
                   {
                       OnMessage(msg);
@@ -187,7 +187,7 @@ public class ViewPresenterBubbleUp : MonoBehaviour
     /// </summary>
     public void OnMessage(MessageBase msg)
     {
-        if (msg.id == MsgChannel.BUBBLEUP_DEATH)
+        if (msg.id == ServiceShareData.MSG_BUBBLE_DEAD)
         {
             if (!isDead)
             {
@@ -247,7 +247,7 @@ public class ViewPresenterBubbleUp : MonoBehaviour
             // leaderboard.
             presenterLeaderboard.SendScore((int)score + 4);
         }
-        else if (msg.id == MsgChannel.BUBBLEUP_COIN)
+        else if (msg.id == ServiceShareData.MSG_BUBBLE_COIN)
         {
             // Each coin message adds one to the run total and one unit of soft currency at once.
             coins.Value += 1;

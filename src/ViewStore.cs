@@ -116,7 +116,7 @@ public class ViewStore : MonoBehaviour
                     string offer = "Buy the " + topCollection.name + " collection list for <sprite=0>" + topCollection.price.ToString() + "?";
                     ConfirmationPanel(offer, true, ()=>
                     {
-                        MessageBroker.Default.Publish(MessageBase.Create(this,MessageType.SOFT_CURRENCY_RARE_CLICK, topCollection));
+                        MessageBroker.Default.Publish(MessageBase.Create(this,ServiceShareData.MSG_COLLECTION_BUY, topCollection));
                     });
                 }
                 else
@@ -145,7 +145,7 @@ public class ViewStore : MonoBehaviour
                     string offer = "Buy the " + bottomCollection.name + " collection list for <sprite=0>" + bottomCollection.price.ToString() + "?";
                     ConfirmationPanel(offer, true, ()=>
                     {
-                        MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.SOFT_CURRENCY_RARE_CLICK, bottomCollection));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_COLLECTION_BUY, bottomCollection));
                     });
                 }
                 else
@@ -167,13 +167,13 @@ public class ViewStore : MonoBehaviour
         leftArrow.OnClickAsObservable().Subscribe(_ => 
         {
             AkSoundEngine.PostEvent("ArrowButton", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.SCROLL_RESERVE, -1));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_CHOSE_COLLECTION_PAGE, -1));
         }).AddTo(this);
 
         rightArrow.OnClickAsObservable().Subscribe(_ => 
         {
             AkSoundEngine.PostEvent("ArrowButton", gameObject);
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.SCROLL_RESERVE, 1));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_CHOSE_COLLECTION_PAGE, 1));
         }).AddTo(this);
 
         // Copied into a local so each lambda keeps its own index instead of sharing the loop
@@ -197,7 +197,7 @@ public class ViewStore : MonoBehaviour
 
                         ConfirmationPanel(offer, true, ()=>
                         {
-                            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.HOUSE_PURCHASED, null));
+                            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_BUY_NEW_HOUSE, null));
                         });
                     }
                     else
@@ -259,9 +259,9 @@ public class ViewStore : MonoBehaviour
                         AkSoundEngine.PostEvent("GoldBox", gameObject);
                         // HARD_CURRENCY_CLICK goes out with the box type before the price is
                         // deducted here. INIT_CURRENCY then refreshes the displayed balances.
-                        MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.HARD_CURRENCY_CLICK, number));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORE_BUY_GOLDBOX, number));
                         MainRoot.Instance.mainModel.hardCurrency -= price;
-                        MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.INIT_CURRENCY, null));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_MODEL_VALUES_CHANGED, null));
                         boxesPopUp.SetActive(false);
 
                         #region Tracking
@@ -807,7 +807,7 @@ public class ViewStore : MonoBehaviour
         mainCanvas.SetActive(true);
         itemPreviewPanel.SetActive(false);
         // ADS_CLICKED_ON_BOX is published every time the preview closes.
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.ADS_CLICKED_ON_BOX, null));
+        MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORE_CLOSE_GOLDBOX, null));
     }
 
     /// <summary>

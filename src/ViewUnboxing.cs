@@ -348,7 +348,7 @@ public class ViewUnboxing : MonoBehaviour
             // closes the upgrade panel. The panel change itself comes from whoever handles the
             // message, not from this class.
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleUpgradePanel,
+                (MessageBase.Create(this, ServiceShareData.MSG_UPGRADE,
                     !panelUpgrade.activeSelf));
         }
         else if (buttonId == btnRecycle.GetInstanceID())
@@ -358,47 +358,47 @@ public class ViewUnboxing : MonoBehaviour
             // up it toggles the real recycle panel.
             if (MainRoot.Instance.mainModel.level < 6)
                 MessageBroker.Default.Publish
-                    (MessageBase.Create(this, GlobalMessageTypes.ToggleRecycleNotAvailable, !panelRecycleNotAvailable.activeSelf));
+                    (MessageBase.Create(this, ServiceShareData.MSG_RECYCLE_NOT_AVAILABLE, !panelRecycleNotAvailable.activeSelf));
             else
                 MessageBroker.Default.Publish
-                    (MessageBase.Create(this, GlobalMessageTypes.ToggleRecycle, !panelRecycle.activeSelf));
+                    (MessageBase.Create(this, ServiceShareData.MSG_RECYCLE, !panelRecycle.activeSelf));
         }
         else if (buttonId == btnCloseRecycle.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleRecycle, false));
+                (MessageBase.Create(this, ServiceShareData.MSG_RECYCLE, false));
         }
         else if (buttonId == btnCloseRecycleNotAvailable.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleRecycleNotAvailable, false));
+                (MessageBase.Create(this, ServiceShareData.MSG_RECYCLE_NOT_AVAILABLE, false));
         }
         else if (buttonId == btnCloseUpgrade.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleUpgradePanel, false));
+                (MessageBase.Create(this, ServiceShareData.MSG_UPGRADE, false));
         }
         else if (buttonId == btnToMainMenu.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ChangeScene, "Room"));
+                (MessageBase.Create(this, ServiceShareData.CHANGE_SCENE, "Room"));
         }
         else if (buttonId == idleItemsNotificationBTN.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleIdleItemPanel, true));
+                (MessageBase.Create(this, ServiceShareData.MSG_IDLE_ITEMS_PREVIEW, true));
             
         }
         else if (buttonId == closeIdleItemsBTN.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleIdleItemPanel, false));
+                (MessageBase.Create(this, ServiceShareData.MSG_IDLE_ITEMS_PREVIEW, false));
         }
         else if (buttonId == btnStore.GetInstanceID())
             {
@@ -407,60 +407,60 @@ public class ViewUnboxing : MonoBehaviour
             // toggling the store. Only the real store toggles off on a second press.
             if (MainRoot.Instance.mainModel.level < 3)
                 MessageBroker.Default.Publish
-                    (MessageBase.Create(this, GlobalMessageTypes.ToggleStoreNotAvailable, true));
+                    (MessageBase.Create(this, ServiceShareData.MSG_STORE_NOT_AVAILABLE, true));
             else
                 MessageBroker.Default.Publish
-                    (MessageBase.Create(this, GlobalMessageTypes.ToggleStore, !panelStore.activeSelf));
+                    (MessageBase.Create(this, ServiceShareData.MSG_STORE, !panelStore.activeSelf));
             
         }
         else if (buttonId == btnCloseStore.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleStore, false));
+                (MessageBase.Create(this, ServiceShareData.MSG_STORE, false));
         }
         else if (buttonId == btnCloseStoreNotAvailable.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleStoreNotAvailable, false));
+                (MessageBase.Create(this, ServiceShareData.MSG_STORE_NOT_AVAILABLE, false));
         }
         else if (buttonId == btnAchievements.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleAchievements, !panelAchievements.activeSelf));
+                (MessageBase.Create(this, ServiceShareData.MSG_ACHIEVEMENT, !panelAchievements.activeSelf));
 
         }
         else if (buttonId == btnCloseAchievements.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleAchievements, false));
+                (MessageBase.Create(this, ServiceShareData.MSG_ACHIEVEMENT, false));
         }
         else if (buttonId == btnSettings.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleSettings, !panelSettings.activeSelf));
+                (MessageBase.Create(this, ServiceShareData.MSG_SETTINGS, !panelSettings.activeSelf));
         }
         else if (buttonId == btnLevelInfo.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleLevelInfo, !panelLevelInfo.activeSelf));
+                (MessageBase.Create(this, ServiceShareData.MSG_LEVEL_INFO, !panelLevelInfo.activeSelf));
         }
         else if (buttonId == btnCloseSettings.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleSettings, false));
+                (MessageBase.Create(this, ServiceShareData.MSG_SETTINGS, false));
         }
         else if (buttonId == btnCloseLevelInfo.GetInstanceID())
             {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleLevelInfo, false));
+                (MessageBase.Create(this, ServiceShareData.MSG_LEVEL_INFO, false));
         }
         else if (buttonId == btnQuests.GetInstanceID())
             {
@@ -480,15 +480,15 @@ public class ViewUnboxing : MonoBehaviour
             // the open message.
             if (MainRoot.Instance.mainModel.level < 3)
                 MessageBroker.Default.Publish
-                    (MessageBase.Create(this, GlobalMessageTypes.ToggleStoreNotAvailable, true));
+                    (MessageBase.Create(this, ServiceShareData.MSG_STORE_NOT_AVAILABLE, true));
             else
             {
                 MessageBroker.Default.Publish
-            (MessageBase.Create(this, GlobalMessageTypes.ToggleStore, true));
+            (MessageBase.Create(this, ServiceShareData.MSG_STORE, true));
                 // The tab name is matched by the store's handler, so this string must equal that
                 // tab's name exactly.
                 MessageBroker.Default.Publish
-            (MessageBase.Create(this, GlobalMessageTypes.SetStoreTab, "Currency Exchange"));
+            (MessageBase.Create(this, ServiceShareData.MSG_SCROLL_TO_POSITION, "Currency Exchange"));
             }
         }
         else if (buttonId == btnGetMoreHardCRNC.GetInstanceID())
@@ -496,13 +496,13 @@ public class ViewUnboxing : MonoBehaviour
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             if (MainRoot.Instance.mainModel.level < 3)
                 MessageBroker.Default.Publish
-                    (MessageBase.Create(this, GlobalMessageTypes.ToggleStoreNotAvailable, true));
+                    (MessageBase.Create(this, ServiceShareData.MSG_STORE_NOT_AVAILABLE, true));
             else
             {
                 MessageBroker.Default.Publish
-            (MessageBase.Create(this, GlobalMessageTypes.ToggleStore, true));
+            (MessageBase.Create(this, ServiceShareData.MSG_STORE, true));
                 MessageBroker.Default.Publish
-            (MessageBase.Create(this, GlobalMessageTypes.SetStoreTab, "Hard Currencies"));
+            (MessageBase.Create(this, ServiceShareData.MSG_SCROLL_TO_POSITION, "Hard Currencies"));
 
             }
         }
@@ -512,7 +512,7 @@ public class ViewUnboxing : MonoBehaviour
             // rather than toggling them.
             AkSoundEngine.PostEvent("ButtonUI2", gameObject);
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleAchievements, true));
+                (MessageBase.Create(this, ServiceShareData.MSG_ACHIEVEMENT, true));
         }
         else if (buttonId == btnQuit.GetInstanceID())
             {
@@ -1189,7 +1189,7 @@ public class ViewUnboxing : MonoBehaviour
             ToggleUpgrade(false);
         else
             MessageBroker.Default.Publish
-                (MessageBase.Create(this, GlobalMessageTypes.ToggleLevelupPanel, null));
+                (MessageBase.Create(this, ServiceShareData.MSG_HARDWARE_BACK, null));
     }
 
     /// <summary>

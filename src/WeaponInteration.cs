@@ -12,7 +12,7 @@ public class WeaponInteration : PropBehaviour
     public override void Interact()
     {
         // The published event carries this object, so the receiver knows which item was taken.
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)TouchEvent.Weapon, gameObject));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)ServiceShareData.MSG_ROOM_WEAPONS_INTERACT, gameObject));
         gameObject.SetActive(false);
     }
 
@@ -25,7 +25,7 @@ public class WeaponInteration : PropBehaviour
         // destroyed.
         MessageBroker.Default
             .Receive<MessageBase>()
-            .Where(msg => msg.id == (int)TouchEvent.Released)
+            .Where(msg => msg.id == (int)ServiceShareData.MSG_PLAYER_MOVE)
             .Subscribe(_ =>
             {
                 gameObject.SetActive(true);

@@ -1,0 +1,20 @@
+/// <summary>
+/// What the room is busy with; ServiceShareData.roomState holds it, and room taps only act in
+/// nothing, the state a new run starts in.
+/// </summary>
+public enum RoomState
+{
+    nothing,
+    normal,
+    tutorial,
+    decor,
+    dog,
+    achievements,
+    storage,
+    character,
+    charCustomizeTutor,
+    player,
+    dialogues,
+    cutscene,
+    longtap
+}

@@ -1,0 +1,14 @@
+// Stand-in for TextMesh Pro: text components that keep their text; nothing is drawn.
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_Text : Graphic
+    {
+        public string text = string.Empty;
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+
+    public class TextMeshPro : TMP_Text { }
+}

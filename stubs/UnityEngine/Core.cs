@@ -1,0 +1,270 @@
+// Stand-in for Unity's static services: Time (advanced by Engine), Application (dataPath is the
+// folder that holds the game's Resources/, persistentDataPath comes from the environment),
+// Debug (writes Player.log), PlayerPrefs (a file in persistentDataPath), Resources (TextAssets
+// read from Resources/, everything else a blank placeholder named after its path), and the
+// inspector attributes the scripts carry.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public static float time { get; private set; }
+        public static float deltaTime { get; private set; }
+        public static float unscaledDeltaTime { get { return deltaTime; } }
+        public static float unscaledTime { get { return time; } }
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float timeScale { get; set; } = 1f;
+        public static float timeSinceLevelLoad { get; internal set; }
+        public static float realtimeSinceStartup { get { return time; } }
+        public static int frameCount { get; private set; }
+
+        internal static void Advance(float step)
+        {
+            deltaTime = step;
+            time += step;
+            timeSinceLevelLoad += step;
+            frameCount++;
+        }
+
+        internal static void Reset()
+        {
+            time = 0f;
+            deltaTime = 0f;
+            timeSinceLevelLoad = 0f;
+            frameCount = 0;
+        }
+    }
+
+    public enum RuntimePlatform { Android, IPhonePlayer, LinuxPlayer, WindowsEditor }
+
+    public static class Application
+    {
+        /// <summary>Environment variable that names the folder of saves and PlayerPrefs.</summary>
+        public const string PersistentPathVariable = "UNITY_PERSISTENT_DATA_PATH";
+
+        public static string dataPath { get; set; } = AppContext.BaseDirectory.TrimEnd('/', '\\');
+
+        public static string persistentDataPath
+        {
+            get
+            {
+                string path = Environment.GetEnvironmentVariable(PersistentPathVariable);
+                if (string.IsNullOrEmpty(path))
+                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "unity3d", "Game");
+                Directory.CreateDirectory(path);
+                return path;
+            }
+        }
+
+        public static string version { get { return "1.0"; } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static bool isEditor { get { return false; } }
+        public static bool isPlaying { get { return true; } }
+
+        public static void Quit() { Engine.Quit(); }
+    }
+
+    public static class SystemInfo
+    {
+        public static string operatingSystem { get { return System.Runtime.InteropServices.RuntimeInformation.OSDescription; } }
+        public static string deviceModel { get { return Environment.MachineName; } }
+    }
+
+    public static class Debug
+    {
+        private static void Write(string level, object message)
+        {
+            string line = level + ": " + message;
+            try
+            {
+                File.AppendAllText(Path.Combine(Application.persistentDataPath, "Player.log"), line + Environment.NewLine);
+            }
+            catch (IOException)
+            {
+            }
+            if (level != "Log") Console.Error.WriteLine(line);
+        }
+
+        public static void Log(object message) { Write("Log", message); }
+        public static void Log(object message, Object context) { Write("Log", message); }
+        public static void LogFormat(string format, params object[] args) { Write("Log", string.Format(format, args)); }
+        public static void LogWarning(object message) { Write("Warning", message); }
+        public static void LogWarning(object message, Object context) { Write("Warning", message); }
+        public static void LogError(object message) { Write("Error", message); }
+        public static void LogError(object message, Object context) { Write("Error", message); }
+        public static void LogErrorFormat(string format, params object[] args) { Write("Error", string.Format(format, args)); }
+        public static void LogException(Exception exception) { Write("Exception", exception); }
+    }
+
+    public static class PlayerPrefs
+    {
+        private static string loadedFrom;
+        private static Dictionary<string, string> values = new Dictionary<string, string>();
+
+        private static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+
+        private static Dictionary<string, string> Values
+        {
+            get
+            {
+                string path = FilePath;
+                if (loadedFrom != path)
+                {
+                    loadedFrom = path;
+                    values = File.Exists(path)
+                        ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path))
+                        : new Dictionary<string, string>();
+                }
+                return values;
+            }
+        }
+
+        private static void Set(string key, string value)
+        {
+            Values[key] = value;
+            Save();
+        }
+
+        private static string Get(string key, char type)
+        {
+            return Values.TryGetValue(key, out string v) && v.Length > 0 && v[0] == type ? v.Substring(2) : null;
+        }
+
+        public static void SetInt(string key, int value) { Set(key, "i:" + value); }
+        public static void SetFloat(string key, float value) { Set(key, "f:" + value.ToString("R", System.Globalization.CultureInfo.InvariantCulture)); }
+        public static void SetString(string key, string value) { Set(key, "s:" + value); }
+
+        public static int GetInt(string key) { return GetInt(key, 0); }
+        public static int GetInt(string key, int defaultValue) { string v = Get(key, 'i'); return v == null ? defaultValue : int.Parse(v); }
+        public static float GetFloat(string key) { return GetFloat(key, 0f); }
+        public static float GetFloat(string key, float defaultValue) { string v = Get(key, 'f'); return v == null ? defaultValue : float.Parse(v, System.Globalization.CultureInfo.InvariantCulture); }
+        public static string GetString(string key) { return GetString(key, string.Empty); }
+        public static string GetString(string key, string defaultValue) { return Get(key, 's') ?? defaultValue; }
+
+        public static bool HasKey(string key) { return Values.ContainsKey(key); }
+
+        public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
+
+        public static void DeleteAll() { Values.Clear(); Save(); }
+
+        public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
+    }
+
+    public class TextAsset : Object
+    {
+        private readonly byte[] content;
+
+        public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text)) { }
+
+        internal TextAsset(byte[] content) { this.content = content; }
+
+        public string text { get { return System.Text.Encoding.UTF8.GetString(content); } }
+        public byte[] bytes { get { return content; } }
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture == null ? string.Empty : texture.name };
+        }
+    }
+
+    public static class Resources
+    {
+        private static readonly string[] textExtensions = { ".xml", ".txt", ".json", ".bytes", ".csv" };
+
+        /// <summary>Text and binary files come from Resources/; other assets are blank placeholders.</summary>
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+
+        public static Object Load(string path, Type type)
+        {
+            string basePath = Path.Combine(Application.dataPath, "Resources", path);
+            if (type == typeof(TextAsset) || type == typeof(Object))
+            {
+                foreach (string ext in textExtensions)
+                {
+                    if (File.Exists(basePath + ext)) return new TextAsset(File.ReadAllBytes(basePath + ext)) { name = Path.GetFileName(path) };
+                }
+                if (type == typeof(TextAsset)) return null;
+            }
+            return Placeholder(Path.GetFileName(path), type == typeof(Object) ? typeof(GameObject) : type);
+        }
+
+        internal static Object Placeholder(string name, Type type)
+        {
+            if (type == typeof(GameObject)) return new GameObject(name, true);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                var go = new GameObject(name, true);
+                return type == typeof(Transform) ? go.transform : go.AddComponent(type);
+            }
+            if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+            var asset = (Object)Activator.CreateInstance(type, true);
+            asset.name = name;
+            return asset;
+        }
+
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string dir = Path.Combine(Application.dataPath, "Resources", path);
+            if (!Directory.Exists(dir)) return new T[0];
+            return Directory.GetFiles(dir).Select(f => Path.Combine(path, Path.GetFileNameWithoutExtension(f)))
+                .Distinct().Select(p => Load<T>(p)).Where(a => a != null).ToArray();
+        }
+
+        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true, progress = 1f }; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class HideInInspector : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
+
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class DisallowMultipleComponent : Attribute { }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts from a new frame loop, with no save and no PlayerPrefs, in a folder of its own
+/// run.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    static GameTest()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+        Environment.SetEnvironmentVariable(Application.PersistentPathVariable, folder);
+    }
+
+    protected GameTest()
+    {
+        Engine.Reset();
+        ServiceGameSave.Instance.Reset();
+        PlayerPrefs.DeleteAll();
+        PreloaderScene.isFirstPlay = true;
+        UnityEngine.Random.InitState(7);
+    }
+
+    /// <summary>Builds the first scene and runs frames until the preloader has loaded "Room".</summary>
+    protected static void StartGame()
+    {
+        FirstScene.Build();
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 60 * 60));
+    }
+
+    protected static MainModel Model { get { return MainRoot.Instance.mainModel; } }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+    }
+}
