@@ -745,7 +745,7 @@ public class SlotMachine : MonoBehaviour
         }
         else if(ServiceFirebaseAnalytics.Instance.GetSlotsInterstitial() && spinsMade % 10 == 0)
         {
-            ServiceIronSource.Instance.CallShowInterstitial();
+            ServiceGoogleMobileAds.Instance.CallShowInterstitial();
         }
 
         // Holds are cleared after scoring because CheckLine reads fixReel03 during the check.
@@ -868,7 +868,7 @@ public class SlotMachine : MonoBehaviour
         }
         if(ServiceFirebaseAnalytics.Instance.GetSlotsInterstitial() && spinsMade % 10 == 0)
         {
-            ServiceIronSource.Instance.CallShowInterstitial();
+            ServiceGoogleMobileAds.Instance.CallShowInterstitial();
         }
     }
 

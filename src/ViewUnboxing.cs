@@ -924,7 +924,7 @@ public class ViewUnboxing : MonoBehaviour
             panelStoreNotAvailable.SetActive(false);
             panelRecycleNotAvailable.SetActive(false);
             panelLevelInfo.SetActive(false);
-            ServiceIronSource.Instance.CheckUnboxingInterstitial();
+            ServiceGoogleMobileAds.Instance.CheckUnboxingInterstitial();
         }
     }
 

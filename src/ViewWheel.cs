@@ -98,7 +98,7 @@ public class ViewWheel : MonoBehaviour
             CloseOfferWindow();
             // The counter reset and the message go out only when the rewarded video call returns
             // true. Otherwise the wheel closes. The offer window is closed either way.
-            if (ServiceIronSource.Instance.CallShowRewardedVideo(GetComponent<PresenterWheel>(), null))
+            if (ServiceGoogleMobileAds.Instance.CallShowRewardedVideo(GetComponent<PresenterWheel>(), null))
             {
                 amountOfTimesADWasNotWatched = 0;
                 MessageBroker.Default.Publish(MessageBase.Create(
