@@ -28,7 +28,6 @@ namespace UnityEngine
             public MonoBehaviour owner;
             public string method;
             public float at;
-            public float repeat;
         }
 
         private class PendingDestroy
@@ -256,7 +255,6 @@ namespace UnityEngine
                 }
                 r.waitingOn = current;
                 if (current is WaitForSeconds w) r.resumeAt = Time.time + w.seconds;
-                if (current is WaitForSecondsRealtime wr) r.resumeAt = Time.time + wr.waitTime;
                 return;
             }
         }
@@ -266,7 +264,6 @@ namespace UnityEngine
             switch (r.waitingOn)
             {
                 case WaitForSeconds _:
-                case WaitForSecondsRealtime _:
                     return Time.time >= r.resumeAt - 1e-5f;
                 case CustomYieldInstruction c:
                     return !c.keepWaiting;
@@ -291,19 +288,14 @@ namespace UnityEngine
             routines.RemoveAll(r => r.done);
         }
 
-        internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void Invoke(MonoBehaviour owner, string method, float time)
         {
-            timers.Add(new Timer { owner = owner, method = method, at = Time.time + time, repeat = repeat });
+            timers.Add(new Timer { owner = owner, method = method, at = Time.time + time });
         }
 
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
+        internal static void CancelInvoke(MonoBehaviour owner)
         {
-            timers.RemoveAll(t => ReferenceEquals(t.owner, owner) && (method == null || t.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return timers.Any(t => ReferenceEquals(t.owner, owner) && t.method == method);
+            timers.RemoveAll(t => ReferenceEquals(t.owner, owner));
         }
 
         private static void RunTimers()
@@ -312,8 +304,7 @@ namespace UnityEngine
             {
                 if (t.owner.destroyed) { timers.Remove(t); continue; }
                 if (Time.time < t.at - 1e-5f || !Live(t.owner)) continue;
-                if (t.repeat > 0f) t.at += t.repeat;
-                else timers.Remove(t);
+                timers.Remove(t);
                 Call(t.owner, t.method);
             }
         }
@@ -362,7 +353,7 @@ namespace UnityEngine
                 if (mb.enabled && mb.gameObject.activeInHierarchy) Call(mb, "OnDisable");
                 Call(mb, "OnDestroy");
                 StopAllCoroutines(mb);
-                CancelInvoke(mb, null);
+                CancelInvoke(mb);
             }
             c.destroyed = true;
             if (c.gameObject != null) c.gameObject.RaiseDestroyed(c);
@@ -440,16 +431,7 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        public float waitTime;
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting { get { return false; } }
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -478,6 +460,5 @@ namespace UnityEngine
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
     }
 }

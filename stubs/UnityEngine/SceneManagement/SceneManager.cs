@@ -6,10 +6,8 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public bool isLoaded { get { return !string.IsNullOrEmpty(name); } }
     }
 
-    public enum LoadSceneMode { Single, Additive }
 
     public class SceneManager
     {
@@ -19,10 +17,8 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName); }
 
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.LoadScene(sceneName); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) { return Engine.LoadScene(sceneName); }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Engine.LoadScene(sceneName); }
     }
 }
