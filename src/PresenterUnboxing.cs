@@ -456,23 +456,23 @@ public class PresenterUnboxing : MonoBehaviour
 
         MessageBroker.Default.Receive<MessageBase>()
             .Where(msg => 
-                msg.id == ServiceShareData.MSG_START_TAPPING         ||
-                msg.id == ServiceShareData.MSG_REVEAL_ITEM       ||
-                msg.id == ServiceShareData.MSG_BOOST         ||
-                msg.id == ServiceShareData.MSG_CLICK_AREA              ||
-                msg.id == ServiceShareData.MSG_OPENBOX_ITEMS       ||
-                msg.id == ServiceShareData.MSG_ACHIEVEMENT_GOTTEN   ||
-                msg.id == ServiceShareData.MSG_IDLE_ITEMS_PREVIEW    ||
-                msg.id == ServiceShareData.MSG_STORE    ||
-                msg.id == ServiceShareData.MSG_ACHIEVEMENT      ||
-                msg.id == ServiceShareData.MSG_SETTINGS ||
-                msg.id == ServiceShareData.MSG_LEVEL_INFO      ||
-                msg.id == ServiceShareData.MSG_UPGRADE  ||
-                msg.id == ServiceShareData.MSG_QUESTS    ||
-                msg.id == ServiceShareData.MSG_NOTIFICATION_QUESTS         ||
-                msg.id == ServiceShareData.MSG_RECYCLE  ||
-                msg.id == ServiceShareData.MSG_RECYCLE_NOT_AVAILABLE   ||
-                msg.id == ServiceShareData.MSG_NOTIFICATION_ACHIEVEMENT||
+                msg.id == ServiceShareData.MSG_START_TAPPING            ||
+                msg.id == ServiceShareData.MSG_REVEAL_ITEM              ||
+                msg.id == ServiceShareData.MSG_BOOST                    ||
+                msg.id == ServiceShareData.MSG_CLICK_AREA               ||
+                msg.id == ServiceShareData.MSG_OPENBOX_ITEMS            ||
+                msg.id == ServiceShareData.MSG_ACHIEVEMENT_GOTTEN       ||
+                msg.id == ServiceShareData.MSG_IDLE_ITEMS_PREVIEW       ||
+                msg.id == ServiceShareData.MSG_STORE                    ||
+                msg.id == ServiceShareData.MSG_ACHIEVEMENT              ||
+                msg.id == ServiceShareData.MSG_SETTINGS                 ||
+                msg.id == ServiceShareData.MSG_LEVEL_INFO               ||
+                msg.id == ServiceShareData.MSG_UPGRADE                  ||
+                msg.id == ServiceShareData.MSG_QUESTS                   ||
+                msg.id == ServiceShareData.MSG_NOTIFICATION_QUESTS      ||
+                msg.id == ServiceShareData.MSG_RECYCLE                  ||
+                msg.id == ServiceShareData.MSG_RECYCLE_NOT_AVAILABLE    ||
+                msg.id == ServiceShareData.MSG_NOTIFICATION_ACHIEVEMENT ||
                 msg.id == ServiceShareData.MSG_STORE_NOT_AVAILABLE)
             .Subscribe(msg =>
             {

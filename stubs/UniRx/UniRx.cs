@@ -1,6 +1,6 @@
 // Stand-in for UniRx, on System.Reactive: MessageBroker delivers each published message to the
 // subscribers of its type; ReactiveProperty notifies on change (and its current value on
-// subscribe) and is [Serializable] for the saves; Where/Select/Subscribe/AddTo as UniRx names
+// subscribe) and is [Serializable] for the saves; Where/Subscribe/AddTo as UniRx names
 // them, so the game needs none of System.Reactive's own extension methods.
 using System;
 using System.Collections.Generic;
@@ -10,15 +10,9 @@ using RxObservable = System.Reactive.Linq.Observable;
 
 namespace UniRx
 {
-    public interface IMessageBroker
+    public class MessageBroker
     {
-        void Publish<T>(T message);
-        IObservable<T> Receive<T>();
-    }
-
-    public class MessageBroker : IMessageBroker
-    {
-        public static readonly IMessageBroker Default = new MessageBroker();
+        public static readonly MessageBroker Default = new MessageBroker();
 
         private readonly Dictionary<Type, object> subjects = new Dictionary<Type, object>();
 
@@ -41,15 +35,11 @@ namespace UniRx
     public static class Observable
     {
         public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) { return RxObservable.Where(source, predicate); }
-
-        public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, TR> selector) { return RxObservable.Select(source, selector); }
     }
 
     public static class ObservableExtensions
     {
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) { return System.ObservableExtensions.Subscribe(source, onNext); }
-
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) { return System.ObservableExtensions.Subscribe(source, onNext, onError); }
     }
 
     public static class DisposableExtensions
@@ -57,14 +47,8 @@ namespace UniRx
         /// <summary>Disposes the subscription when the component's GameObject is destroyed.</summary>
         public static T AddTo<T>(this T disposable, UnityEngine.Component component) where T : IDisposable
         {
-            return AddTo(disposable, component.gameObject);
-        }
-
-        public static T AddTo<T>(this T disposable, UnityEngine.GameObject gameObject) where T : IDisposable
-        {
-            if (gameObject == null) { disposable.Dispose(); return disposable; }
             bool done = false;
-            gameObject.ComponentDestroyed += c =>
+            component.gameObject.ComponentDestroyed += c =>
             {
                 if (done || !(c is UnityEngine.Transform)) return;
                 done = true;
