@@ -1,6 +1,5 @@
 // The host's part of the first scene: the objects that the preloader scene would hold, built
 // as the engine would load them from the scene file (components added, inspector fields set).
-using System.Reflection;
 using Spine.Unity;
 using TMPro;
 using UnityEngine;
@@ -27,27 +26,15 @@ public static class FirstScene
 
         var canvas = new GameObject("Preloader");
         PreloaderScene preloader = canvas.AddComponent<PreloaderScene>();
-        preloader.background = Child<Image>(canvas, "Background");
-        preloader.boxCover = Child<SkeletonGraphic>(canvas, "BoxCover");
+        preloader.background = SceneKit.Child<Image>(canvas, "Background");
+        preloader.boxCover = SceneKit.Child<SkeletonGraphic>(canvas, "BoxCover");
         preloader.boxCover.gameObject.SetActive(false);
-        var progressBar = Child<Slider>(canvas, "ProgressBar");
+        var progressBar = SceneKit.Child<Slider>(canvas, "ProgressBar");
         progressBar.maxValue = 100f;
-        SetField(preloader, "splashScreen", Resources.Load<Sprite>("Sprites/SplashScreen"));
-        SetField(preloader, "boxScreen", Resources.Load<Sprite>("Sprites/BoxScreen"));
-        SetField(preloader, "version", Child<TextMeshProUGUI>(canvas, "Version"));
-        SetField(preloader, "progressBar", progressBar);
-        SetField(preloader, "progressBarText", Child<TextMeshProUGUI>(progressBar.gameObject, "Percent"));
-    }
-
-    private static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform, false);
-        return child.AddComponent<T>();
-    }
-
-    private static void SetField(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+        SceneKit.Set(preloader, "splashScreen", Resources.Load<Sprite>("Sprites/SplashScreen"));
+        SceneKit.Set(preloader, "boxScreen", Resources.Load<Sprite>("Sprites/BoxScreen"));
+        SceneKit.Set(preloader, "version", SceneKit.Child<TextMeshProUGUI>(canvas, "Version"));
+        SceneKit.Set(preloader, "progressBar", progressBar);
+        SceneKit.Set(preloader, "progressBarText", SceneKit.Child<TextMeshProUGUI>(progressBar.gameObject, "Percent"));
     }
 }
