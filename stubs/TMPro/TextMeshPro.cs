@@ -1,9 +1,17 @@
-// Stand-in for TextMesh Pro: text components that keep their text; nothing is drawn.
+// Stand-in for TextMesh Pro: text components and input fields that keep their text; nothing is
+// drawn.
 using UnityEngine.UI;
 
 namespace TMPro
 {
     public class TMP_Text : Graphic
+    {
+        public string text = string.Empty;
+
+        public void SetText(string sourceText) { text = sourceText; }
+    }
+
+    public class TMP_InputField : Selectable
     {
         public string text = string.Empty;
     }

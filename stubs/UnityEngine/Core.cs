@@ -61,6 +61,9 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
 
         public static void Quit() { Engine.Quit(); }
+
+        /// <summary>No browser: the request is logged.</summary>
+        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
     }
 
     public static class SystemInfo
@@ -163,9 +166,57 @@ namespace UnityEngine
         public virtual int height { get; set; }
     }
 
+    public enum TextureFormat { RGB24 = 3 }
+
+    /// <summary>Blank pixels: nothing is rendered, so ReadPixels reads black.</summary>
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
+
+        public void ReadPixels(Rect source, int destX, int destY) { }
+
+        public void Apply() { }
+
+        /// <summary>A PNG of the texture's (blank) RGB pixels.</summary>
+        public byte[] EncodeToPNG()
+        {
+            var raw = new MemoryStream();
+            using (var z = new System.IO.Compression.ZLibStream(raw, System.IO.Compression.CompressionLevel.Fastest, true))
+            {
+                var row = new byte[1 + width * 3];
+                for (int y = 0; y < height; y++) z.Write(row, 0, row.Length);
+            }
+            var png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+            var header = new byte[13];
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(header, width);
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
+            header[8] = 8;
+            header[9] = 2;
+            PngChunk(png, "IHDR", header);
+            PngChunk(png, "IDAT", raw.ToArray());
+            PngChunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        private static void PngChunk(Stream png, string type, byte[] data)
+        {
+            byte[] typed = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+            var word = new byte[4];
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(word, data.Length);
+            png.Write(word, 0, 4);
+            png.Write(typed, 0, typed.Length);
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in typed)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+            }
+            System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(word, ~crc);
+            png.Write(word, 0, 4);
+        }
     }
 
     public class Sprite : Object

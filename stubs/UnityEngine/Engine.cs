@@ -69,12 +69,37 @@ namespace UnityEngine
                 }
             }
             foreach (MonoBehaviour mb in Behaviours()) if (mb.started && Live(mb)) Call(mb, "FixedUpdate");
+            foreach (ITicked c in Ticked()) c.FixedTick();
             foreach (MonoBehaviour mb in Behaviours()) if (mb.started && Live(mb)) Call(mb, "Update");
+            foreach (ITicked c in Ticked()) c.Tick();
             RunTimers();
             RunRoutines(false);
             foreach (MonoBehaviour mb in Behaviours()) if (mb.started && Live(mb)) Call(mb, "LateUpdate");
             RunRoutines(true);
             RunDestroys();
+            Input.EndFrame();
+        }
+
+        /// <summary>Engine components that move on their own (agents, bodies, directors).</summary>
+        internal interface ITicked
+        {
+            void FixedTick();
+            void Tick();
+        }
+
+        private static List<ITicked> Ticked()
+        {
+            return Objects.ToList().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<ITicked>())
+                .Where(c => !(c is Behaviour b) || b.enabled).ToList();
+        }
+
+        /// <summary>
+        /// Sends a message (OnCollisionEnter2D, OnTriggerEnter2D, OnMouseDown, ...) to the live
+        /// behaviours of an object, as the engine does when physics or input call for it.
+        /// </summary>
+        public static void SendMessage(GameObject target, string message, params object[] args)
+        {
+            foreach (MonoBehaviour mb in target.components.OfType<MonoBehaviour>().ToList()) if (mb.awoken && Live(mb)) Call(mb, message, args);
         }
 
         public static void RunFrames(int frames)
@@ -380,6 +405,7 @@ namespace UnityEngine
             copy.tag = go.tag;
             copy.layer = go.layer;
             if (!go.activeSelf) copy.SetActive(false);
+            if (go.transform is RectTransform rect) rect.CopyTo(RectTransform.Ensure(copy));
             copy.transform.SetParent(parent, false);
             copy.transform.localPosition = go.transform.localPosition;
             copy.transform.localRotation = go.transform.localRotation;

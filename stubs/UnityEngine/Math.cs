@@ -14,6 +14,7 @@ namespace UnityEngine
 
         public static Vector2 zero { get { return new Vector2(0f, 0f); } }
         public static Vector2 up { get { return new Vector2(0f, 1f); } }
+        public static Vector2 down { get { return new Vector2(0f, -1f); } }
 
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
         public float sqrMagnitude { get { return x * x + y * y; } }
@@ -62,6 +63,13 @@ namespace UnityEngine
         public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
+
+        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
+        {
+            float sq = onNormal.sqrMagnitude;
+            float dot = vector.x * onNormal.x + vector.y * onNormal.y + vector.z * onNormal.z;
+            return sq < 1e-10f ? zero : onNormal * (dot / sq);
+        }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
@@ -115,6 +123,9 @@ namespace UnityEngine
             return Euler(pitch, yaw, 0f);
         }
 
+        /// <summary>Looking along forward; the up hint is taken as world up, as the callers pass.</summary>
+        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards) { return LookRotation(forward); }
+
         public Vector3 eulerAngles
         {
             get
@@ -158,6 +169,29 @@ namespace UnityEngine
 
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
+
+        public static bool operator ==(Color a, Color b)
+        {
+            return Math.Abs(a.r - b.r) < 1e-5f && Math.Abs(a.g - b.g) < 1e-5f && Math.Abs(a.b - b.b) < 1e-5f && Math.Abs(a.a - b.a) < 1e-5f;
+        }
+
+        public static bool operator !=(Color a, Color b) { return !(a == b); }
+
+        public override bool Equals(object other) { return other is Color c && r == c.r && g == c.g && b == c.b && a == c.a; }
+        public override int GetHashCode() { return HashCode.Combine(r, g, b, a); }
+    }
+
+    [Serializable]
+    public struct Color32
+    {
+        public byte r;
+        public byte g;
+        public byte b;
+        public byte a;
+
+        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+        public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
     }
 
     [Serializable]

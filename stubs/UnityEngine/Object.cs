@@ -56,6 +56,16 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Clone(original, parent); }
 
+        /// <summary>In world space: the copy keeps the original's world position under its new parent.</summary>
+        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
+        {
+            Transform source = original is GameObject g ? g.transform : (original as Component)?.transform;
+            T copy = Instantiate(original, parent);
+            Transform t = copy is GameObject cg ? cg.transform : (copy as Component)?.transform;
+            if (instantiateInWorldSpace && t != null && source != null) { t.position = source.position; t.rotation = source.rotation; }
+            return copy;
+        }
+
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             T copy = Instantiate(original);
@@ -195,6 +205,8 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            if (type == typeof(RectTransform)) return RectTransform.Ensure(this);
+            if (typeof(IRectTransformed).IsAssignableFrom(type)) RectTransform.Ensure(this);
             var c = (Component)Activator.CreateInstance(type, true);
             c.owner = this;
             components.Add(c);
@@ -261,10 +273,28 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.Objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
     }
 
+    /// <summary>UI components, which live on a RectTransform as in the engine.</summary>
+    internal interface IRectTransformed { }
+
     public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
         private Transform parentTransform;
+
+        /// <summary>Puts another transform (a RectTransform) in this one's place on its object.</summary>
+        internal void ReplaceWith(Transform other)
+        {
+            other.owner = owner;
+            other.localPosition = localPosition;
+            other.localRotation = localRotation;
+            other.localScale = localScale;
+            other.parentTransform = parentTransform;
+            if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(this)] = other;
+            foreach (Transform child in children) child.parentTransform = other;
+            other.children.AddRange(children);
+            children.Clear();
+            owner.components[0] = other;
+        }
 
         public Vector3 localPosition = Vector3.zero;
         public Quaternion localRotation = Quaternion.identity;
@@ -343,6 +373,8 @@ namespace UnityEngine
 
 
         public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
+
+        public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle)); }
 
         public void LookAt(Vector3 worldPosition)
         {
