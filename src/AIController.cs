@@ -1,5 +1,4 @@
 using System.Collections;
-using Events;
 using System.Linq;
 using UnityEngine;
 using UniRx;

@@ -482,7 +482,7 @@ public class FacebookPresenter : MonoBehaviour
 
     private void VisitFriend() {
         ServiceGameSparks.Instance.SetVisitedFriend(this.selectedFriendId);
-        MainRoot.Instance.SwitchScene(ExtendedSceneNames.VisitRoom);
+        MainRoot.Instance.SwitchScene(ServiceShareData.SCENE_VISIT_ROOM);
     }
 
     /// <summary>

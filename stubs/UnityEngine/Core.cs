@@ -234,6 +234,16 @@ namespace UnityEngine
     public static class Resources
     {
         private static readonly string[] textExtensions = { ".xml", ".txt", ".json", ".bytes", ".csv" };
+        private static readonly Dictionary<string, Object> added = new Dictionary<string, Object>();
+
+        static Resources() { Engine.Resetting += added.Clear; }
+
+        /// <summary>Host side: an asset that the host has built (a prefab), loaded under its path.</summary>
+        public static void Add(string path, Object asset)
+        {
+            if (asset is GameObject go) go.MakeAsset();
+            added[path] = asset;
+        }
 
         /// <summary>Text and binary files come from Resources/; other assets are blank placeholders.</summary>
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
@@ -242,6 +252,8 @@ namespace UnityEngine
 
         public static Object Load(string path, Type type)
         {
+            if (added.TryGetValue(path, out Object built))
+                return built is GameObject go && typeof(Component).IsAssignableFrom(type) ? go.components.FirstOrDefault(type.IsInstanceOfType) : built;
             string basePath = Path.Combine(Application.dataPath, "Resources", path);
             if (type == typeof(TextAsset) || type == typeof(Object))
             {

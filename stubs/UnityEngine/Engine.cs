@@ -394,12 +394,22 @@ namespace UnityEngine
                 return copyGo.components[comp.gameObject.components.IndexOf(comp)];
             }
             if (!(original is GameObject go)) return (Object)memberwiseClone.Invoke(original, null);
-            GameObject copy = CloneTree(go, parent);
+            var map = new Dictionary<Object, Object>();
+            GameObject copy = CloneTree(go, parent, map);
+            foreach (KeyValuePair<Object, Object> pair in map)
+            {
+                if (pair.Key is Component c && !(c is Transform)) CopyFields(c, (Component)pair.Value, map);
+            }
             if (copy.activeInHierarchy) ActiveChanged(copy, true);
             return copy;
         }
 
-        private static GameObject CloneTree(GameObject go, Transform parent)
+        /// <summary>
+        /// As Instantiate does: each component of the copy is a new instance (its own field
+        /// initialisers run), its serialized fields are copied, lists and arrays are copied, and
+        /// references to objects inside the copied tree point at their copies.
+        /// </summary>
+        private static GameObject CloneTree(GameObject go, Transform parent, Dictionary<Object, Object> map)
         {
             var copy = new GameObject(go.isAsset || parent == null ? go.name + "(Clone)" : go.name);
             copy.tag = go.tag;
@@ -410,16 +420,67 @@ namespace UnityEngine
             copy.transform.localPosition = go.transform.localPosition;
             copy.transform.localRotation = go.transform.localRotation;
             copy.transform.localScale = go.transform.localScale;
+            map[go] = copy;
+            map[go.transform] = copy.transform;
             foreach (Component c in go.components.Skip(1))
             {
-                var cc = (Component)memberwiseClone.Invoke(c, null);
+                var cc = (Component)Activator.CreateInstance(c.GetType(), true);
                 cc.owner = copy;
-                cc.destroyed = false;
-                if (cc is MonoBehaviour mb) { mb.awoken = false; mb.started = false; }
                 copy.components.Add(cc);
+                map[c] = cc;
             }
-            foreach (Transform child in go.transform.children) CloneTree(child.gameObject, copy.transform);
+            foreach (Transform child in go.transform.children) CloneTree(child.gameObject, copy.transform, map);
             return copy;
+        }
+
+        private static readonly object notCopied = new object();
+
+        private static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
+        {
+            for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType)
+            {
+                if (t == typeof(MonoBehaviour)) continue;
+                bool engineType = t.Assembly == typeof(Engine).Assembly;
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || !(engineType || (f.IsPublic ? !f.IsNotSerialized : f.IsDefined(typeof(SerializeField))))) continue;
+                    object value = CopyValue(f.GetValue(from), map);
+                    if (value != notCopied) f.SetValue(to, value);
+                }
+            }
+        }
+
+        /// <summary>What serialization would carry over: values, strings, object references, lists,
+        /// arrays and [Serializable] classes; anything else keeps the new instance's own.</summary>
+        private static object CopyValue(object value, Dictionary<Object, Object> map)
+        {
+            if (value == null || value is string || value.GetType().IsValueType) return value;
+            if (value is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
+            Type type = value.GetType();
+            if (value is Array array)
+            {
+                var copy = (Array)array.Clone();
+                for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(copy.GetValue(i), map), i);
+                return copy;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (IList)Activator.CreateInstance(type);
+                foreach (object item in (IList)value) list.Add(CopyValue(item, map));
+                return list;
+            }
+            if (type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && type.Assembly != typeof(object).Assembly)
+            {
+                object copy = memberwiseClone.Invoke(value, null);
+                foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (f.IsNotSerialized) continue;
+                    object fieldValue = CopyValue(f.GetValue(value), map);
+                    if (fieldValue != notCopied) f.SetValue(copy, fieldValue);
+                }
+                return copy;
+            }
+            return notCopied;
         }
 
         internal static AsyncOperation LoadScene(string name)
@@ -440,6 +501,7 @@ namespace UnityEngine
             sceneToLoad = null;
             sceneLoad.progress = 1f;
             sceneLoad.isDone = true;
+            UnityEngine.SceneManagement.SceneManager.RaiseLoaded();
         }
     }
 

@@ -254,6 +254,15 @@ namespace UnityEngine
 
         internal void RaiseDestroyed(Component c) { ComponentDestroyed?.Invoke(c); }
 
+        /// <summary>Host side: makes this tree an asset (a prefab), out of the scene and asleep.</summary>
+        internal void MakeAsset()
+        {
+            Engine.Objects.Remove(this);
+            isAsset = true;
+            selfActive = true;
+            foreach (Transform child in transform.children) child.gameObject.MakeAsset();
+        }
+
         public static GameObject Find(string name)
         {
             if (name.Contains("/"))

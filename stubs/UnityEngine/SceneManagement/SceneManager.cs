@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.SceneManagement: records which scene is loaded. Scenes hold nothing
 // (no engine scenes are written); a load destroys the objects not kept by DontDestroyOnLoad on
-// the next frame. A scene's build index is its place among the scenes loaded so far.
+// the next frame, and then sceneLoaded is raised, so the host can build the loaded scene's
+// objects. A scene's build index is its place among the scenes loaded so far.
 using System.Collections.Generic;
+using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
@@ -12,9 +14,16 @@ namespace UnityEngine.SceneManagement
     }
 
 
+    public enum LoadSceneMode { Single, Additive }
+
     public class SceneManager
     {
         internal static string activeName = string.Empty;
+
+        /// <summary>Raised once a load has replaced the scene's objects; the host builds the new ones.</summary>
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        internal static void RaiseLoaded() { sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single); }
         private static readonly List<string> indexed = new List<string>();
 
         static SceneManager() { Engine.Resetting += indexed.Clear; }
