@@ -10,6 +10,7 @@ public static class Program
 {
     public static int Main()
     {
+        Scenes.Join();
         FirstScene.Build();
         bool started = Engine.RunUntil(() => SceneManager.GetActiveScene().name == ServiceShareData.SCENE_ROOM, 60 * 60);
 

@@ -10,12 +10,33 @@ public static class SceneKit
 {
     private const BindingFlags InstanceFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-    /// <summary>An inactive root: what is added under it wakes (Awake, OnEnable) on Activate.</summary>
+    private static readonly List<GameObject> asleep = new List<GameObject>();
+
+    static SceneKit() { Engine.Resetting += asleep.Clear; }
+
+    /// <summary>A scene root, inactive until Wake: what is added under it wakes (Awake, OnEnable) then.</summary>
     public static GameObject Root(string name)
     {
         var root = new GameObject(name);
         root.SetActive(false);
+        asleep.Add(root);
         return root;
+    }
+
+    /// <summary>Activates the roots made since the last Wake, in the order they were made, as a loaded scene wakes.</summary>
+    public static void Wake()
+    {
+        List<GameObject> roots = asleep.ToList();
+        asleep.Clear();
+        foreach (GameObject root in roots) if (root) root.SetActive(true);
+    }
+
+    /// <summary>A prefab: built under this inactive object, then handed to Resources under its path.</summary>
+    public static GameObject Prefab(string name)
+    {
+        var prefab = new GameObject(name);
+        prefab.SetActive(false);
+        return prefab;
     }
 
     public static GameObject Child(GameObject parent, string name)

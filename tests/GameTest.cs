@@ -30,6 +30,7 @@ public abstract class GameTest : IDisposable
     /// <summary>Builds the first scene and runs frames until the preloader has loaded "Room".</summary>
     protected static void StartGame()
     {
+        Scenes.Join();
         FirstScene.Build();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 60 * 60));
     }
