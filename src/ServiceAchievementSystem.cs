@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using UniRx;
 
@@ -10,9 +11,17 @@ public class ServiceAchievementSystem : MonoBehaviour
 {
     public static ServiceAchievementSystem Instance { get; private set; }
 
+    /// <summary>The achievements list of the loaded room, which shows progress and claims.</summary>
+    private AchievementsStorage storage;
+
     void Awake()
     {
         Instance = this;
+    }
+
+    public void SetStorage(AchievementsStorage storage)
+    {
+        this.storage = storage;
     }
 
     public void UpdateAchievement(string id, int amount = 1)
@@ -24,13 +33,88 @@ public class ServiceAchievementSystem : MonoBehaviour
         }
 
         achievement.steps += amount;
+        ReachLevels(achievement);
+    }
 
-        AchievementXML next = ServiceXml.Instance.GetAchievementByID(id, achievement.level);
+    /// <summary>
+    /// For achievements measured by a record (a height, a score) rather than a running total: the
+    /// progress becomes value when value is higher.
+    /// </summary>
+    public void UpdateAchievementNonIncremental(string id, int value)
+    {
+        Achievement achievement = MainRoot.Instance.mainModel.achievements.Find(a => a.id == id);
+        if (achievement == null || value <= achievement.steps)
+        {
+            return;
+        }
+
+        achievement.steps = value;
+        ReachLevels(achievement);
+    }
+
+    private void ReachLevels(Achievement achievement)
+    {
+        AchievementXML next = ServiceXml.Instance.GetAchievementByID(achievement.id, achievement.level);
+        bool reached = false;
         while (next != null && achievement.steps >= next.steps)
         {
             achievement.level++;
+            reached = true;
             MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ACHIEVEMENT_GOTTEN, achievement));
-            next = ServiceXml.Instance.GetAchievementByID(id, achievement.level);
+            next = ServiceXml.Instance.GetAchievementByID(achievement.id, achievement.level);
         }
+
+        if (storage != null)
+        {
+            storage.UpdateAchievementBoxByID(achievement.id, reached);
+        }
+    }
+
+    /// <summary>
+    /// Pays a reached level (1-based) of the achievement once: its hard currency, then marks it
+    /// claimed; claiming the top level also records the claim date.
+    /// </summary>
+    public void ClaimAchievement(string id, int level)
+    {
+        Achievement achievement = MainRoot.Instance.mainModel.achievements.Find(a => a.id == id);
+        if (achievement == null || level < 1 || level > achievement.level || achievement.levelsClaimed[level - 1])
+        {
+            return;
+        }
+
+        AchievementXML claimed = ServiceXml.Instance.GetAchievementByID(id, level - 1);
+        achievement.levelsClaimed[level - 1] = true;
+        MainRoot.Instance.mainModel.hardCurrency += claimed.hardCurrency;
+        if (level == achievement.levelsClaimed.Length)
+        {
+            achievement.isClaimed = true;
+            achievement.claimedDate = DateTime.Now.ToString();
+        }
+
+        if (storage != null)
+        {
+            storage.UpdateAchievementBoxByID(id);
+        }
+    }
+
+    public void NotificationDelay()
+    {
+        if (storage != null)
+        {
+            storage.StartDelay();
+        }
+    }
+
+    public void DeactivateNotificationButton()
+    {
+        if (storage != null)
+        {
+            storage.StopNotification();
+        }
+    }
+
+    public bool CheckIfNotifBtnActive()
+    {
+        return storage != null && storage.IsNotifBtnActive();
     }
 }

@@ -20,6 +20,10 @@ public static class FirstScene
         services.AddComponent<ServiceGameSparks>();
         services.AddComponent<ServiceGoogleMobileAds>();
         services.AddComponent<ServiceAchievementSystem>();
+        services.AddComponent<ServiceSprites>();
+        services.AddComponent<ServiceUnityAds>();
+        services.AddComponent<ServiceGooglePlayGames>();
+        services.AddComponent<ServiceVIDE>();
 
         new GameObject("MainRoot").AddComponent<MainRoot>();
         new GameObject("QuestManager").AddComponent<QuestManager>().cooldown = QuestCooldown;
