@@ -325,9 +325,8 @@ public class PlayerBehaviour : MonoBehaviour
 			return;
 		}
 		
-		// Moves only on floor or Carpet hits during the Transition room state, and never through
-		// UI.
-		if (finger.IsOverGui == true || ServiceShareData.roomState != ServiceShareData.RoomStateVariant.Transition || (!ServiceShareData.gameObjectNameUnderFinger.Contains("floor") && !ServiceShareData.gameObjectTagUnderFinger.Contains("Carpet")))
+		// Moves only on floor or Carpet hits in the room's free state, and never through UI.
+		if (finger.IsOverGui == true || ServiceShareData.roomState != RoomState.nothing || (!ServiceShareData.gameObjectNameUnderFinger.Contains("floor") && !ServiceShareData.gameObjectTagUnderFinger.Contains("Carpet")))
 			return;
 
 		if (!ServiceShareData.gameObjectTagUnderFinger.Contains("Girl"))
