@@ -629,7 +629,8 @@ public class ViewStore : MonoBehaviour
     /// </summary>
     void ConfirmationPanel(string offer, bool isEnoughMoney, Action callback = null)
     {
-        // Replaces any earlier container rather than disposing it.
+        // Disposes any earlier container first, so an offer left open cannot fire on this Yes.
+        if (buttonsDisposable != null) buttonsDisposable.Dispose();
         buttonsDisposable = new CompositeDisposable();
 
         confirmationPanel.SetActive(true);
@@ -661,6 +662,7 @@ public class ViewStore : MonoBehaviour
     /// </summary>
     void ConfirmationPanelBoxes(Sprite type, int price, int items, int rareItems, int minCurrency, Action callback = null)
     {
+        if (buttonsDisposable != null) buttonsDisposable.Dispose();
         buttonsDisposable = new CompositeDisposable();
 
         boxesPopUp.SetActive(true);

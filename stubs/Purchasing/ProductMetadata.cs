@@ -1,6 +1,6 @@
-// Stand-in for Unity Purchasing (UnityEngine.Purchasing), so far only the product metadata that
-// ViewStore shows as a price. Not the real SDK: no store is reached; the billing calls come with
-// the game's IAPManager.
+// Stand-in for Unity Purchasing (UnityEngine.Purchasing): the product metadata that ViewStore
+// shows as a price. Not the real SDK: no store is reached, so the stand-in's products carry none
+// (see UnityPurchasing.cs).
 namespace UnityEngine.Purchasing
 {
     public class ProductMetadata
