@@ -75,6 +75,7 @@ public class FacebookPresenter : MonoBehaviour
         ServiceGameSparks.Instance.UpdateFriendsData();
         inviteBtn.OnClickAsObservable().Subscribe(_ => InviteFriends()).AddTo(this.disposable);
         connectBtn.OnClickAsObservable().Subscribe(dis => Connect()).AddTo(this.disposable);
+        backBtn.OnClickAsObservable().Subscribe(_ => MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_FRIENDS_PANEL_CLOSE))).AddTo(this.disposable);
         requestButton.OnClickAsObservable().Subscribe(dis => RequestButtonPressed()).AddTo(this.disposable);
         requestButtonBack.OnClickAsObservable().Subscribe(dis => CloseRequestPanel()).AddTo(this.disposable);
         btnCollNext.OnClickAsObservable().Subscribe(_ => NextCollPage()).AddTo(this.disposable);

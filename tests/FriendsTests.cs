@@ -1,0 +1,175 @@
+using System.Collections.Generic;
+using System.Linq;
+using UniRx;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The Room's friends panel, opened as the menu opens it (its panel activated), and the visit. The
+/// server is offline, so what it would hand over after a Facebook login (the player, the friends,
+/// their requests and rooms) is set where ServiceGameSparks receives it.
+/// </summary>
+public class FriendsTests : GameTest
+{
+    static FacebookPresenter OpenFriends()
+    {
+        GameObject panel = Scenes.RoomPanels["friendsPanel"];
+        panel.SetActive(true);
+        Engine.RunFrames(2);
+        return panel.GetComponent<FacebookPresenter>();
+    }
+
+    static void Click(Button button)
+    {
+        button.onClick.Invoke();
+        Engine.RunFrames(1);
+    }
+
+    static List<MessageBase> Published(int id)
+    {
+        var got = new List<MessageBase>();
+        MessageBroker.Default.Receive<MessageBase>().Where(m => m.id == id).Subscribe(got.Add);
+        return got;
+    }
+
+    static ItemRequest Request(string id, string itemId, int level = 1)
+    {
+        return new ItemRequest { requestID = id, itemID = itemId, level = level };
+    }
+
+    static UserInfo Friend(string id, string name, ItemRequest request = null)
+    {
+        return new UserInfo { id = id, name = name, first_name = name, last_name = "Doe", level = 4, itemRequest = request ?? new ItemRequest() };
+    }
+
+    /// <summary>A Facebook login's answers: ConnectFacebook's player, GetPlayerRequest's request, LoadFriends' and GetPlayer's friends, then fbOK.</summary>
+    static void SignedIn(ItemRequest own, params UserInfo[] friends)
+    {
+        ServiceGameSparks gs = ServiceGameSparks.Instance;
+        gs.mainUserInfo = new UserInfo { id = "me", name = "Me", level = 1, itemRequest = own };
+        gs.friendsInfo = friends.ToList();
+        gs.fbOK = true;
+    }
+
+    static FriendInfo Row(FacebookPresenter friends, int index)
+    {
+        return friends.friendsScrollParent.GetComponentsInChildren<FriendInfo>(true)[index];
+    }
+
+    static long Now { get { return ServiceGameSparks.Instance.GetTimeLong(); } }
+
+    [Fact]
+    public void NotLoggedInThePanelShowsTheConnectScreenAndConnectingIsCancelledBySignIn()
+    {
+        StartGame();
+        List<MessageBase> loggedIn = Published(ServiceShareData.MSG_FACEBOOK_LOGGEDIN);
+        FacebookPresenter friends = OpenFriends();
+        Assert.True(friends.connectPanel.activeSelf);
+        Assert.False(friends.friendsPanel.activeSelf);
+
+        Click(friends.connectBtn);
+        Engine.RunFrames(30);
+
+        Assert.Single(loggedIn);
+        Assert.False(ServiceFacebook.Instance.IsLoggedIn());
+        Assert.False(ServiceGameSparks.Instance.fbOK);
+        Assert.True(friends.panel.activeSelf);
+        Assert.True(friends.connectPanel.activeSelf);
+        Assert.False(friends.friendsPanel.activeSelf);
+        Assert.Empty(friends.friendsScrollParent.transform.Cast<Transform>());
+    }
+
+    [Fact]
+    public void FriendRowsShowTheirRequestsAndTheRequestButtonFollowsTheOwnRequestsStateAndTime()
+    {
+        StartGame();
+        Model.itemStorage.Add("items_balls_baseball");
+        ItemRequest own = new ItemRequest();
+        SignedIn(own,
+            Friend("f1", "Ann", Request("r1", "items_balls_baseball")),
+            Friend("f2", "Bob", Request("r2", "items_pirate_hook")),
+            Friend("f3", "Cid", Request("r3", "items_balls_baseball", 2)),
+            Friend("f4", "Dan"));
+        FacebookPresenter friends = OpenFriends();
+
+        Assert.False(friends.connectPanel.activeSelf);
+        Assert.True(friends.friendsPanel.activeSelf);
+        Assert.Equal("Ann\nDoe", Row(friends, 0).nameBox.text);
+        Assert.Equal("Level 4", Row(friends, 0).levelBox.text);
+        // Sendable: asked at my level or below, and in my storage.
+        Assert.True(Row(friends, 0).sendItemButton.gameObject.activeSelf);
+        Assert.Equal(Color.white, Row(friends, 0).desiringItem.color);
+        // Not in storage, or above my level: shown greyed, not sendable.
+        foreach (int i in new[] { 1, 2 })
+        {
+            Assert.False(Row(friends, i).sendItemButton.gameObject.activeSelf);
+            Assert.True(Row(friends, i).nonAvailableRequest.gameObject.activeSelf);
+        }
+        Assert.True(Row(friends, 3).noRequestImage.gameObject.activeSelf);
+        Assert.False(Row(friends, 3).desiringItem.gameObject.activeSelf);
+
+        Engine.RunFrames(16);
+        Assert.Equal("Request Item", friends.requestButtonText.text);
+        Assert.True(friends.requestButton.interactable);
+
+        own.requestID = "REQUEST_1";
+        own.itemID = "items_pirate_hook";
+        own.dateCooldownReady = Now + 3725;
+        Engine.RunFrames(16);
+        Assert.Contains(friends.requestButtonText.text, new[] { "01:02:05", "01:02:04" });
+        Assert.False(friends.requestButton.interactable);
+
+        own.isRewarded = true;
+        Engine.RunFrames(16);
+        Assert.Equal("Claim", friends.requestButtonText.text);
+        Assert.True(friends.requestButton.interactable);
+
+        own.dateCooldownReady = Now - 1;
+        Engine.RunFrames(16);
+        Assert.Equal("Request Item", friends.requestButtonText.text);
+    }
+
+    [Fact]
+    public void RequestingSendingAndClaimingEachGoToTheServerWhichIsOfflineSoNothingChanges()
+    {
+        StartGame();
+        Model.itemStorage.Add("items_balls_baseball");
+        ItemRequest own = new ItemRequest();
+        SignedIn(own, Friend("f1", "Ann", Request("r1", "items_balls_baseball")));
+        FacebookPresenter friends = OpenFriends();
+        int exp = Model.exp;
+
+        // Request: pick an item missing from a collection, confirm.
+        Click(friends.requestButton);
+        Assert.True(friends.requestPanel.activeSelf);
+        Button missing = friends.collectionsParent.GetComponentsInChildren<StorageCollectionListItem>()[0].items[1].button;
+        Assert.True(missing.interactable);
+        Click(missing);
+        Assert.True(friends.dialogBoxPanel.activeSelf);
+        Assert.Equal("Request Basketball from friends?", friends.dialogBoxMessageText.text);
+        Click(friends.dlgBoxYesBtn);
+        Assert.False(friends.requestPanel.activeSelf);
+        Assert.True(friends.friendsPanel.activeSelf);
+        Assert.Null(own.requestID);
+
+        // Send: the friend's request, confirmed.
+        Click(Row(friends, 0).sendItemButton);
+        Assert.Equal("Send Baseball to friend?", friends.dialogBoxMessageText.text);
+        Click(friends.dlgBoxYesBtn);
+        Assert.Equal(new[] { "items_balls_baseball" }, Model.itemStorage);
+        Assert.Equal(exp, Model.exp);
+        Assert.False(ServiceGameSparks.Instance.friendsInfo[0].itemRequest.isRewarded);
+
+        // Claim: a friend has sent my item, the cooldown still runs.
+        own.requestID = "REQUEST_1";
+        own.itemID = "items_pirate_hook";
+        own.isRewarded = true;
+        own.dateCooldownReady = Now + 100;
+        Engine.RunFrames(16);
+        Click(friends.requestButton);
+        Assert.DoesNotContain("items_pirate_hook", Model.itemStorage);
+        Assert.False(own.isClaimed);
+    }
+}
