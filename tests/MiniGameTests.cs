@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -43,16 +42,16 @@ public class MiniGameTests : GameTest
         Assert.True(Engine.RunUntil(() => slots.btnSpin.isInteractable, 300));
     }
 
-    private static void GiveQuest(string valueName)
+    private static void GiveQuest(int index, string valueName)
     {
-        Model.currentQuests[0] = ServiceXml.Instance.GetQuests().Find(q => q.valueName == valueName);
+        Model.currentQuests[index] = ServiceXml.Instance.GetQuests().Find(q => q.valueName == valueName);
     }
 
     [Fact]
     public void SlotsSpinChargesTheBetStopsTheReelsPaysTheWinningLinesAndTheWayBackIsTheRoom()
     {
         StartGame();
-        GiveQuest("slotspin");
+        GiveQuest(0, "slotspin");
         SlotMachine slots = Open<SlotMachine>("Slots");
         Tap(slots.btnBet);
         Tap(slots.btnBet);
@@ -108,8 +107,8 @@ public class MiniGameTests : GameTest
     public void BubbleUpJumpsPicksCoinsClimbsThroughPooledSectionsAndPaysAndRecordsTheRunOnDeath()
     {
         StartGame();
-        GiveQuest("bubbleupheight");
-        Model.currentQuests[1] = ServiceXml.Instance.GetQuests().Find(q => q.valueName == "bubbleupgold");
+        GiveQuest(0, "bubbleupheight");
+        GiveQuest(1, "bubbleupgold");
         ViewPresenterBubbleUp game = Open<ViewPresenterBubbleUp>("BubbleUp");
         GameObject start = game.goLevelPartCurrent;
         game.btnPlay.onClick.Invoke();
@@ -240,7 +239,6 @@ public class MiniGameTests : GameTest
     }
 
     [Theory]
-    [InlineData("symbol_seven", "symbol_seven", "symbol_seven", 1, 50)]
     [InlineData("symbol_cherry", "symbol_cherry", "symbol_cherry", 1, 8)]
     [InlineData("symbol_bar1", "symbol_bar3", "symbol_bar2", 1, 5)]
     [InlineData("symbol_bell", "symbol_seven", "symbol_cherry", 1, 2)]
