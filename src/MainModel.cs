@@ -377,5 +377,6 @@ public class MainModel
         // An empty string is treated like null here, unlike the other string fields, which are
         // only replaced when null.
         lastRecycleDate = string.IsNullOrEmpty(lastRecycleDate) ? System.DateTime.Now.ToString() : lastRecycleDate;
+        lastWheelSpinDate = lastWheelSpinDate == null ? deflt.lastWheelSpinDate : lastWheelSpinDate;
     }
 }

@@ -246,8 +246,6 @@ public class PresenterRecycle : MonoBehaviour
             .Subscribe(msg => { recycleTime = (int)msg.data; })
             .AddTo(this);
 
-        btnConfirmYes.OnClickAsObservable().Subscribe(_ => ConfirmYes()).AddTo(this);
-        btnConfirmNo.OnClickAsObservable().Subscribe(_ => ConfirmNo()).AddTo(this);
         btnDuplicates.OnClickAsObservable().Subscribe(_ => ButtonDuplicates()).AddTo(this);
         // Fires when the panel opens and when it closes, and rebuilds the item list and duplicate
         // count each time.

@@ -107,12 +107,6 @@ namespace DG.Tweening
         /// <summary>The whole length: delay and every loop (infinite for endless loops).</summary>
         internal float FullDuration { get { return loops < 0 ? float.PositiveInfinity : delay + LoopDuration * loops; } }
 
-        /// <summary>Stops the tween; with complete, first moves it to its end (not for endless loops).</summary>
-        public void Kill(bool complete = false)
-        {
-            if (complete && !killed && loops >= 0) Goto(FullDuration);
-            killed = true;
-        }
     }
 
     public abstract class Tweener : Tween
@@ -277,6 +271,18 @@ namespace DG.Tweening
         {
             foreach (Tween t in playing.ToList()) t.killed = true;
             playing.Clear();
+        }
+    }
+
+    public static class TweenExtensions
+    {
+        /// <summary>Stops the tween; with complete, first moves it to its end (not for endless loops).
+        /// As in DOTween, a null tween is let pass.</summary>
+        public static void Kill(this Tween t, bool complete = false)
+        {
+            if (t == null) return;
+            if (complete && !t.killed && t.loops >= 0) t.Goto(t.FullDuration);
+            t.killed = true;
         }
     }
 

@@ -1,0 +1,52 @@
+// The Room's recycle part: PresenterRecycle on an object that stays active (its timer recycles
+// while the panel is closed), the recycle panel with its confirm dialog inside, the panel shown
+// below level 6, and the menu's recycle badges and currency counters beside them.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    static partial void BuildRecycle()
+    {
+        GameObject root = SceneKit.Root("Recycle");
+        PresenterRecycle recycle = root.AddComponent<PresenterRecycle>();
+        SceneKit.Set(recycle, "softCurrencyPrefab", Coin("SoftCurrency"));
+        SceneKit.Set(recycle, "hardCurrencyPrefab", Coin("HardCurrency"));
+        SceneKit.Fill(recycle);
+        GameObject panel = recycle.recyclePanel;
+        string[] outside = { "recyclePanel", "recycleNotAvailablePanel", "recycleNotification", "txtRecycleNotification",
+            "recycleNotification2", "txtRecycleNotification2", "hardCurrencyDestination", "softCurrencyDestination" };
+        foreach (Transform child in root.transform.Cast<Transform>().ToList())
+            if (!outside.Contains(child.name)) child.SetParent(panel.transform, false);
+        foreach (Component c in new Component[] { recycle.btnConfirmYes, recycle.btnConfirmNo, recycle.btnConfirmOk, recycle.txtConfirmMessage })
+            c.transform.SetParent(recycle.confirmPanel.transform, false);
+        recycle.btnConfirmYes.gameObject.AddComponent<Image>();
+        recycle.btnConfirmOk.gameObject.SetActive(false);
+        foreach (GameObject hidden in new[] { panel, recycle.recycleNotAvailablePanel, recycle.confirmPanel, recycle.animatedPreviewParent,
+            recycle.recycleNotification, recycle.recycleNotification2.gameObject })
+            hidden.SetActive(false);
+
+        recycle.animatedPreviews = Enumerable.Range(0, 5).Select(i => SceneKit.Child<Image>(recycle.animatedPreviewParent, "Preview" + i)).ToArray();
+        SceneKit.Set(recycle, "endPointsAnimatedPreview", Points(recycle.animatedPreviewParent, "EndPoint", 5));
+        SceneKit.Set(recycle, "backgroundsRecycleBlock", Points(panel, "Background", 2));
+        SceneKit.Set(recycle, "softCurrencyStartPos", Points(panel, "SoftStart", 3));
+        SceneKit.Set(recycle, "hardCurrencyStartPos", Points(panel, "HardStart", 3));
+
+        RoomPanels["panelRecycle"] = panel;
+        RoomPanels["panelRecycleNotAvailable"] = recycle.recycleNotAvailablePanel;
+
+        Transform[] Points(GameObject parent, string name, int count)
+        {
+            return Enumerable.Range(0, count).Select(i => SceneKit.Child<Transform>(parent, name + i)).ToArray();
+        }
+
+        // A flying currency icon prefab (an Image).
+        GameObject Coin(string name)
+        {
+            GameObject coin = SceneKit.Prefab(name);
+            coin.AddComponent<Image>();
+            return coin;
+        }
+    }
+}
