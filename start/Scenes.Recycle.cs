@@ -22,6 +22,10 @@ public static partial class Scenes
         foreach (Component c in new Component[] { recycle.btnConfirmYes, recycle.btnConfirmNo, recycle.btnConfirmOk, recycle.txtConfirmMessage })
             c.transform.SetParent(recycle.confirmPanel.transform, false);
         recycle.btnConfirmYes.gameObject.AddComponent<Image>();
+        // The names the recycle tutorials look the buttons up by.
+        recycle.btnDuplicates.name = "duplicatesButton";
+        recycle.btnConfirmYes.name = "yesBTN";
+        foreach (Button claim in new[] { recycle.btnBlueClaim, recycle.btnYellowClaim, recycle.btnRedClaim }) claim.name = "claim";
         recycle.btnConfirmOk.gameObject.SetActive(false);
         foreach (GameObject hidden in new[] { panel, recycle.recycleNotAvailablePanel, recycle.confirmPanel, recycle.animatedPreviewParent,
             recycle.recycleNotification, recycle.recycleNotification2.gameObject })
