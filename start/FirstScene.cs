@@ -14,9 +14,6 @@ public static class FirstScene
     {
         var services = new GameObject("Services");
         services.AddComponent<ServiceXml>();
-        // The item preview atlas that ServiceSprites loads: a blank sprite per preview the items name.
-        foreach (Item item in ServiceXml.Instance.listItem)
-            Resources.Add("AtlasesPreview/" + item.preview, Resources.Load<Sprite>("AtlasesPreview/" + item.preview));
         services.AddComponent<ServiceFirebaseAnalytics>();
         services.AddComponent<ServiceGameAnalytics>();
         services.AddComponent<ServiceFacebook>();

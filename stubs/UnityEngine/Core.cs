@@ -280,13 +280,12 @@ namespace UnityEngine
             return asset;
         }
 
-        /// <summary>The assets in a folder: its files, and what the host has added under it.</summary>
         public static T[] LoadAll<T>(string path) where T : Object
         {
             string dir = Path.Combine(Application.dataPath, "Resources", path);
-            IEnumerable<string> files = Directory.Exists(dir) ? Directory.GetFiles(dir).Select(f => Path.Combine(path, Path.GetFileNameWithoutExtension(f))) : new string[0];
-            return files.Concat(added.Keys.Where(k => k.StartsWith(path + "/")))
-                .Distinct().Select(p => Load(p, typeof(T))).OfType<T>().ToArray();
+            if (!Directory.Exists(dir)) return new T[0];
+            return Directory.GetFiles(dir).Select(f => Path.Combine(path, Path.GetFileNameWithoutExtension(f)))
+                .Distinct().Select(p => Load<T>(p)).Where(a => a != null).ToArray();
         }
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true, progress = 1f }; }
