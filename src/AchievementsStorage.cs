@@ -112,6 +112,8 @@ public class AchievementsStorage : MonoBehaviour, IEnhancedScrollerDelegate
         boxInstance.SetData(achievementsData[dataIndex], previews[dataIndex - 1]);
 
         boxInstance.cellButtonTextClicked = CellButtonTextClicked;
+        boxInstance.cellRefresh = box => FillBox(achievementsData[dataIndex], box);
+        boxInstance.RefreshCellView();
 
         return boxInstance;
     }

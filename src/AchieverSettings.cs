@@ -71,6 +71,10 @@ public class AchieverSettings : MonoBehaviour
         dlgBoxYesBtn.OnClickAsObservable().Subscribe((dis) => DialogBoxYes()).AddTo(this);
         dlgBoxNoBtn.OnClickAsObservable().Subscribe((dis) => DialogBoxNo()).AddTo(this);
 
+        // Filled before the watcher below, which compares it with the stored name at once. A null
+        // stored name shows as "Player"; SetName writes the same fallback.
+        naming.text = (MainRoot.Instance.mainModel.playerName == null) ? "Player" : MainRoot.Instance.mainModel.playerName;
+
         // ObserveEveryValueChanged polls activeSelf once per frame and keeps running while self is
         // inactive, as long as this component's object stays active, so self must be a separate
         // object from this one or the save never fires.
@@ -99,8 +103,6 @@ public class AchieverSettings : MonoBehaviour
 
         CheckIfMusicAndSoundAreActive();
         CheckFacebook();
-        // A null stored name shows as "Player"; SetName writes the same fallback.
-        naming.text = (MainRoot.Instance.mainModel.playerName == null) ? "Player" : MainRoot.Instance.mainModel.playerName;
 
         // reset Progress
         deleteBtn.OnClickAsObservable().Subscribe(_ =>

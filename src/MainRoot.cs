@@ -214,7 +214,7 @@ public class MainRoot : MonoBehaviour {
 		StartCoroutine(Auth());
 		StartCoroutine (TimeOut());
         // Quest dates are checked once QuestManager exists, however late it is created.
-        StartCoroutine(ifReady(QuestManager.Instance, () => { QuestManager.Instance.CheckQuestsDate(); }));
+        StartCoroutine(ifReady(() => QuestManager.Instance, () => { QuestManager.Instance.CheckQuestsDate(); }));
 
 		CheckIfMusicAndSoundsAreActive();
 	}
@@ -232,11 +232,10 @@ public class MainRoot : MonoBehaviour {
 		}
 	}
 
-	private IEnumerator ifReady(MonoBehaviour instance,Action _do)
+	private IEnumerator ifReady(Func<MonoBehaviour> instance,Action _do)
     {
-        // Because the argument is captured once, this only passes if the instance was already set
-        // when the coroutine started.
-        yield return new WaitWhile(() => instance == null);
+        // The instance is read again every frame, so one set after the coroutine started passes.
+        yield return new WaitWhile(() => instance() == null);
         _do.Invoke();
     }
 

@@ -5,7 +5,7 @@ using UniRx;
 /// <summary>
 /// Counts achievement progress on the player's saved achievements. Each achievement has up to
 /// three levels in the XML table; its steps are a running total, and a level is reached once the
-/// total comes to that level's steps.
+/// total comes to that level's steps. A level reached is announced and unlocked on Google Play.
 /// </summary>
 public class ServiceAchievementSystem : MonoBehaviour
 {
@@ -60,6 +60,7 @@ public class ServiceAchievementSystem : MonoBehaviour
         {
             achievement.level++;
             reached = true;
+            ServiceGooglePlayGames.Instance.UnlockAchievement(achievement.id, achievement.level);
             MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ACHIEVEMENT_GOTTEN, achievement));
             next = ServiceXml.Instance.GetAchievementByID(achievement.id, achievement.level);
         }

@@ -26,6 +26,7 @@ public class ViewAchievement : EnhancedScrollerCellView
     public Button buttonClaim;
 
     public Action<ViewAchievement> cellButtonTextClicked;
+    public Action<ViewAchievement> cellRefresh;
 
     protected Achievement achievement;
 
@@ -42,6 +43,15 @@ public class ViewAchievement : EnhancedScrollerCellView
         if (cellButtonTextClicked != null)
         {
             cellButtonTextClicked(this);
+        }
+    }
+
+    /// <summary>Renders the row again from its achievement, through the list that made it.</summary>
+    public override void RefreshCellView()
+    {
+        if (cellRefresh != null)
+        {
+            cellRefresh(this);
         }
     }
 
