@@ -59,7 +59,7 @@ public class DroneBehaviour : MonoBehaviour
 			.RepeatSafe()
 			.Subscribe(_ =>
 			{
-				if(PresenterUnboxing.state == Presenter.State.BASE) StartDrone();
+				if(PresenterUnboxing.state == UnboxingState.Tapping) StartDrone();
 			})
 			.AddTo(disposables);
 		droneButton

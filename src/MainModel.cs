@@ -202,6 +202,7 @@ public class MainModel
         model.isBreakUpBtnAvailable = false;
 
         model.bubbleUpRecord = 0;
+        model.unboxingDecor = new List<string>();
 
         model.saveReward = new List<SaveReward>();
         // These five placed room objects are the starting decoration. Each takes a position, a
@@ -369,6 +370,7 @@ public class MainModel
         currentWalls = currentWalls == null ? deflt.currentWalls : currentWalls;
         saveReward = saveReward == null ? deflt.saveReward : saveReward;
         invitedFriends = invitedFriends == null ? deflt.invitedFriends : invitedFriends;
+        unboxingDecor = unboxingDecor == null ? deflt.unboxingDecor : unboxingDecor;
         queueRecycle = queueRecycle == null ? deflt.queueRecycle : queueRecycle;
         // Zero counts as missing because an int absent from a save deserializes as 0. Both levels
         // start at 1 in a fresh profile.

@@ -26,6 +26,7 @@ public class ViewUnboxing : MonoBehaviour
     [Header("Box UI:")]
     public GameObject panelBarHealth;
     public ViewBarHealth viewBarHealth;
+    public Button btnClickArea;
 
     [Header("Upgrade panel: ")]
     public GameObject panelUpgrade;
@@ -267,6 +268,10 @@ public class ViewUnboxing : MonoBehaviour
 
         confirmationOkBTN.OnClickAsObservable()
             .Subscribe(_ => OnClick(confirmationOkBTN.GetInstanceID()))
+            .AddTo(this);
+
+        btnClickArea.OnClickAsObservable()
+            .Subscribe(_ => OnClick(btnClickArea.GetInstanceID()))
             .AddTo(this);
 
         MainRoot.Instance.boxSpawnerModel.boxes.ObserveEveryValueChanged(q => q.Count)
@@ -529,6 +534,20 @@ public class ViewUnboxing : MonoBehaviour
             {
                 AkSoundEngine.PostEvent("ButtonUI", gameObject);
                 NotEnoughPanel(false);
+        }
+        else if (buttonId == btnClickArea.GetInstanceID())
+            {
+            // While the delivered boxes wait, a tap starts the next of them; otherwise the tap
+            // goes to the box, with its screen position.
+            if (PresenterUnboxing.state == UnboxingState.Selection)
+            {
+                if (MainRoot.Instance.boxSpawnerModel.boxes.Count > 0)
+                    MessageBroker.Default.Publish
+                        (MessageBase.Create(this, ServiceShareData.MSG_START_TAPPING, null));
+            }
+            else
+                MessageBroker.Default.Publish
+                    (MessageBase.Create(this, ServiceShareData.MSG_CLICK_AREA, (Vector2)Input.mousePosition));
         }
     }
     public void NotEnoughPanel(bool active)
