@@ -172,4 +172,59 @@ public class FriendsTests : GameTest
         Assert.DoesNotContain("items_pirate_hook", Model.itemStorage);
         Assert.False(own.isClaimed);
     }
+
+    [Fact]
+    public void BackClosesOnlyTheTopLayerThePanelsBackButtonClosesItAllAndLogoutReturnsToConnect()
+    {
+        StartGame();
+        SignedIn(new ItemRequest(), Friend("f1", "Ann"));
+        FacebookPresenter friends = OpenFriends();
+        Click(friends.requestButton);
+        Click(friends.collectionsParent.GetComponentsInChildren<StorageCollectionListItem>()[0].items[1].button);
+
+        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_HARDWARE_BACK));
+        Assert.False(friends.dialogBoxPanel.activeSelf);
+        Assert.True(friends.requestPanel.activeSelf);
+        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_HARDWARE_BACK));
+        Assert.False(friends.requestPanel.activeSelf);
+        Assert.True(friends.friendsPanel.activeSelf);
+        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_HARDWARE_BACK));
+        Assert.False(friends.panel.activeSelf);
+
+        // The panel's back button closes the picker with the panel, so it reopens on the list.
+        friends = OpenFriends();
+        Click(friends.requestButton);
+        Click(friends.backBtn);
+        Assert.False(friends.panel.activeSelf);
+        Assert.False(friends.requestPanel.activeSelf);
+
+        friends = OpenFriends();
+        ServiceFacebook.Instance.LogOut();
+        Assert.True(friends.connectPanel.activeSelf);
+        Assert.False(friends.friendsPanel.activeSelf);
+    }
+
+    [Fact]
+    public void ThePickerShowsFourCollectionsAPageAndOffersOnlyTheItemsNotOwned()
+    {
+        StartGame();
+        Model.itemStorage.Add("items_balls_baseball");
+        SignedIn(new ItemRequest(), Friend("f1", "Ann"));
+        FacebookPresenter friends = OpenFriends();
+        Click(friends.requestButton);
+
+        StorageCollectionListItem[] frames = friends.collectionsParent.GetComponentsInChildren<StorageCollectionListItem>();
+        Assert.Equal(Model.collectionStorage.Take(4), frames.Select(f => f.collection.id));
+        Assert.Equal(new[] { false, true, true, false }, frames[0].items.Select(i => i.button.interactable));
+        Assert.False(friends.btnCollPrevious.interactable);
+        Assert.True(friends.btnCollLast.interactable);
+
+        Click(friends.btnCollLast);
+        Engine.RunFrames(1);
+        frames = friends.collectionsParent.GetComponentsInChildren<StorageCollectionListItem>();
+        Assert.Equal(Model.collectionStorage.Skip(4), frames.Select(f => f.collection.id));
+        Assert.Equal("2", friends.txtCollPage.text);
+        Assert.False(friends.btnCollNext.interactable);
+        Assert.True(friends.btnCollFirst.interactable);
+    }
 }
