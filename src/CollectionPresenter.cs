@@ -250,10 +250,11 @@ public class CollectionPresenter : MonoBehaviour
             }
         }
 
-        if (count == items.Count)
+        if (count == items.Count || MainRoot.Instance.mainModel.collectionClaimed.Contains(col.id))
         {
-            // Publishes only when every item of the collection is in itemStorage. Otherwise only
-            // the sound plays and the list is refreshed.
+            // Publishes when every item of the collection is in itemStorage, or when the sender has
+            // already claimed it (MainRoot.CollectionClaimed takes its items out of itemStorage).
+            // Otherwise only the sound plays and the list is refreshed.
             MessageBroker.Default.Publish(MessageBase.Create(this, 1079, col));
             storagePanel.SetActive(false);
             
@@ -272,7 +273,7 @@ public class CollectionPresenter : MonoBehaviour
     /// </summary>
     private void CheckForClaimableCollections()
     {
-        // The count stays local and is never returned.
+        // The count goes to the storage's collections badge (PresenterStorageNew).
         int count = 0;
         foreach (var collection in MainRoot.Instance.mainModel.collectionStorage)
         {
@@ -291,6 +292,7 @@ public class CollectionPresenter : MonoBehaviour
                 count++;
             }
         }
+        MessageBroker.Default.Publish(MessageBase.Create(this, 1071, count));
     }
     
     /// <summary>

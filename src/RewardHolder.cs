@@ -48,15 +48,16 @@ public class RewardHolder : MonoBehaviour {
     }
 
     /// <summary>
-    /// An occupied holder or a collection not listed in relevanteCollectionsIDs is ignored.
+    /// The message carries the claimed collections; the first listed in relevanteCollectionsIDs is
+    /// placed. An occupied holder ignores it.
     /// </summary>
     private void InitReward(MessageBase msg) {
         if (current) {
             return;
         }
 
-        var col = msg.data as Collection;
-        if (!relevanteCollectionsIDs.Contains(col.id)) {
+        var col = ((List<Collection>)msg.data).Find(c => relevanteCollectionsIDs.Contains(c.id));
+        if (col == null) {
             return;
         }
 

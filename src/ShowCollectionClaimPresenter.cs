@@ -79,9 +79,9 @@ public class ShowCollectionClaimPresenter : MonoBehaviour
         {
             panel.SetActive(true);
 
-            // The presenter keeps this list and removes entries from it, so the sender's list is
-            // emptied as collections are shown.
-            collectionsToShow = (List<Collection>)msg.data;
+            // The presenter removes entries from its own copy as collections are shown; the
+            // sender's list stays whole for the other receivers of 1017.
+            collectionsToShow = new List<Collection>((List<Collection>)msg.data);
 
             RevealCollection();
         }).AddTo(this);
