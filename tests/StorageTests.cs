@@ -1,0 +1,293 @@
+using System.Collections.Generic;
+using System.Linq;
+using UniRx;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>The storage (customize and collections tabs), the collection claim and the level info.</summary>
+public class StorageTests : GameTest
+{
+    private static PresenterStorageNew Storage { get { return Object.FindObjectOfType<PresenterStorageNew>(); } }
+
+    private static CollectionPresenter Collections { get { return Object.FindObjectOfType<CollectionPresenter>(); } }
+
+    private static ShowCollectionClaimPresenter ClaimPanel { get { return Object.FindObjectOfType<ShowCollectionClaimPresenter>(); } }
+
+    private static List<string> ItemsOf(string collection)
+    {
+        return ServiceXml.Instance.GetItemsByCollectionId(collection).Select(i => i.id).ToList();
+    }
+
+    private static List<object> Record(int id)
+    {
+        var sent = new List<object>();
+        MessageBroker.Default.Receive<MessageBase>().Where(m => m.id == id).Subscribe(m => sent.Add(m.data));
+        return sent;
+    }
+
+    /// <summary>The Room is built anew (as on coming back from another scene), from the model as it is.</summary>
+    private static void ReloadRoom()
+    {
+        PresenterStorageNew old = Storage;
+        MainRoot.Instance.ReloadScene();
+        Assert.True(Engine.RunUntil(() => Storage != null && Storage != old, 600));
+        Engine.RunFrames(2);
+    }
+
+    private static void OpenStorage()
+    {
+        Scenes.RoomPanels["storagePanel"].SetActive(true);
+        Engine.Step();
+    }
+
+    private static string[] Frames()
+    {
+        return Collections.collectionsParent.transform.Cast<Transform>().Select(t => t.gameObject).Where(g => g.activeSelf).Select(g => g.name).ToArray();
+    }
+
+    private static string[] Shown(RewardItem[] slots)
+    {
+        return slots.Where(s => s.gameObject.activeSelf).Select(s => s.reward.id).ToArray();
+    }
+
+    private static void Press(RewardItem slot, EventTriggerType type)
+    {
+        slot.trigger.triggers.First(e => e.eventID == type).callback.Invoke(new PointerEventData(null));
+    }
+
+    /// <summary>What the store, the wheel and the unboxing do once a box or a purchase completes a collection.</summary>
+    private static bool ClaimAsASenderDoes(params string[] ids)
+    {
+        List<Collection> claimed = ids.Select(id => ServiceXml.Instance.GetCollectionById(id)).ToList();
+        bool leveledUp = false;
+        foreach (Collection col in claimed) leveledUp |= MainRoot.Instance.CollectionClaimed(col);
+        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_COLLECTION_CLAIMED, claimed));
+        if (leveledUp) MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_LEVEL_UP));
+        Engine.Step();
+        return leveledUp;
+    }
+
+    [Fact]
+    public void CollectionsTabListsClaimableThenStoredThenClaimedFourToAPage()
+    {
+        StartGame();
+        Model.itemStorage.AddRange(ItemsOf("items_paintings1"));
+        Model.itemStorage.Add("items_balls_baseball");
+        Model.collectionClaimed.Add("items_breakfast");
+        ReloadRoom();
+        OpenStorage();
+
+        Storage.btnCollections.onClick.Invoke();
+        Assert.True(Storage.collectionsPanel.activeSelf);
+        Assert.Equal(new[] { "Paintings", "Balls", "Furniture", "Vegetables" }, Frames());
+        Assert.Equal("1 of 2", Collections.txtCollPage.text);
+        StorageCollectionListItem balls = Collections.collectionsParent.transform.GetChild(1).GetComponent<StorageCollectionListItem>();
+        Assert.Equal(new[] { "x1", "", "" }, balls.items.Take(3).Select(v => v.counter.text));
+        Assert.Equal(new[] { false, true, false, true }, new[] { Collections.btnCollPrevious, Collections.btnCollNext, Collections.btnCollFirst, Collections.btnCollLast }.Select(b => b.interactable));
+
+        Collections.btnCollNext.onClick.Invoke();
+        Engine.Step();
+        Assert.Equal(new[] { "Magazines", "Breakfast" }, Frames());
+        Assert.Equal(new[] { false, true }, Collections.collectionsParent.transform.Cast<Transform>().Select(t => t.GetComponent<StorageCollectionListItem>().claimSign.activeSelf));
+        Assert.Equal("2 of 2", Collections.txtCollPage.text);
+        Assert.Equal(new[] { true, false, true, false }, new[] { Collections.btnCollPrevious, Collections.btnCollNext, Collections.btnCollFirst, Collections.btnCollLast }.Select(b => b.interactable));
+
+        Collections.btnCollFirst.onClick.Invoke();
+        Engine.Step();
+        Assert.Equal("Paintings", Frames()[0]);
+    }
+
+    [Fact]
+    public void ClaimingACompleteCollectionGivesItsExpPutsItsRoomRewardsInCustomizeAndShowsTheClaimPanel()
+    {
+        StartGame();
+        Model.itemStorage.AddRange(ItemsOf("items_balls"));
+        OpenStorage();
+        List<object> updates = Record(ServiceShareData.MSG_STORAGE_UPDATE);
+
+        ClaimAsASenderDoes("items_balls");
+
+        Assert.Equal(60, Model.exp);
+        Assert.Equal("items_balls", Model.collectionClaimed[0]);
+        Assert.DoesNotContain("items_balls", Model.collectionStorage);
+        Assert.Equal("items_balls", ((Collection)updates.Single()).id);
+        Assert.False(Scenes.RoomPanels["storagePanel"].activeSelf);
+        Assert.True(Scenes.RoomPanels["panelCollectionClaim"].activeSelf);
+        Assert.Equal("Balls".ToUpperLetterSpace(), ClaimPanel.collectionName.text);
+
+        OpenStorage();
+        Storage.btnCustomize.onClick.Invoke();
+        Assert.Equal(ServiceXml.Instance.GetCollectionById("items_balls").rewardId, Shown(Storage.surfaceCustItems));
+        Assert.Equal(new[] { "Paintings", "Furniture", "Vegetables", "Magazines" }, Frames());
+    }
+
+    [Fact]
+    public void ACollectionStillMissingItemsIsNotClaimedFromStorage()
+    {
+        StartGame();
+        Model.itemStorage.Add("items_balls_baseball");
+        OpenStorage();
+        List<object> updates = Record(ServiceShareData.MSG_STORAGE_UPDATE);
+
+        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_COLLECTION_CLAIMED, new List<Collection> { ServiceXml.Instance.GetCollectionById("items_balls") }));
+        Engine.Step();
+
+        Assert.Empty(updates);
+        Assert.True(Scenes.RoomPanels["storagePanel"].activeSelf);
+        Storage.btnCustomize.onClick.Invoke();
+        Assert.Empty(Shown(Storage.surfaceCustItems));
+    }
+
+    [Fact]
+    public void CustomizeListsClaimedRewardsAndHouseDefaultsByTypeFifteenToAPage()
+    {
+        StartGame();
+        Model.collectionClaimed.AddRange(new[] { "items_balls", "items_vegetables", "items_breakfast", "items_fastfood1", "items_kitchen", "items_toys", "items_books", "items_furniture1", "items_paintings1" });
+        ReloadRoom();
+        OpenStorage();
+
+        Storage.btnCustomize.onClick.Invoke();
+        Assert.True(Storage.customizePanel.activeSelf);
+        Assert.Equal(15, Shown(Storage.surfaceCustItems).Length);
+        Assert.Equal("1 of 2", Storage.txtCustSurfPage.text);
+        Assert.True(Storage.btnCustSurfNext.interactable);
+        Storage.btnCustSurfNext.onClick.Invoke();
+        Assert.Equal(new[] { "items_books_novel", "items_books_comics" }, Shown(Storage.surfaceCustItems));
+        Assert.False(Storage.btnCustSurfNext.interactable);
+
+        Assert.Equal(ServiceXml.Instance.GetCollectionById("items_furniture1").rewardId.Concat(new[] { "room_D0_refrigerator", "room_D0_trashbin" }), Shown(Storage.floorCustItems));
+        Assert.Equal(new[] { "items_paintings1_2", "items_paintings1_3", "room_D0_shelf1", "room_D0_shelf2", "room_D0_shelf3" }, Shown(Storage.wallCustItems));
+        Assert.Equal("1 of 1", Storage.txtCustWallPage.text);
+        // Placed defaults can be taken out; unplaced rewards can be long pressed.
+        Assert.True(Storage.floorCustItems[4].deleteButton.gameObject.activeSelf);
+        Assert.False(Storage.floorCustItems[0].deleteButton.gameObject.activeSelf);
+        Assert.True(Storage.floorCustItems[0].trigger.enabled);
+    }
+
+    [Fact]
+    public void ALongPressStartsPlacingTheRewardInTheRoom()
+    {
+        StartGame();
+        Model.collectionClaimed.Add("items_balls");
+        ReloadRoom();
+        OpenStorage();
+        Storage.btnCustomize.onClick.Invoke();
+        List<object> placing = Record(ServiceShareData.MSG_SET_CUSTOMIZE_ITEM);
+
+        RewardItem slot = Storage.surfaceCustItems[0];
+        Press(slot, EventTriggerType.PointerDown);
+        Engine.RunFrames(5);
+        Assert.Empty(placing);
+        Assert.True(slot.fill.fillAmount > 0.5f);
+        Engine.RunFrames(5);
+
+        Assert.Equal("items_balls_baseball", ((Reward)placing.Single()).id);
+        Assert.Equal(0f, slot.fill.fillAmount);
+        Assert.False(Scenes.RoomPanels["storagePanel"].activeSelf);
+        Assert.True(RewardPresenter.isLongTap);
+        Assert.False(CameraMotor.isMoveCamera);
+    }
+
+    [Fact]
+    public void AShortPressOrOneAtTheHouseLimitPlacesNothing()
+    {
+        StartGame();
+        Model.collectionClaimed.Add("items_balls");
+        ReloadRoom();
+        OpenStorage();
+        Storage.btnCustomize.onClick.Invoke();
+        List<object> placing = Record(ServiceShareData.MSG_SET_CUSTOMIZE_ITEM);
+        RewardItem slot = Storage.surfaceCustItems[0];
+
+        Press(slot, EventTriggerType.PointerDown);
+        Engine.RunFrames(5);
+        Press(slot, EventTriggerType.PointerUp);
+        Engine.RunFrames(10);
+        Assert.Empty(placing);
+
+        Model.currentCountItemsRoom = Model.custimizeLimitItems[Model.currentNumberHouse + 1];
+        Input.SetMouse(slot.transform.position);
+        Press(slot, EventTriggerType.PointerDown);
+        GameObject popup = SceneKit.Get<GameObject>(Storage, "ExceedingLimitPopup");
+        Assert.True(popup.activeSelf);
+        Assert.Equal("60 / 60", SceneKit.Get<TMPro.TextMeshProUGUI>(Storage, "countLimitTextExceeding").text);
+        Engine.RunFrames(45);
+        Assert.Empty(placing);
+        Assert.False(popup.activeSelf);
+        Assert.True(Scenes.RoomPanels["storagePanel"].activeSelf);
+    }
+
+    [Fact]
+    public void RemovingARewardFromTheRoomDropsItsSaveAndLowersTheCount()
+    {
+        StartGame();
+        OpenStorage();
+        Storage.btnCustomize.onClick.Invoke();
+        List<object> removed = Record(ServiceShareData.MSG_REMOVE_CUSTOMIZE_ITEM);
+        RewardItem fridge = Storage.floorCustItems[0];
+        Assert.Equal("room_D0_refrigerator", fridge.reward.id);
+
+        fridge.deleteButton.onClick.Invoke();
+
+        Assert.Equal("room_D0_refrigerator", ((Reward)removed.Single()).id);
+        Assert.DoesNotContain(Model.saveReward, r => r.GetName == "room_D0_refrigerator");
+        Assert.Equal(4, Model.currentCountItemsRoom);
+        Assert.Equal("4 / 60", SceneKit.Get<TMPro.TextMeshProUGUI>(Storage, "countLimitText").text);
+        Assert.False(fridge.deleteButton.gameObject.activeSelf);
+        Assert.True(fridge.trigger.enabled);
+    }
+
+    [Fact]
+    public void TheNewRewardsCountAndTheClaimableCollectionsCountReachTheBadges()
+    {
+        StartGame();
+        List<object> storageBadge = Record(ServiceShareData.MSG_NOTIFICATION_STORAGE);
+        Model.itemStorage.AddRange(ItemsOf("items_paintings1"));
+        Model.itemStorage.AddRange(ItemsOf("items_balls"));
+        ReloadRoom();
+
+        Assert.Equal(5, storageBadge.Last());
+        Assert.Equal("2", Storage.txtCollectionsNotification.text);
+        Assert.Equal("5", Storage.txtCustomizeNotification.text);
+
+        ClaimAsASenderDoes("items_balls");
+        Assert.Equal(8, storageBadge.Last());
+        Assert.Equal("1", Storage.txtCollectionsNotification.text);
+    }
+
+    [Fact]
+    public void LevelInfoShowsSevenLevelsWithTheCurrentMarkedAndALevelUpRefreshesIt()
+    {
+        StartGame();
+        GameObject panel = Scenes.RoomPanels["levelInfoPanel"];
+        panel.SetActive(true);
+        Engine.RunFrames(2);
+        PresenterLevelInfo info = panel.GetComponent<PresenterLevelInfo>();
+
+        Assert.Equal("0/150xp", info.txtExp.text);
+        Assert.Equal(new[] { "1", "2", "3", "4", "5", "6", "7" }, info.levelItems.Select(l => l.levelTxt.text));
+        Assert.Equal(info.currentSprite, info.levelItems[0].level.sprite);
+        Assert.Equal(info.lockedSprite, info.levelItems[1].level.sprite);
+        Assert.Equal(info.rareSprite, info.levelItems[4].item1.sprite);
+        Assert.Equal(new[] { info.unlockSprites[6], info.unlockSprites[2] }, new[] { info.levelItems[0].item2.sprite, info.levelItems[0].item3.sprite });
+        Assert.False(info.levelItems[1].item2.gameObject.activeSelf);
+
+        // A claim that levels up: the claim panel holds the level-up back until it closes.
+        Model.itemStorage.AddRange(ItemsOf("items_balls"));
+        Model.exp = 100;
+        Assert.True(ClaimAsASenderDoes("items_balls"));
+        Assert.Equal("10/300xp", info.txtExp.text);
+        Assert.Equal(info.currentSprite, info.levelItems[0].level.sprite);
+        Engine.RunFrames(30);
+        ClaimPanel.btnClaim.onClick.Invoke();
+        Engine.RunFrames(75);
+        Assert.True(ClaimPanel.btnClosePanel.interactable);
+        ClaimPanel.btnClosePanel.onClick.Invoke();
+
+        Assert.False(Scenes.RoomPanels["panelCollectionClaim"].activeSelf);
+        Assert.Equal(new[] { "1", "2", "3", "4", "5", "6", "7" }, info.levelItems.Select(l => l.levelTxt.text));
+        Assert.Equal(info.unlockedSprite, info.levelItems[0].level.sprite);
+        Assert.Equal(info.currentSprite, info.levelItems[1].level.sprite);
+    }
+}
