@@ -290,10 +290,11 @@ public class PresenterStore : MonoBehaviour
 			{
 				var tempList = new List<Collection>();
 				tempList.Add(collection);
+				// CollectionClaimed returns true when the claim caused a level-up. It comes first, as
+				// on the other claims, so the receivers of the message find the collection claimed.
+				bool leveledUp = MainRoot.Instance.CollectionClaimed(collection);
 				MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_COLLECTION_CLAIMED, tempList));
-
-				// CollectionClaimed returns true when the claim caused a level-up.
-				if (MainRoot.Instance.CollectionClaimed(collection))
+				if (leveledUp)
 				{
 					MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_LEVEL_UP));
 				}

@@ -1,5 +1,6 @@
-// The collection claim panel (Room and Unboxing) and the item reveal in Unboxing, as the scene
-// files hold them.
+// The collection claim panel and the item reveal (Room and Unboxing), and Unboxing's level info, as
+// the scene files hold them.
+using System.Collections.Generic;
 using Spine.Unity;
 using TMPro;
 using UnityEngine;
@@ -10,6 +11,72 @@ public static partial class Scenes
     static partial void BuildUnboxingItemReveal()
     {
         BuildCollectionClaim();
+        BuildShowItem(UnboxingView.gameObject, UnboxingBoxSpawner);
+        BuildLevelInfo(UnboxingView.panelLevelInfo);
+    }
+
+    /// <summary>
+    /// The item reveal under an always active presenter: the item's name and its collection's
+    /// progress (or a currency, a reward, a helper) with its model turning on itemParent. While it
+    /// shows, mainCanvas (the menu, or the screen's own canvas) steps aside.
+    /// </summary>
+    private static GameObject BuildShowItem(GameObject mainCanvas, BoxSpawner boxSpawner)
+    {
+        foreach (Item item in ServiceXml.Instance.listItem)
+        {
+            if (Resources.Load<GameObject>("ItemPrefabs/" + item.prefab).GetComponent<Renderer>() == null) ModelPrefab("ItemPrefabs/" + item.prefab);
+        }
+        GameObject root = SceneKit.Root("ShowItem");
+        GameObject panel = SceneKit.Child(root, "showItemPanel");
+        panel.SetActive(false);
+        ShowItemPresenter presenter = root.AddComponent<ShowItemPresenter>();
+        presenter.mainCanvas = mainCanvas;
+        presenter.boxSpawner = boxSpawner;
+        presenter.panel = panel;
+        presenter.panelCollection = SceneKit.Child(panel, "panelCollection");
+        presenter.panelCurrency = SceneKit.Child(panel, "panelCurrency");
+        presenter.txtItemName = SceneKit.Child<TextMeshProUGUI>(presenter.panelCollection, "txtItemName");
+        presenter.txtCollectionName = SceneKit.Child<TextMeshProUGUI>(presenter.panelCollection, "txtCollectionName");
+        presenter.btnRevealItem = SceneKit.Child<Button>(presenter.panelCollection, "btnRevealItem");
+        presenter.viewCollection = BuildViewCollection(presenter.panelCollection);
+        presenter.txtItemCurrency = SceneKit.Child<TextMeshProUGUI>(presenter.panelCurrency, "txtItemCurrency");
+        presenter.btnRevealCurrency = SceneKit.Child<Button>(presenter.panelCurrency, "btnRevealCurrency");
+        presenter.spotlight = SceneKit.Child<SkeletonGraphic>(panel, "spotlight");
+        presenter.itemParent = SceneKit.Child(panel, "itemParent");
+        presenter.softCurrencyPrefab = ModelPrefab("Prefabs/SoftCurrency");
+        presenter.hardCurrencyPrefab = ModelPrefab("Prefabs/HardCurrency");
+        return panel;
+    }
+
+    /// <summary>A collection's four item slots (owned or not, the found one framed) and its state badge.</summary>
+    private static ViewCollection BuildViewCollection(GameObject parent)
+    {
+        GameObject go = SceneKit.Child(parent, "viewCollection");
+        ViewCollection view = go.AddComponent<ViewCollection>();
+        view.txtCollectionName = SceneKit.Child<TextMeshProUGUI>(go, "name");
+        SceneKit.Child<Image>(go, "list");
+        view.itemCollectionList = new List<ViewItemCollection>();
+        for (int i = 0; i < 4; i++) view.itemCollectionList.Add(SceneKit.Add<ViewItemCollection>(SceneKit.Child<Image>(go, "item" + i).gameObject));
+        view.collectionState = SceneKit.Child<Image>(go, "state");
+        view.collectionState.gameObject.AddComponent<Animator>();
+        view.sprites = new List<Sprite>();
+        foreach (string rareness in new[] { "Common", "Rare" })
+        {
+            view.sprites.Add(Resources.Load<Sprite>("Sprites/CollectionList" + rareness));
+            foreach (string state in new[] { "ItemBackground", "Missing", "Unlocked", "Locked", "Claimed" })
+                view.sprites.Add(Resources.Load<Sprite>("Sprites/Collection" + rareness + state));
+        }
+        return view;
+    }
+
+    /// <summary>A model prefab: a unit mesh that can be measured and turned.</summary>
+    private static GameObject ModelPrefab(string path)
+    {
+        GameObject prefab = SceneKit.Prefab(path.Substring(path.LastIndexOf('/') + 1));
+        prefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one) };
+        prefab.AddComponent<MeshRenderer>();
+        Resources.Add(path, prefab);
+        return prefab;
     }
 
     /// <summary>

@@ -49,18 +49,24 @@ public static partial class Scenes
         GameObject levelInfo = SceneKit.Root("LevelInfo");
         GameObject levelInfoPanel = SceneKit.Child(levelInfo, "levelInfoPanel");
         levelInfoPanel.SetActive(false);
-        PresenterLevelInfo info = levelInfoPanel.AddComponent<PresenterLevelInfo>();
+        BuildLevelInfo(levelInfoPanel);
+        RoomPanels["levelInfoPanel"] = levelInfoPanel;
+    }
+
+    /// <summary>The level info on its panel: seven level rows with their badge and reward icons, and the exp.</summary>
+    private static void BuildLevelInfo(GameObject panel)
+    {
+        PresenterLevelInfo info = panel.AddComponent<PresenterLevelInfo>();
         info.lockedSprite = Resources.Load<Sprite>("Sprites/LevelLocked");
         info.unlockedSprite = Resources.Load<Sprite>("Sprites/LevelUnlocked");
         info.currentSprite = Resources.Load<Sprite>("Sprites/LevelCurrent");
         info.commonSprite = Resources.Load<Sprite>("Sprites/LevelCommon");
         info.rareSprite = Resources.Load<Sprite>("Sprites/LevelRare");
         info.levelItems = new LevelItem[7];
-        for (int i = 0; i < info.levelItems.Length; i++) info.levelItems[i] = SceneKit.Add<LevelItem>(SceneKit.Child(levelInfoPanel, "level" + i));
+        for (int i = 0; i < info.levelItems.Length; i++) info.levelItems[i] = SceneKit.Add<LevelItem>(SceneKit.Child(panel, "level" + i));
         info.unlockSprites = new Sprite[14];
         for (int i = 0; i < info.unlockSprites.Length; i++) info.unlockSprites[i] = Resources.Load<Sprite>("Sprites/Unlock" + i);
         SceneKit.Fill(info);
-        RoomPanels["levelInfoPanel"] = levelInfoPanel;
     }
 
     /// <summary>The fifteen slots of one customize tab.</summary>

@@ -3,6 +3,7 @@ using System.Linq;
 using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>The storage (customize and collections tabs), the collection claim and the level info.</summary>
@@ -56,16 +57,19 @@ public class StorageTests : GameTest
         slot.trigger.triggers.First(e => e.eventID == type).callback.Invoke(new PointerEventData(null));
     }
 
-    /// <summary>What the store, the wheel and the unboxing do once a box or a purchase completes a collection.</summary>
-    private static bool ClaimAsASenderDoes(params string[] ids)
+    /// <summary>The store's first rare offer at level 1, the pirates, bought as the player buys it.</summary>
+    private static void BuyPirates()
     {
-        List<Collection> claimed = ids.Select(id => ServiceXml.Instance.GetCollectionById(id)).ToList();
-        bool leveledUp = false;
-        foreach (Collection col in claimed) leveledUp |= MainRoot.Instance.CollectionClaimed(col);
-        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_COLLECTION_CLAIMED, claimed));
-        if (leveledUp) MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_LEVEL_UP));
+        GameObject store = Scenes.RoomPanels["storePanel"];
+        store.SetActive(true);
+        Engine.RunFrames(2);
+        ViewStore view = store.GetComponent<ViewStore>();
+        Assert.Equal("items_pirate", view.topCollection.id);
+        view.topCollectionList.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
         Engine.Step();
-        return leveledUp;
+        view.confirmationYesBTN.onClick.Invoke();
+        Engine.Step();
+        store.SetActive(false);
     }
 
     [Fact]
@@ -99,44 +103,70 @@ public class StorageTests : GameTest
     }
 
     [Fact]
-    public void ClaimingACompleteCollectionGivesItsExpPutsItsRoomRewardsInCustomizeAndShowsTheClaimPanel()
+    public void BuyingACollectionWhoseItemsAreAllStoredClaimsItPutsItsRoomRewardsInCustomizeAndShowsTheClaimPanel()
     {
         StartGame();
-        Model.itemStorage.AddRange(ItemsOf("items_balls"));
-        OpenStorage();
+        Model.itemStorage.AddRange(ItemsOf("items_pirate"));
         List<object> updates = Record(ServiceShareData.MSG_STORAGE_UPDATE);
 
-        ClaimAsASenderDoes("items_balls");
+        BuyPirates();
 
-        Assert.Equal(60, Model.exp);
-        Assert.Equal("items_balls", Model.collectionClaimed[0]);
-        Assert.DoesNotContain("items_balls", Model.collectionStorage);
-        Assert.Equal("items_balls", ((Collection)updates.Single()).id);
-        Assert.False(Scenes.RoomPanels["storagePanel"].activeSelf);
+        Assert.Equal(120, Model.exp);
+        Assert.Equal("items_pirate", Model.collectionClaimed[0]);
+        Assert.Equal("items_pirate", ((Collection)updates.Single()).id);
         Assert.True(Scenes.RoomPanels["panelCollectionClaim"].activeSelf);
-        Assert.Equal("Balls".ToUpperLetterSpace(), ClaimPanel.collectionName.text);
+        Assert.Equal("Pirate", ClaimPanel.collectionName.text);
 
         OpenStorage();
         Storage.btnCustomize.onClick.Invoke();
-        Assert.Equal(ServiceXml.Instance.GetCollectionById("items_balls").rewardId, Shown(Storage.surfaceCustItems));
-        Assert.Equal(new[] { "Paintings", "Furniture", "Vegetables", "Magazines" }, Frames());
+        Assert.Equal(new[] { "items_pirate_cursedcoin" }, Shown(Storage.surfaceCustItems));
+        Assert.Equal("items_pirate_hook", Shown(Storage.wallCustItems)[0]);
+        Storage.btnCustomizeBack.onClick.Invoke();
+        Storage.btnCollections.onClick.Invoke();
+        Collections.btnCollLast.onClick.Invoke();
+        Engine.Step();
+        Assert.Equal("Pirate", Frames().Last());
     }
 
     [Fact]
-    public void ACollectionStillMissingItemsIsNotClaimedFromStorage()
+    public void ACollectionStillMissingItemsIsNotClaimed()
     {
         StartGame();
-        Model.itemStorage.Add("items_balls_baseball");
+        Model.itemStorage.AddRange(ItemsOf("items_pirate").Skip(1));
+
+        BuyPirates();
+
+        Assert.Equal("items_pirate", Model.collectionStorage[0]);
+        Assert.Empty(Model.collectionClaimed);
+        Assert.False(Scenes.RoomPanels["panelCollectionClaim"].activeSelf);
         OpenStorage();
-        List<object> updates = Record(ServiceShareData.MSG_STORAGE_UPDATE);
-
-        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_COLLECTION_CLAIMED, new List<Collection> { ServiceXml.Instance.GetCollectionById("items_balls") }));
-        Engine.Step();
-
-        Assert.Empty(updates);
-        Assert.True(Scenes.RoomPanels["storagePanel"].activeSelf);
         Storage.btnCustomize.onClick.Invoke();
         Assert.Empty(Shown(Storage.surfaceCustItems));
+    }
+
+    [Fact]
+    public void ACollectionThatABoxCompletesShowsOnTheClaimPanelThereAndItsRewardsAreInCustomizeBackInTheRoom()
+    {
+        StartGame();
+        Model.itemStorage.Add("items_paintings1_2");
+        MainRoot.Instance.SwitchScene("Unboxing");
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Unboxing" && Scenes.UnboxingView, 60 * 30));
+        Engine.RunFrames(2);
+        Input.SetMouse(new Vector3(540f, 960f, 0f));
+        Scenes.UnboxingView.btnClickArea.onClick.Invoke();
+        Engine.RunFrames(90);
+        for (int i = 0; i < 1000 && MainRoot.Instance.unboxingModel.boxHealth.Value > 0; i++) Scenes.UnboxingView.btnClickArea.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => ClaimPanel.panel.activeSelf, 30 * 5));
+
+        Assert.Equal("Paintings", ClaimPanel.collectionName.text);
+        Assert.Equal("items_paintings1", Model.collectionClaimed[0]);
+
+        Scenes.UnboxingView.btnToMainMenu.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room" && Storage, 30 * 30));
+        Engine.RunFrames(2);
+        OpenStorage();
+        Storage.btnCustomize.onClick.Invoke();
+        Assert.Equal(new[] { "items_paintings1_2", "items_paintings1_3" }, Shown(Storage.wallCustItems).Take(2));
     }
 
     [Fact]
@@ -251,9 +281,10 @@ public class StorageTests : GameTest
         Assert.Equal("2", Storage.txtCollectionsNotification.text);
         Assert.Equal("5", Storage.txtCustomizeNotification.text);
 
-        ClaimAsASenderDoes("items_balls");
-        Assert.Equal(8, storageBadge.Last());
-        Assert.Equal("1", Storage.txtCollectionsNotification.text);
+        Model.itemStorage.AddRange(ItemsOf("items_pirate"));
+        BuyPirates();
+        Assert.Equal(7, storageBadge.Last());
+        Assert.Equal("2", Storage.txtCollectionsNotification.text);
     }
 
     [Fact]
@@ -274,10 +305,11 @@ public class StorageTests : GameTest
         Assert.False(info.levelItems[1].item2.gameObject.activeSelf);
 
         // A claim that levels up: the claim panel holds the level-up back until it closes.
-        Model.itemStorage.AddRange(ItemsOf("items_balls"));
+        Model.itemStorage.AddRange(ItemsOf("items_pirate"));
         Model.exp = 100;
-        Assert.True(ClaimAsASenderDoes("items_balls"));
-        Assert.Equal("10/300xp", info.txtExp.text);
+        BuyPirates();
+        Assert.Equal(2, Model.level);
+        Assert.Equal("70/300xp", info.txtExp.text);
         Assert.Equal(info.currentSprite, info.levelItems[0].level.sprite);
         Engine.RunFrames(30);
         ClaimPanel.btnClaim.onClick.Invoke();
