@@ -17,8 +17,8 @@ public class InteractObjectPlayer : MonoBehaviour
 	Animator animator;
 	
 	/// <summary>
-	/// Static so the pose outlives a scene switch. OnEnable copies it back only when
-	/// ViewPresenterBubbleUp.isBubbleUpLoad is set.
+	/// Static so the pose outlives a scene switch. OnDisable keeps the pose the room is left with,
+	/// and OnEnable copies it back only when ViewPresenterBubbleUp.isBubbleUpLoad is set.
 	/// </summary>
 	public static Quaternion saveRotationPlayer;
 	public static Vector3 savePositionPlayer;
@@ -187,6 +187,8 @@ public class InteractObjectPlayer : MonoBehaviour
 	{
 		disposable.Dispose();
 		Weapons.onWeaponAnimationExit -= SetEnableWeapons; 
+		savePositionPlayer = transform.position;
+		saveRotationPlayer = transform.rotation;
 	}
 
 	public void InteractSitting(GameObject interactObj)

@@ -58,7 +58,7 @@ public class PlayerBehaviour : MonoBehaviour
 		interactObjects = GetComponent<InteractObjectPlayer>();
 		agent = GetComponent<NavMeshAgent>();
 		
-		LeanTouch.OnFingerTap += FingerTap;
+		ServiceShareData.OnFingerTap += FingerTap;
 		disposable = new CompositeDisposable();
 		MessageBroker.Default
 			.Receive<MessageBase>()
@@ -78,10 +78,7 @@ public class PlayerBehaviour : MonoBehaviour
 
 	private void OnDisable()
 	{
-		// Both events are removed, because FingerTap also unsubscribes itself from
-		// ServiceShareData.OnFingerTap when the object is gone.
 		ServiceShareData.OnFingerTap -= FingerTap;
-		LeanTouch.OnFingerTap -= FingerTap;
 		disposable.Dispose();
 	}
 

@@ -19,6 +19,25 @@ public class RateUs : MonoBehaviour {
     private const string ANDROID_RATE_URL = "market://details?id=kz.zalritix.taptounbox";
 
     /// <summary>
+    /// PlayerPrefs key of the player's last answer: "later", "never" or "rate".
+    /// </summary>
+    private const string ANSWER_KEY = "rate_us";
+
+    /// <summary>
+    /// The prompt shows when the room first loads in a run of the game (the preloader's
+    /// isFirstPlay), though not in the player's very first run, and never again once the player has
+    /// rated or answered never; after "later" it asks again in a later run.
+    /// </summary>
+    private void Start()
+    {
+        string answer = PlayerPrefs.GetString(ANSWER_KEY);
+        if (PreloaderScene.isFirstPlay && !MainRoot.Instance.mainModel.isFirstPlay && answer != "never" && answer != "rate")
+        {
+            panel.SetActive(true);
+        }
+    }
+
+    /// <summary>
     /// Listeners are added on each enable and all removed on disable, so re-showing the panel never
     /// stacks duplicate handlers.
     /// </summary>
@@ -44,12 +63,16 @@ public class RateUs : MonoBehaviour {
     void Later()
     {
         ClosePanel();
+        PlayerPrefs.SetString(ANSWER_KEY, "later");
+        ServiceGameAnalytics.Instance.LogRateUs(ServiceGameAnalytics.RATE_US_REMIND);
         Crashlytics.Log("rate_us later");
     }
 
     void Never()
     {
         ClosePanel();
+        PlayerPrefs.SetString(ANSWER_KEY, "never");
+        ServiceGameAnalytics.Instance.LogRateUs(ServiceGameAnalytics.RATE_US_DECLINED);
         Crashlytics.Log("rate_us never");
     }
 
@@ -59,6 +82,8 @@ public class RateUs : MonoBehaviour {
         // store app handles that scheme.
         Application.OpenURL(ANDROID_RATE_URL);
         ClosePanel();
+        PlayerPrefs.SetString(ANSWER_KEY, "rate");
+        ServiceGameAnalytics.Instance.LogRateUs(ServiceGameAnalytics.RATE_US_RATED);
         Crashlytics.Log("rate_us rate");
     }
 }

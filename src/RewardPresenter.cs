@@ -159,8 +159,8 @@ public sealed class RewardPresenter : MonoBehaviour
         ServiceShareData.OnFinger += Finger;
         isTap = true;
 
-        // Selection starts only from the normal or longtap room states.
-        if (ServiceShareData.roomState != RoomState.normal && ServiceShareData.roomState != RoomState.longtap) { return; }
+        // Selection starts only from the room's free state (nothing) or the longtap tutorial state.
+        if (ServiceShareData.roomState != RoomState.nothing && ServiceShareData.roomState != RoomState.longtap) { return; }
 
         if (!rewardHolders.Contains(ServiceShareData.gameObjectNameUnderFinger)){ return; }
 

@@ -345,9 +345,8 @@ public class RewardTransformation : MonoBehaviour {
                             }
                         }
                     }
-                    // The currency reward is paid only for names not in werePlacedRewards. This
-                    // method never adds to that list, so an item not added elsewhere is paid on
-                    // every confirm.
+                    // The currency reward is paid only for names not in werePlacedRewards, and
+                    // the name is then added to it, so a reward pays on its first placing only.
                     if (!MainRoot.Instance.mainModel.werePlacedRewards.Contains (gameObject.name)) {
                         // Example: hardreward 5 and softreward 100 add 5 hard currency and route
                         // 100 soft currency through the quest and achievement progress.
@@ -358,6 +357,7 @@ public class RewardTransformation : MonoBehaviour {
                         MessageBroker.Default.Publish (MessageBase.Create (this, (int) ServiceShareData.MSG_ROOM_FLY_CURRENCY));
                         ServiceFirebaseAnalytics.Instance.LogEarnHardCurrency ("place_reward", countIncome);
                         ServiceFirebaseAnalytics.Instance.LogEarnSoftCurrency ("place_reward", valueIncome);
+                        MainRoot.Instance.AddToWerePlaced (gameObject.name);
                     }
                     int indexDoubleValue = MainRoot.Instance.mainModel.saveReward.FindIndex (x => x.GetName.Contains (gameObject.name));
                     if (indexDoubleValue > -1) {

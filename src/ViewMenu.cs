@@ -294,12 +294,15 @@ public class ViewMenu : MonoBehaviour
             else
             {
                 MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_STORAGE, !storagePanel.activeSelf));
+                // The storage's own presenter opens its panel and refreshes its badges.
+                MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORAGE_OPEN, null));
             }
         }
         else if (buttonId == storageBackBtn.GetInstanceID())
         {
             AkSoundEngine.PostEvent("ButtonUI", gameObject);
             MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_ROOM_STORAGE, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_STORAGE_CLOSE, null));
         }
         else if (buttonId == friendsBtn.GetInstanceID())
         {
@@ -342,6 +345,11 @@ public class ViewMenu : MonoBehaviour
             else
             {
                 MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_RECYCLE, !panelRecycle.activeSelf));
+                // Once the menu has opened the panel, the recycle presenter is told it opened.
+                if (panelRecycle.activeSelf)
+                {
+                    MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_RECYCLE_OPEN, null));
+                }
             }
            
             

@@ -1,6 +1,6 @@
-// The start: builds the first scene, runs the frame loop until the preloader has asked for the
-// "Room" scene, prints the player's state, then quits (MainRoot saves). A second run loads what
-// the first saved.
+// The start: builds the splash scene (which loads the preloader's scene), runs the frame loop
+// until the preloader has asked for the "Room" scene, prints the player's state, then quits
+// (MainRoot saves). A second run loads what the first saved.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -11,7 +11,7 @@ public static class Program
     public static int Main()
     {
         Scenes.Join();
-        FirstScene.Build();
+        Scenes.BuildSplash();
         bool started = Engine.RunUntil(() => SceneManager.GetActiveScene().name == ServiceShareData.SCENE_ROOM, 60 * 60);
 
         MainModel model = MainRoot.Instance.mainModel;

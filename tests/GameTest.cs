@@ -24,14 +24,16 @@ public abstract class GameTest : IDisposable
         ServiceGameSave.Instance.Reset();
         PlayerPrefs.DeleteAll();
         PreloaderScene.isFirstPlay = true;
+        ServiceShareData.roomState = RoomState.nothing;
+        ViewPresenterBubbleUp.isBubbleUpLoad = false;
         UnityEngine.Random.InitState(7);
     }
 
-    /// <summary>Builds the first scene and runs frames until the preloader has loaded "Room".</summary>
+    /// <summary>Builds the splash scene and runs frames until the preloader has loaded "Room".</summary>
     protected static void StartGame()
     {
         Scenes.Join();
-        FirstScene.Build();
+        Scenes.BuildSplash();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 60 * 60));
     }
 

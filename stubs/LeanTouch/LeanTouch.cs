@@ -1,6 +1,8 @@
 // Stand-in for Lean Touch (Lean.Touch.LeanTouch, LeanGesture): no input arrives on its own. The
-// fingers on the screen are the ones a host or test puts in LeanTouch.Fingers, and a tap is what it
-// raises with LeanTouch.OnFingerTap?.Invoke(finger). Both are cleared when the frame loop is reset.
+// fingers on the screen are the ones a host or test puts in LeanTouch.Fingers, and a touch is what it
+// raises: OnFingerDown when a finger lands, OnFingerSet each frame it stays, OnFingerUp when it
+// lifts, OnFingerTap for a tap (e.g. LeanTouch.OnFingerTap?.Invoke(finger)). All are cleared when the
+// frame loop is reset.
 using System;
 using System.Collections.Generic;
 using Lean.Common;
@@ -12,11 +14,14 @@ namespace Lean.Touch
     {
         public static List<LeanFinger> Fingers = new List<LeanFinger>();
 
+        public static Action<LeanFinger> OnFingerDown;
+        public static Action<LeanFinger> OnFingerSet;
+        public static Action<LeanFinger> OnFingerUp;
         public static Action<LeanFinger> OnFingerTap;
 
         static LeanTouch()
         {
-            Engine.Resetting += () => { Fingers.Clear(); OnFingerTap = null; };
+            Engine.Resetting += () => { Fingers.Clear(); OnFingerDown = null; OnFingerSet = null; OnFingerUp = null; OnFingerTap = null; };
         }
 
         /// <summary>The fingers on the screen, less those over the UI if asked; none unless exactly requiredFingerCount are left (0: any).</summary>

@@ -1,8 +1,8 @@
 // Stand-in for Unity physics: colliders keep their boxes; queries (Raycast, RaycastAll,
 // OverlapBox, CheckBox) test the world-space bounds of the enabled colliders on active objects,
-// so they hit nothing unless an object is there. A Rigidbody2D moves its transform by its
-// velocity (and gravity) each fixed step. Collision and trigger messages are not raised by a
-// solver: the host sends them (Engine.SendMessage).
+// so they hit nothing unless an object is there (and a ray misses the collider it starts in). A
+// Rigidbody2D moves its transform by its velocity (and gravity) each fixed step. Collision and
+// trigger messages are not raised by a solver: the host sends them (Engine.SendMessage).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +42,12 @@ namespace UnityEngine
                 e += new Vector3(Math.Abs(w.x), Math.Abs(w.y), Math.Abs(w.z));
             }
             return new Bounds(center, e * 2f);
+        }
+
+        internal bool Contains(Vector3 p)
+        {
+            Vector3 a = min, b = max;
+            return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
         }
 
         /// <summary>Distance along the ray to the box, or -1 when the ray misses it.</summary>
@@ -157,6 +163,8 @@ namespace UnityEngine
             var hits = new List<RaycastHit>();
             foreach (Collider c in Active(layerMask))
             {
+                // As in the engine, a ray that starts inside a collider does not hit it.
+                if (c.bounds.Contains(ray.origin)) continue;
                 float at = c.bounds.Enter(ray);
                 if (at >= 0f && at <= maxDistance) hits.Add(new RaycastHit { collider = c, point = ray.GetPoint(at), distance = at });
             }
