@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Lean.Touch;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -38,6 +39,12 @@ public abstract class GameTest : IDisposable
     }
 
     protected static MainModel Model { get { return MainRoot.Instance.mainModel; } }
+
+    /// <summary>A tap as Lean Touch raises it, on the screen point of a world point (seen by the main camera).</summary>
+    protected static void Tap(Vector3 world, bool overGui = false)
+    {
+        LeanTouch.OnFingerTap?.Invoke(new LeanFinger { ScreenPosition = Camera.main.WorldToScreenPoint(world), IsOverGui = overGui });
+    }
 
     public void Dispose()
     {
