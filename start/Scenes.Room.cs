@@ -43,15 +43,25 @@ public static partial class Scenes
     /// <summary>Where a reward waits, in front of the room, until it is dragged in.</summary>
     public static readonly Vector3 ParkingSpot = new Vector3(0f, 2f, 3f);
 
+    /// <summary>
+    /// The Room's objects for the hooks that run after BuildRoom (its roots are asleep until the
+    /// scene wakes, so GameObject.Find does not see them yet).
+    /// </summary>
+    public static Camera RoomCamera { get; private set; }
+    public static GameObject RoomPlayer { get; private set; }
+    public static GameObject RoomCanvas { get; private set; }
+    public static ViewMenu RoomMenu { get; private set; }
+    public static EventGenerator RoomBar { get; private set; }
+
     static partial void BuildRoom()
     {
-        Camera camera = BuildRoomCamera();
+        Camera camera = RoomCamera = BuildRoomCamera();
         Transform houses = BuildHouses();
         BuildItemPrefabs();
-        BuildPlayer(camera);
+        RoomPlayer = BuildPlayer(camera);
         SceneKit.Root("EventSystem").AddComponent<EventSystem>();
 
-        GameObject canvas = SceneKit.Root("Canvas");
+        GameObject canvas = RoomCanvas = SceneKit.Root("Canvas");
         canvas.tag = "View";
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<GraphicRaycaster>();
@@ -59,8 +69,8 @@ public static partial class Scenes
         canvasRect.sizeDelta = new Vector2(Screen.width, Screen.height);
         canvasRect.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
 
-        EventGenerator bar = BuildPlacementBar(canvas, camera);
-        ViewMenu view = BuildMenu(canvas, bar.gameObject);
+        EventGenerator bar = RoomBar = BuildPlacementBar(canvas, camera);
+        ViewMenu view = RoomMenu = BuildMenu(canvas, bar.gameObject);
         var presenter = canvas.AddComponent<PresenterMenu>();
         presenter.view = view;
         presenter.outlineMat = new Material();
@@ -93,7 +103,7 @@ public static partial class Scenes
     }
 
     /// <summary>The main camera (tagged MainCamera) with its behaviours, and the virtual cameras CMMain (live), CMCustomize and CMDialogues.</summary>
-    private static Camera BuildRoomCamera()
+    public static Camera BuildRoomCamera()
     {
         GameObject go = SceneKit.Root("Main Camera");
         go.tag = "MainCamera";
@@ -120,7 +130,7 @@ public static partial class Scenes
     }
 
     /// <summary>One child a house (PresenterMenu shows the current one): a floor tagged Floor, named "floor", and three walls tagged Wall.</summary>
-    private static Transform BuildHouses()
+    public static Transform BuildHouses()
     {
         GameObject houses = SceneKit.Root("Rooms");
         for (int i = 0; i < HouseHalfWidths.Length; i++)
@@ -187,7 +197,7 @@ public static partial class Scenes
     }
 
     /// <summary>The player, tagged and named "Player", on layer 9, with a weapon in hand (hidden) for each weapon prop.</summary>
-    private static void BuildPlayer(Camera camera)
+    private static GameObject BuildPlayer(Camera camera)
     {
         GameObject player = SceneKit.Root("Player");
         player.tag = "Player";
@@ -217,6 +227,7 @@ public static partial class Scenes
         }
         SceneKit.Set(interactions, "listWeapons", weapons);
         player.AddComponent<Weapons>();
+        return player;
     }
 
     /// <summary>

@@ -167,6 +167,24 @@ public class RoomTests : GameTest
     }
 
     [Fact]
+    public void TheMenuTellsTheStorageAndRecyclePresentersWhenItOpensAndClosesTheirPanels()
+    {
+        StartRoom();
+        Model.level = 6;
+        var sent = new System.Collections.Generic.List<int>();
+        MessageBroker.Default.Receive<MessageBase>().Subscribe(m => sent.Add(m.id)).AddTo(Menu);
+
+        Menu.storageBtn.onClick.Invoke();
+        Menu.storageBackBtn.onClick.Invoke();
+        Menu.btnRecycle.onClick.Invoke();
+        Menu.btnRecycle.onClick.Invoke();
+
+        Assert.Equal(new[] { ServiceShareData.MSG_ROOM_STORAGE, ServiceShareData.MSG_STORAGE_OPEN, ServiceShareData.MSG_ROOM_STORAGE, ServiceShareData.MSG_STORAGE_CLOSE,
+            ServiceShareData.MSG_RECYCLE, ServiceShareData.MSG_RECYCLE_OPEN, ServiceShareData.MSG_RECYCLE }, sent);
+        Assert.False(Menu.panelRecycle.activeSelf);
+    }
+
+    [Fact]
     public void TheRoomPutsTheSavedRewardsBackWhereTheyWereSaved()
     {
         StartRoom();
