@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Lean.Touch;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -24,18 +25,26 @@ public abstract class GameTest : IDisposable
         ServiceGameSave.Instance.Reset();
         PlayerPrefs.DeleteAll();
         PreloaderScene.isFirstPlay = true;
+        ServiceShareData.roomState = RoomState.nothing;
+        ViewPresenterBubbleUp.isBubbleUpLoad = false;
         UnityEngine.Random.InitState(7);
     }
 
-    /// <summary>Builds the first scene and runs frames until the preloader has loaded "Room".</summary>
+    /// <summary>Builds the splash scene and runs frames until the preloader has loaded "Room".</summary>
     protected static void StartGame()
     {
         Scenes.Join();
-        FirstScene.Build();
+        Scenes.BuildSplash();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 60 * 60));
     }
 
     protected static MainModel Model { get { return MainRoot.Instance.mainModel; } }
+
+    /// <summary>A tap as Lean Touch raises it, on the screen point of a world point (seen by the main camera).</summary>
+    protected static void Tap(Vector3 world, bool overGui = false)
+    {
+        LeanTouch.OnFingerTap?.Invoke(new LeanFinger { ScreenPosition = Camera.main.WorldToScreenPoint(world), IsOverGui = overGui });
+    }
 
     public void Dispose()
     {
