@@ -8,6 +8,12 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
+    /// <summary>The reveal steps the menu aside (ViewMenu, built by BuildRoom), so it comes after it.</summary>
+    static partial void BuildRoomItemReveal()
+    {
+        RoomPanels["showItemPanel"] = RoomMenu.showItemPanel = BuildShowItem(RoomCanvas, null);
+    }
+
     static partial void BuildUnboxingItemReveal()
     {
         BuildCollectionClaim();

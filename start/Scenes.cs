@@ -35,6 +35,7 @@ public static partial class Scenes
                 BuildStoragePanels();
                 BuildFriends();
                 BuildRoom();
+                BuildRoomItemReveal();
                 BuildGirl();
                 BuildRoomTutorial();
                 break;
@@ -64,6 +65,7 @@ public static partial class Scenes
     static partial void BuildStoragePanels();
     static partial void BuildFriends();
     static partial void BuildRoom();
+    static partial void BuildRoomItemReveal();
     static partial void BuildGirl();
     static partial void BuildRoomTutorial();
     static partial void BuildUnboxing();

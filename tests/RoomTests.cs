@@ -172,7 +172,8 @@ public class RoomTests : GameTest
         StartRoom();
         Model.level = 6;
         var sent = new System.Collections.Generic.List<int>();
-        MessageBroker.Default.Receive<MessageBase>().Subscribe(m => sent.Add(m.id)).AddTo(Menu);
+        // The storage presenter answers with its badge count (1083), which is not the menu's.
+        MessageBroker.Default.Receive<MessageBase>().Where(m => m.id != ServiceShareData.MSG_NOTIFICATION_STORAGE).Subscribe(m => sent.Add(m.id)).AddTo(Menu);
 
         Menu.storageBtn.onClick.Invoke();
         Menu.storageBackBtn.onClick.Invoke();

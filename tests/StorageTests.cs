@@ -36,10 +36,12 @@ public class StorageTests : GameTest
         Engine.RunFrames(2);
     }
 
+    /// <summary>The menu's storage button.</summary>
     private static void OpenStorage()
     {
-        Scenes.RoomPanels["storagePanel"].SetActive(true);
+        Scenes.RoomMenu.storageBtn.onClick.Invoke();
         Engine.Step();
+        Assert.True(Scenes.RoomPanels["storagePanel"].activeSelf);
     }
 
     private static string[] Frames()
@@ -120,7 +122,7 @@ public class StorageTests : GameTest
         OpenStorage();
         Storage.btnCustomize.onClick.Invoke();
         Assert.Equal(new[] { "items_pirate_cursedcoin" }, Shown(Storage.surfaceCustItems));
-        Assert.Equal("items_pirate_hook", Shown(Storage.wallCustItems)[0]);
+        Assert.Equal("items_pirate_hook", Shown(Storage.floorCustItems)[0]);
         Storage.btnCustomizeBack.onClick.Invoke();
         Storage.btnCollections.onClick.Invoke();
         Collections.btnCollLast.onClick.Invoke();
@@ -183,14 +185,14 @@ public class StorageTests : GameTest
         Assert.Equal("1 of 2", Storage.txtCustSurfPage.text);
         Assert.True(Storage.btnCustSurfNext.interactable);
         Storage.btnCustSurfNext.onClick.Invoke();
-        Assert.Equal(new[] { "items_books_novel", "items_books_comics" }, Shown(Storage.surfaceCustItems));
+        Assert.Equal(new[] { "items_books_comics" }, Shown(Storage.surfaceCustItems));
         Assert.False(Storage.btnCustSurfNext.interactable);
 
-        Assert.Equal(ServiceXml.Instance.GetCollectionById("items_furniture1").rewardId.Concat(new[] { "room_D0_refrigerator", "room_D0_trashbin" }), Shown(Storage.floorCustItems));
+        Assert.Equal(new[] { "items_toys_robot" }.Concat(ServiceXml.Instance.GetCollectionById("items_furniture1").rewardId).Concat(new[] { "room_D0_refrigerator", "room_D0_trashbin" }), Shown(Storage.floorCustItems));
         Assert.Equal(new[] { "items_paintings1_2", "items_paintings1_3", "room_D0_shelf1", "room_D0_shelf2", "room_D0_shelf3" }, Shown(Storage.wallCustItems));
         Assert.Equal("1 of 1", Storage.txtCustWallPage.text);
         // Placed defaults can be taken out; unplaced rewards can be long pressed.
-        Assert.True(Storage.floorCustItems[4].deleteButton.gameObject.activeSelf);
+        Assert.True(Storage.floorCustItems[5].deleteButton.gameObject.activeSelf);
         Assert.False(Storage.floorCustItems[0].deleteButton.gameObject.activeSelf);
         Assert.True(Storage.floorCustItems[0].trigger.enabled);
     }
@@ -217,6 +219,8 @@ public class StorageTests : GameTest
         Assert.False(Scenes.RoomPanels["storagePanel"].activeSelf);
         Assert.True(RewardPresenter.isLongTap);
         Assert.False(CameraMotor.isMoveCamera);
+        Engine.RunFrames(15);
+        Assert.Equal("items_balls_baseball", Object.FindObjectsOfType<RewardTransformation>().Single(r => r.isActiveTransformation).name);
     }
 
     [Fact]
@@ -257,8 +261,10 @@ public class StorageTests : GameTest
         List<object> removed = Record(ServiceShareData.MSG_REMOVE_CUSTOMIZE_ITEM);
         RewardItem fridge = Storage.floorCustItems[0];
         Assert.Equal("room_D0_refrigerator", fridge.reward.id);
+        Assert.NotNull(GameObject.Find("room_D0_refrigerator"));
 
         fridge.deleteButton.onClick.Invoke();
+        Engine.Step();
 
         Assert.Equal("room_D0_refrigerator", ((Reward)removed.Single()).id);
         Assert.DoesNotContain(Model.saveReward, r => r.GetName == "room_D0_refrigerator");
@@ -266,6 +272,7 @@ public class StorageTests : GameTest
         Assert.Equal("4 / 60", SceneKit.Get<TMPro.TextMeshProUGUI>(Storage, "countLimitText").text);
         Assert.False(fridge.deleteButton.gameObject.activeSelf);
         Assert.True(fridge.trigger.enabled);
+        Assert.Null(GameObject.Find("room_D0_refrigerator"));
     }
 
     [Fact]
@@ -278,12 +285,14 @@ public class StorageTests : GameTest
         ReloadRoom();
 
         Assert.Equal(5, storageBadge.Last());
+        Assert.Equal("5", Scenes.RoomMenu.txtStorageNotification.text);
+        Assert.True(Scenes.RoomMenu.storageNotification.activeSelf);
         Assert.Equal("2", Storage.txtCollectionsNotification.text);
         Assert.Equal("5", Storage.txtCustomizeNotification.text);
 
         Model.itemStorage.AddRange(ItemsOf("items_pirate"));
         BuyPirates();
-        Assert.Equal(7, storageBadge.Last());
+        Assert.Equal("7", Scenes.RoomMenu.txtStorageNotification.text);
         Assert.Equal("2", Storage.txtCollectionsNotification.text);
     }
 
@@ -292,8 +301,9 @@ public class StorageTests : GameTest
     {
         StartGame();
         GameObject panel = Scenes.RoomPanels["levelInfoPanel"];
-        panel.SetActive(true);
+        Scenes.RoomMenu.levelInfoBtn.onClick.Invoke();
         Engine.RunFrames(2);
+        Assert.True(panel.activeSelf);
         PresenterLevelInfo info = panel.GetComponent<PresenterLevelInfo>();
 
         Assert.Equal("0/150xp", info.txtExp.text);
@@ -321,5 +331,63 @@ public class StorageTests : GameTest
         Assert.Equal(new[] { "1", "2", "3", "4", "5", "6", "7" }, info.levelItems.Select(l => l.levelTxt.text));
         Assert.Equal(info.unlockedSprite, info.levelItems[0].level.sprite);
         Assert.Equal(info.currentSprite, info.levelItems[1].level.sprite);
+    }
+
+    [Fact]
+    public void AFoundItemShowsWithItsCollectionProgressThenTheScreenThatAskedForItComesBack()
+    {
+        StartGame();
+        Engine.RunFrames(15);
+        Model.itemStorage.AddRange(new[] { "items_balls_baseball", "items_balls_american" });
+        List<object> followUp = Record(ServiceShareData.MSG_FRIENDS_PANEL_OPEN);
+        ShowItemPresenter reveal = Object.FindObjectOfType<ShowItemPresenter>();
+
+        // As the friends panel hands over the item a friend sent, to be opened again afterwards.
+        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_SHOW_ITEM,
+            new ShowItemPack(ShowItemEntry.ShowItemType.Item, "items_balls_american", ServiceShareData.MSG_FRIENDS_PANEL_OPEN)));
+        Engine.RunFrames(3);
+
+        Assert.True(Scenes.RoomPanels["showItemPanel"].activeSelf);
+        Assert.False(Scenes.RoomMenu.storageBtn.interactable);
+        Assert.Equal("American", reveal.txtItemName.text);
+        ViewCollection progress = reveal.viewCollection;
+        Assert.Equal("Balls", progress.txtCollectionName.text);
+        Assert.Equal(new[] { false, false, true }, progress.itemCollectionList.Take(3).Select(v => v.frame.activeSelf));
+        Assert.Equal(new[] { 1f, 0.35f, 1f }, progress.itemCollectionList.Take(3).Select(v => v.preview.color.a));
+        Assert.False(progress.itemCollectionList[3].gameObject.activeSelf);
+        Assert.Equal("CollectionCommonLocked", progress.collectionState.sprite.name);
+        Assert.StartsWith("items_balls_american", reveal.itemParent.transform.GetChild(0).name);
+        Assert.Empty(followUp);
+
+        reveal.btnRevealItem.onClick.Invoke();
+        Engine.Step();
+        Assert.False(Scenes.RoomPanels["showItemPanel"].activeSelf);
+        Assert.True(Scenes.RoomMenu.storageBtn.interactable);
+        Assert.Null(Assert.Single(followUp));
+    }
+
+    [Fact]
+    public void InUnboxingTheRevealPutsTheScreenAndTheBoxCooldownAsideUntilItCloses()
+    {
+        StartGame();
+        MainRoot.Instance.boxSpawnerModel.lastDeliveryTime = MainRoot.Instance.GetLongTime() - 3600L * 1000;
+        MainRoot.Instance.SwitchScene("Unboxing");
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Unboxing" && Scenes.UnboxingView, 60 * 30));
+        Engine.RunFrames(2);
+        GameObject cooldown = Scenes.UnboxingBoxSpawner.cooldownPanel;
+        Assert.True(cooldown.activeSelf);
+        ShowItemPresenter reveal = Object.FindObjectOfType<ShowItemPresenter>();
+
+        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_SHOW_ITEM, new ShowItemPack(ShowItemEntry.ShowItemType.Item, "items_balls_baseball")));
+        Engine.RunFrames(3);
+        Assert.True(reveal.panel.activeSelf);
+        Assert.False(Scenes.UnboxingView.gameObject.activeSelf);
+        Assert.False(cooldown.activeSelf);
+
+        reveal.btnRevealItem.onClick.Invoke();
+        Engine.Step();
+        Assert.False(reveal.panel.activeSelf);
+        Assert.True(Scenes.UnboxingView.gameObject.activeSelf);
+        Assert.True(cooldown.activeSelf);
     }
 }
