@@ -76,6 +76,7 @@ public static partial class Scenes
         presenter.outlineMat = new Material();
         SceneKit.Set(presenter, "roomTransforms", houses);
         SceneKit.Fill(presenter);
+        presenter.notificationSpine.startingAnimation = "notification";
         presenter.notificationSpine.gameObject.SetActive(false);
 
         var rewards = SceneKit.Child<RewardPresenter>(canvas, "RewardPresenter");

@@ -87,6 +87,7 @@ public static partial class Scenes
     {
         GameObject prefab = SceneKit.Prefab(name);
         StorageCollectionListItem item = SceneKit.Add<StorageCollectionListItem>(prefab);
+        item.claimSign.SetActive(false);
         item.items = new ItemView[4];
         for (int i = 0; i < item.items.Length; i++)
         {
@@ -99,7 +100,6 @@ public static partial class Scenes
             };
         }
         Resources.Add("Prefabs/" + name, prefab);
-        item.claimSign.SetActive(false);
         return prefab;
     }
 }

@@ -254,13 +254,19 @@ namespace UnityEngine
 
         internal void RaiseDestroyed(Component c) { ComponentDestroyed?.Invoke(c); }
 
-        /// <summary>Host side: makes this tree an asset (a prefab), out of the scene and asleep.</summary>
+        /// <summary>Host side: makes this tree an asset (a prefab), out of the scene and asleep; the
+        /// root, built inactive, counts as active, and the children keep their own flags.</summary>
         internal void MakeAsset()
+        {
+            selfActive = true;
+            MarkAsset();
+        }
+
+        private void MarkAsset()
         {
             Engine.Objects.Remove(this);
             isAsset = true;
-            selfActive = true;
-            foreach (Transform child in transform.children) child.gameObject.MakeAsset();
+            foreach (Transform child in transform.children) child.gameObject.MarkAsset();
         }
 
         public static GameObject Find(string name)
