@@ -5,9 +5,10 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>
-/// The Room's friends panel, opened as the menu opens it (its panel activated), and the visit. The
+/// The Room's friends panel, opened by the menu's friends button, and the visit. The
 /// server is offline, so what it would hand over after a Facebook login (the player, the friends,
 /// their requests and rooms) is set where ServiceGameSparks receives it.
 /// </summary>
@@ -15,10 +16,18 @@ public class FriendsTests : GameTest
 {
     static FacebookPresenter OpenFriends()
     {
-        GameObject panel = Scenes.RoomPanels["friendsPanel"];
-        panel.SetActive(true);
+        Scenes.RoomMenu.friendsBtn.onClick.Invoke();
         Engine.RunFrames(2);
-        return panel.GetComponent<FacebookPresenter>();
+        Assert.True(Scenes.RoomPanels["friendsPanel"].activeSelf);
+        return Scenes.RoomPanels["friendsPanel"].GetComponent<FacebookPresenter>();
+    }
+
+    static void PressBack()
+    {
+        Input.PressKey(KeyCode.Escape, true);
+        Engine.Step();
+        Input.PressKey(KeyCode.Escape, false);
+        Engine.Step();
     }
 
     static void Click(Button button)
@@ -182,13 +191,13 @@ public class FriendsTests : GameTest
         Click(friends.requestButton);
         Click(friends.collectionsParent.GetComponentsInChildren<StorageCollectionListItem>()[0].items[1].button);
 
-        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_HARDWARE_BACK));
+        PressBack();
         Assert.False(friends.dialogBoxPanel.activeSelf);
         Assert.True(friends.requestPanel.activeSelf);
-        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_HARDWARE_BACK));
+        PressBack();
         Assert.False(friends.requestPanel.activeSelf);
         Assert.True(friends.friendsPanel.activeSelf);
-        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_HARDWARE_BACK));
+        PressBack();
         Assert.False(friends.panel.activeSelf);
 
         // The panel's back button closes the picker with the panel, so it reopens on the list.
@@ -226,5 +235,45 @@ public class FriendsTests : GameTest
         Assert.Equal("2", friends.txtCollPage.text);
         Assert.False(friends.btnCollNext.interactable);
         Assert.True(friends.btnCollFirst.interactable);
+    }
+
+    [Fact]
+    public void VisitingAFriendLaysOutTheirHouseAndSavedItemsAndHomeReturnsToTheOwnRoom()
+    {
+        StartGame();
+        // GetPlayer's answer for the friend: the house and the items placed in it.
+        UserInfo ann = Friend("f1", "Ann");
+        ann.currentNumberHouse = 2;
+        ann.saveReward = new List<SaveReward>
+        {
+            new SaveReward("room_D0_trashbin", new Vector3(6f, 0.63f, -2f), new Vector3(0f, 90f, 0f), Vector3.one),
+            new SaveReward("items_furniture1_armchair", new Vector3(-3f, 0.5f, -6f), Vector3.zero, new Vector3(1.2f, 1.2f, 1.2f)),
+            new SaveReward("girlfriend2", new Vector3(-3f, 0f, -3f), Vector3.zero, Vector3.one),
+        };
+        SignedIn(new ItemRequest(), ann);
+        FacebookPresenter friends = OpenFriends();
+        Click(Row(friends, 0).visitFriendButton);
+        Assert.Equal("Visit Ann?", friends.dialogBoxMessageText.text);
+        Click(friends.dlgBoxYesBtn);
+        // Until the preloader's box has opened (0.667 s), the home button is not heard.
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "VisitRoom", 600));
+        Engine.RunFrames(30);
+
+        Assert.Same(ann, ServiceGameSparks.Instance.visitedUserInfo);
+        Assert.Equal(new[] { false, false, true, false, false }, GameObject.Find("Rooms").transform.Cast<Transform>().Select(t => t.gameObject.activeSelf));
+        GameObject bin = GameObject.Find("room_D0_trashbin");
+        Assert.Equal(new Vector3(6f, 0.63f, -2f), bin.transform.position);
+        Assert.Equal(90f, bin.transform.eulerAngles.y, 3);
+        Assert.False(bin.GetComponent<Collider>().enabled);
+        Assert.Equal(new Vector3(1.2f, 1.2f, 1.2f), GameObject.Find("items_furniture1_armchair").transform.localScale);
+        Assert.Null(GameObject.Find("girlfriend2"));
+        Assert.Equal(Model.softCurrency.ToString(), Object.FindObjectOfType<ViewMenu>().txtSoftCurrency.text);
+
+        Object.FindObjectOfType<VisitPresenter>().homeButton.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 600));
+        Engine.RunFrames(15);
+        Assert.True(GameObject.Find("Rooms").transform.GetChild(Model.currentNumberHouse).gameObject.activeSelf);
+        Assert.Null(GameObject.Find("items_furniture1_armchair"));
+        Assert.True(GameObject.Find("room_D0_trashbin").GetComponent<Collider>().enabled);
     }
 }
