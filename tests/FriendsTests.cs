@@ -8,9 +8,9 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The Room's friends panel, opened by the menu's friends button, and the visit. The
-/// server is offline, so what it would hand over after a Facebook login (the player, the friends,
-/// their requests and rooms) is set where ServiceGameSparks receives it.
+/// The Room's friends panel, opened by the menu's friends button, and the visit. The server is
+/// offline, so what it would hand over after a Facebook login (the player, the friends, their
+/// requests and rooms) is set where ServiceGameSparks receives it.
 /// </summary>
 public class FriendsTests : GameTest
 {
@@ -53,7 +53,7 @@ public class FriendsTests : GameTest
         return new UserInfo { id = id, name = name, first_name = name, last_name = "Doe", level = 4, itemRequest = request ?? new ItemRequest() };
     }
 
-    /// <summary>A Facebook login's answers: ConnectFacebook's player, GetPlayerRequest's request, LoadFriends' and GetPlayer's friends, then fbOK.</summary>
+    /// <summary>A Facebook login's answers: ConnectFacebook's player, GetPlayerRequest's request, LoadFriends' and GetPlayer's friends (with the Graph's names), then fbOK.</summary>
     static void SignedIn(ItemRequest own, params UserInfo[] friends)
     {
         ServiceGameSparks gs = ServiceGameSparks.Instance;
