@@ -38,6 +38,17 @@ public abstract class GameTest : IDisposable
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 60 * 60));
     }
 
+    /// <summary>Starts from a save, as a returning player does.</summary>
+    protected static void StartWithSave(Action<MainModel> change)
+    {
+        Scenes.Join();
+        FirstScene.Build();
+        MainModel saved = MainModel.GetDefault();
+        change(saved);
+        ServiceGameSave.Instance.Save(saved, "SG_MODEL_MAIN");
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 60 * 60));
+    }
+
     protected static MainModel Model { get { return MainRoot.Instance.mainModel; } }
 
     /// <summary>A tap as Lean Touch raises it, on the screen point of a world point (seen by the main camera).</summary>

@@ -11,17 +11,6 @@ public class RecycleTests : GameTest
 {
     private static PresenterRecycle Recycle { get { return UnityEngine.Object.FindObjectOfType<PresenterRecycle>(); } }
 
-    /// <summary>Starts from a save, as a returning player does.</summary>
-    private static void StartWithSave(Action<MainModel> change)
-    {
-        Scenes.Join();
-        FirstScene.Build();
-        MainModel saved = MainModel.GetDefault();
-        change(saved);
-        ServiceGameSave.Instance.Save(saved, "SG_MODEL_MAIN");
-        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 60 * 60));
-    }
-
     /// <summary>Opens the panel as its opener does, with MSG_RECYCLE_OPEN, and lets it count the duplicates.</summary>
     private static void OpenPanel()
     {

@@ -14,17 +14,6 @@ public class WheelTests : GameTest
 
     private static Image Reward { get { return View.wheel.Find("Reward").GetComponent<Image>(); } }
 
-    /// <summary>Starts from a save, as a returning player does.</summary>
-    private static void StartWithSave(Action<MainModel> change)
-    {
-        Scenes.Join();
-        FirstScene.Build();
-        MainModel saved = MainModel.GetDefault();
-        change(saved);
-        ServiceGameSave.Instance.Save(saved, "SG_MODEL_MAIN");
-        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 60 * 60));
-    }
-
     private static void StartWithTheWheelDue()
     {
         StartWithSave(m => m.lastWheelSpinDate = DateTime.Now.AddHours(-19).ToString());
