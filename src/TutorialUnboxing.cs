@@ -103,11 +103,14 @@ public class TutorialUnboxing : MonoBehaviour
     {
         MainRoot.Instance.SetTutorialIsRunning(true);
         foreach (var b in sceneButtons) b.enabled = false;
-        clickArea.SetActive(false);
 
         var startTappingDisposables = new CompositeDisposable();
+        // The click area's tap in the box selection starts the first box, so it is switched off
+        // only once that box is on its way.
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_START_TAPPING)
+            .Subscribe(msg => clickArea.SetActive(false)).AddTo(startTappingDisposables);
         // Completion is recorded only when the unboxing tutorial publishes its finished message.
-        // Until then, every scene button and the click area stay disabled.
+        // Until then, every scene button stays disabled, and the click area once the box comes.
         MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_READY_TO_TAP)
             .Subscribe(msg =>
             {

@@ -16,7 +16,7 @@ public static partial class Scenes
 
     static partial void BuildUnboxingItemReveal()
     {
-        BuildCollectionClaim();
+        UnboxingClaimPanel = BuildCollectionClaim();
         BuildShowItem(UnboxingView.gameObject, UnboxingBoxSpawner);
         BuildLevelInfo(UnboxingView.panelLevelInfo);
     }

@@ -69,13 +69,14 @@ public static partial class Scenes
         SceneKit.Fill(info);
     }
 
-    /// <summary>The fifteen slots of one customize tab.</summary>
+    /// <summary>The fifteen slots of one customize tab, under a list of their own (the tutorials read a tab from it).</summary>
     private static RewardItem[] RewardItems(GameObject parent, string tab)
     {
         var items = new RewardItem[15];
+        GameObject list = SceneKit.Child(parent, tab + "List");
         for (int i = 0; i < items.Length; i++)
         {
-            GameObject slot = SceneKit.Child(parent, tab + i);
+            GameObject slot = SceneKit.Child(list, tab + i);
             slot.AddComponent<Image>();
             items[i] = SceneKit.Add<RewardItem>(slot);
         }

@@ -30,23 +30,39 @@ public abstract class GameTest : IDisposable
         UnityEngine.Random.InitState(7);
     }
 
-    /// <summary>Builds the splash scene and runs frames until the preloader has loaded "Room".</summary>
-    protected static void StartGame()
+    private static bool tutorials, hooked;
+
+    /// <summary>
+    /// Builds the splash scene and runs frames until the preloader has loaded "Room". The
+    /// tutorials run only when asked for; else MainRoot starts with disableTutorial, set as its
+    /// scene sets it.
+    /// </summary>
+    protected static void StartGame(bool tutorial = false)
     {
-        Scenes.Join();
+        Join(tutorial);
         Scenes.BuildSplash();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 60 * 60));
     }
 
     /// <summary>Starts from a save, as a returning player does.</summary>
-    protected static void StartWithSave(Action<MainModel> change)
+    protected static void StartWithSave(Action<MainModel> change, bool tutorial = false)
     {
-        Scenes.Join();
+        Join(tutorial);
         FirstScene.Build();
+        MainRoot.Instance.disableTutorial = !tutorial;
         MainModel saved = MainModel.GetDefault();
         change(saved);
         ServiceGameSave.Instance.Save(saved, "SG_MODEL_MAIN");
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 60 * 60));
+    }
+
+    private static void Join(bool tutorial)
+    {
+        Scenes.Join();
+        tutorials = tutorial;
+        if (hooked) return;
+        hooked = true;
+        SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Preloader") MainRoot.Instance.disableTutorial = !tutorials; };
     }
 
     protected static MainModel Model { get { return MainRoot.Instance.mainModel; } }

@@ -1,5 +1,5 @@
 // Stand-in for UniRx, on System.Reactive: MessageBroker delivers each published message to the
-// subscribers of its type; ReactiveProperty notifies on change (and its current value on
+// subscribers of its type (a new frame loop, Engine.Reset, starts it with none); ReactiveProperty notifies on change (and its current value on
 // subscribe) and is [Serializable] for the saves; the operators as UniRx names them, so the game
 // needs none of System.Reactive's own extension methods. Time runs on the frame clock, never on
 // threads: Timer, Buffer and Take(TimeSpan) use a virtual-time scheduler that each frame advances
@@ -20,6 +20,8 @@ namespace UniRx
         public static readonly MessageBroker Default = new MessageBroker();
 
         private readonly Dictionary<Type, object> subjects = new Dictionary<Type, object>();
+
+        public MessageBroker() { Engine.Resetting += subjects.Clear; }
 
         public void Publish<T>(T message)
         {
