@@ -197,12 +197,10 @@ public class CustomizerPlayer : MonoBehaviour
         }
         yield return null;
     }
-    private void OnEnable()
+    private void Awake()
     {
-        animator = GetComponent<Animator>();
-        player = GetComponent<PlayerBehaviour>();
         // The third child is taken as the clothing root; every child whose name contains "wear" is
-        // a candidate item. Enabling twice adds the same objects again.
+        // a candidate item. Done once, so re-enabling adds no item and no arrow listener twice.
         for (int i = 0; i < transform.GetChild(2).childCount; i++)
         {
             if (transform.GetChild(2).GetChild(i).name.Contains("wear"))
@@ -211,6 +209,11 @@ public class CustomizerPlayer : MonoBehaviour
             }
         }
         StartCoroutine(Initialize());
+    }
+    private void OnEnable()
+    {
+        animator = GetComponent<Animator>();
+        player = GetComponent<PlayerBehaviour>();
         LoadSaveCloths();
         // Unsubscribed in OnDisable so repeated enable and disable cycles do not stack handlers.
         ServiceShareData.OnFingerDown += FingerDown;
@@ -238,9 +241,9 @@ public class CustomizerPlayer : MonoBehaviour
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(myCanvas.transform as RectTransform, Input.mousePosition, myCanvas.worldCamera, out localPos);
                 // Indicator sits slightly above the touch point in canvas space.
                 longTapAnimator.transform.position = new Vector3(myCanvas.transform.TransformPoint(localPos).x, myCanvas.transform.TransformPoint(localPos).y + 0.08f, myCanvas.transform.TransformPoint(localPos).z);
-                // The long press only counts on the player object and in the player or
-                // customize-tutor room state.
-                if (ServiceShareData.gameObjectNameUnderFinger == player.name && (ServiceShareData.roomState == RoomState.player || ServiceShareData.roomState == RoomState.charCustomizeTutor))
+                // The long press only counts on the player object and in the room's free state or
+                // the customize-tutor state.
+                if (ServiceShareData.gameObjectNameUnderFinger == player.name && (ServiceShareData.roomState == RoomState.nothing || ServiceShareData.roomState == RoomState.charCustomizeTutor))
                 {
                     MessageBroker.Default.Publish(MessageBase.Create(this, ServiceShareData.MSG_START_LONG_TAP_CHAR));
                     player.agent.updatePosition = true;

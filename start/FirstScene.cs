@@ -23,7 +23,7 @@ public static class FirstScene
         services.AddComponent<ServiceSprites>();
         services.AddComponent<ServiceUnityAds>();
         services.AddComponent<ServiceGooglePlayGames>();
-        services.AddComponent<ServiceVIDE>();
+        services.AddComponent<ServiceVIDE>().assign = services.AddComponent<VIDE_Assign>();
 
         new GameObject("MainRoot").AddComponent<MainRoot>();
         new GameObject("QuestManager").AddComponent<QuestManager>().cooldown = QuestCooldown;

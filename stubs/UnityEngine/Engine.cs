@@ -409,9 +409,9 @@ namespace UnityEngine
         /// initialisers run), its serialized fields are copied, lists and arrays are copied, and
         /// references to objects inside the copied tree point at their copies.
         /// </summary>
-        private static GameObject CloneTree(GameObject go, Transform parent, Dictionary<Object, Object> map)
+        private static GameObject CloneTree(GameObject go, Transform parent, Dictionary<Object, Object> map, bool root = true)
         {
-            var copy = new GameObject(go.isAsset || parent == null ? go.name + "(Clone)" : go.name);
+            var copy = new GameObject(root && (go.isAsset || parent == null) ? go.name + "(Clone)" : go.name);
             copy.tag = go.tag;
             copy.layer = go.layer;
             if (!go.activeSelf) copy.SetActive(false);
@@ -429,7 +429,7 @@ namespace UnityEngine
                 copy.components.Add(cc);
                 map[c] = cc;
             }
-            foreach (Transform child in go.transform.children) CloneTree(child.gameObject, copy.transform, map);
+            foreach (Transform child in go.transform.children) CloneTree(child.gameObject, copy.transform, map, false);
             return copy;
         }
 
