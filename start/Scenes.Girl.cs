@@ -14,10 +14,10 @@ using UnityEngine.UI;
 public static partial class Scenes
 {
     /// <summary>The girlfriends, by the reward id that brings each (and her prefab's name).</summary>
-    public static readonly string[] Girlfriends = { "girlfriend1", "girlfriend2" };
+    private static readonly string[] Girlfriends = { "girlfriend1", "girlfriend2" };
 
     /// <summary>The outfit menu's arrows, by the ControlPanel tag each category has (CustomizerPlayer reads them in this order).</summary>
-    public static readonly string[] WearSlots = { "headwear", "outerwear", "underwear", "shoeswear" };
+    private static readonly string[] WearSlots = { "headwear", "outerwear", "underwear", "shoeswear" };
 
     static partial void BuildGirl()
     {
@@ -33,7 +33,7 @@ public static partial class Scenes
         SceneKit.Set(presenter, "notificationImg", icon);
         SceneKit.Set(presenter, "view", RoomMenu);
         SceneKit.Set(presenter, "mainCamera", RoomCamera.transform);
-        // The collection claim panel (the storage part registers it); the new girl comes once it has closed.
+        // The collection claim panel (the storage part registers it; else a closed blank one): a new girl comes once it has closed.
         if (!RoomPanels.TryGetValue("panelCollectionClaim", out GameObject claim))
         {
             claim = SceneKit.Child(RoomCanvas, "panelCollectionClaim");
@@ -98,7 +98,7 @@ public static partial class Scenes
     /// DialogViewPresenter on "Dialogues" (always active), its panel inside (open as the scene
     /// wakes, so the presenter finds the options' texts; ViewMenu closes it): the love bar and
     /// heart, the cooldown timer, the break-up button, three answer options (each an Image, a
-    /// Button and a Text); the two bubble prefabs (a Text, then a tail) are put on the panel as she and he speak.
+    /// Button, a DialogOption and a Text); the two bubble prefabs (a Text, then a tail) are put on the panel as she and he speak.
     /// </summary>
     private static void BuildDialogues(GameObject player, GameObject canvas)
     {
@@ -112,6 +112,7 @@ public static partial class Scenes
         {
             GameObject option = SceneKit.Child<Image>(dialogues.options.gameObject, "option" + i).gameObject;
             option.AddComponent<Button>();
+            option.AddComponent<DialogOption>();
             SceneKit.Child<Text>(option, "Text");
         }
         dialogues.playerCloudPrefab = Bubble("PlayerCloud", -300f);

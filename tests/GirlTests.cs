@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Lean.Touch;
 using UnityEngine;
 using UnityEngine.UI;
@@ -38,12 +39,18 @@ public class GirlTests : GameTest
         return options.GetChild(options.childCount - 1 - comment).GetComponent<Button>();
     }
 
-    /// <summary>Starts with a girlfriend in the room: her magazines claimed, her reward saved, the room loaded again.</summary>
-    private static void StartWithGirlfriend()
+    /// <summary>Starts with a girlfriend in the room (and the items given): her magazines claimed, her reward saved, the room loaded again.</summary>
+    private static void StartWithGirlfriend(params (string name, Vector3 position)[] items)
     {
         StartGame();
         Model.collectionClaimed.Add("items_magazines1");
         Model.saveReward.Add(new SaveReward("girlfriend1", new Vector3(-3f, 0f, -3f), Vector3.zero, Vector3.one));
+        foreach ((string name, Vector3 position) in items) Model.saveReward.Add(new SaveReward(name, position, Vector3.zero, Vector3.one));
+        ReloadRoom();
+    }
+
+    private static void ReloadRoom()
+    {
         ViewMenu old = Menu;
         MainRoot.Instance.ReloadScene();
         Assert.True(Engine.RunUntil(() => !old && Menu != null, 300));
@@ -73,6 +80,15 @@ public class GirlTests : GameTest
         end.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => ServiceShareData.roomState == RoomState.nothing, 120));
     }
+
+    private static Image Icon { get { return GameObject.FindGameObjectWithTag("GirlNotification").GetComponent<Image>(); } }
+
+    private static void Claim(string collection)
+    {
+        MainRoot.Instance.CollectionClaimed(ServiceXml.Instance.GetCollectionById(collection));
+    }
+
+    private static float Flat(Vector3 a, Vector3 b) { return Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z)); }
 
     [Fact]
     public void ALongPressOnThePlayerOpensTheOutfitsWhoseArrowsGoThroughOwnedClothesAndConfirmSavesThem()
@@ -120,5 +136,180 @@ public class GirlTests : GameTest
         Assert.Equal(0, Model.achievements.First(a => a.id == "achworstgirlconversation").steps);
         Assert.Equal(1, Model.finishedDialoguesCount);
         Assert.True(DateTime.Now.Ticks - Model.timeFromLastDialogue < TimeSpan.FromMinutes(1).Ticks);
+    }
+
+    [Fact]
+    public void CancelPutsTheSavedOutfitBackAndAfterTheMenuIsReenabledOneClickIsOneStep()
+    {
+        StartGame();
+        Engine.RunFrames(15);
+        GameObject torso = Player.transform.Find("Body/torso").gameObject;
+        Assert.False(torso.activeSelf);
+
+        LongPressPlayer();
+        MenuButton("outerLeft").onClick.Invoke();
+        Assert.True(Cloth("empty_outerwear").activeSelf);
+        Assert.True(torso.activeSelf);
+        MenuButton("CancelBtn").onClick.Invoke();
+        Assert.Equal("items_clothingtorso_tshirt_outerwear", Model.outerWear);
+        Assert.True(Cloth("items_clothingtorso_tshirt_outerwear").activeSelf);
+        Assert.False(Cloth("empty_outerwear").activeSelf);
+        Assert.False(torso.activeSelf);
+        Assert.True(Engine.RunUntil(() => ServiceShareData.roomState == RoomState.nothing, 120));
+
+        // The tutorials switch the menu off and on again; the arrows still step one cloth a click.
+        CustomizerPlayer customizer = Player.GetComponent<CustomizerPlayer>();
+        customizer.enabled = false;
+        customizer.enabled = true;
+        Model.collectionClaimed.Add("items_pirate");
+        Model.collectionClaimed.Add("items_spy");
+        LongPressPlayer();
+        MenuButton("hatRight").onClick.Invoke();
+        Assert.True(Cloth("items_pirate_hat_headwear").activeSelf);
+        Assert.False(Cloth("items_spy_glasses_headwear").activeSelf);
+        Assert.True(MenuButton("hatRight").interactable);
+    }
+
+    [Fact]
+    public void ClaimingAMagazineCollectionBringsTheGirlfriendInOnceTheClaimIsClosedAndSavesHer()
+    {
+        StartGame();
+        Engine.RunFrames(15);
+        GameObject claim = SceneKit.Get<GameObject>(Object.FindObjectOfType<PresenterGirl>(), "panelCollectionClaim");
+        Claim("items_magazines1");
+        Engine.RunFrames(10);
+        Assert.Null(Object.FindObjectOfType<BabeBehaviour>());
+
+        claim.SetActive(true);
+        Engine.RunFrames(5);
+        claim.SetActive(false);
+        Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<BabeBehaviour>() != null, 30));
+        Assert.Equal(RoomState.cutscene, ServiceShareData.roomState);
+        Assert.True(Engine.RunUntil(() => ServiceShareData.roomState == RoomState.nothing, 300));
+        Assert.Equal("girlfriend1(Clone)", Girl.name);
+        Assert.Single(Model.saveReward, r => r.GetName.StartsWith("girlfriend"));
+        Assert.Equal("girlfriend1", Model.saveReward.Last().GetName);
+
+        // The next visit of the room puts her back from the save, and only her.
+        ReloadRoom();
+        Assert.Single(Object.FindObjectsOfType<BabeBehaviour>());
+        Assert.Equal("girlfriend1", Girl.name);
+        Assert.Single(Model.saveReward, r => r.GetName.StartsWith("girlfriend"));
+    }
+
+    [Fact]
+    public void HerLoveStaysWithin0And100AndTheWorstConversationIsCounted()
+    {
+        StartWithGirlfriend();
+        Model.lovelevel = 98;
+        TalkToHer();
+        Assert.Equal("babe1_high_1", ServiceVIDE.Instance.assign.assignedDialogue);
+        Answer(0);
+        Engine.RunFrames(2);
+        Assert.Equal(100, Model.lovelevel);
+        Assert.True(Girl.GetComponent<Animator>().GetBool("LoveAnimationHigh"));
+        EndTalk();
+
+        Model.timeFromLastDialogue -= TimeSpan.FromMinutes(21).Ticks;
+        Model.lovelevel = 3;
+        TalkToHer();
+        Assert.Equal("babe1_low_1", ServiceVIDE.Instance.assign.assignedDialogue);
+        Answer(1);
+        Engine.RunFrames(2);
+        Assert.Equal(0, Model.lovelevel);
+        Assert.True(Girl.GetComponent<Animator>().GetBool("LoveAnimationLow"));
+        EndTalk();
+        Assert.Equal(1, Model.achievements.First(a => a.id == "achworstgirlconversation").steps);
+    }
+
+    [Fact]
+    public void WithinTheCooldownOnlyAShortTalkIsPickedAndAfterItADialogueAlreadyDoneIsNotRepeated()
+    {
+        StartWithGirlfriend();
+        TalkToHer();
+        string first = ServiceVIDE.Instance.assign.assignedDialogue;
+        Answer(0);
+        EndTalk();
+        long lastTalk = Model.timeFromLastDialogue;
+
+        TalkToHer();
+        Assert.Equal("babe1_medium_default_1", ServiceVIDE.Instance.assign.assignedDialogue);
+        Assert.Matches(new Regex(@"^(19|20):\d\d$"), SceneKit.Get<TMPro.TextMeshProUGUI>(Dialogues, "cooldownTimer").text);
+        EndTalk();
+        Assert.Equal(lastTalk, Model.timeFromLastDialogue);
+        Assert.Equal(2, Model.finishedDialoguesCount);
+
+        Model.timeFromLastDialogue -= TimeSpan.FromMinutes(21).Ticks;
+        TalkToHer();
+        string second = ServiceVIDE.Instance.assign.assignedDialogue;
+        Assert.StartsWith("babe1_medium_", second);
+        Assert.DoesNotContain("default", second);
+        Assert.NotEqual(first, second);
+    }
+
+    [Fact]
+    public void ASecondMagazineCollectionLeadsToTheBreakUpDialogueWhichSwapsHerForTheOther()
+    {
+        StartWithGirlfriend();
+        Claim("items_magazines2");
+        Engine.Step();
+        Assert.True(Model.isReadyForBreakUp);
+        Assert.True(Icon.enabled);
+
+        TalkToHer();
+        Assert.False(Icon.enabled);
+        Assert.Equal("Change_Girl", ServiceVIDE.Instance.assign.assignedDialogue);
+        Answer(0);
+        EndTalk();
+        Assert.False(Model.isReadyForBreakUp);
+        Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<BabeBehaviour>()?.name == "girlfriend2(Clone)", 60));
+        Assert.Single(Object.FindObjectsOfType<BabeBehaviour>());
+        Assert.Single(Model.saveReward, r => r.GetName.StartsWith("girlfriend"));
+        Assert.Equal("girlfriend2", Model.saveReward.Last().GetName);
+    }
+
+    [Fact]
+    public void DecliningTheBreakUpKeepsHerAndTheBreakUpButtonAsksAgain()
+    {
+        StartWithGirlfriend();
+        Claim("items_magazines2");
+        TalkToHer();
+        Answer(1);
+        EndTalk();
+        Assert.False(Model.isReadyForBreakUp);
+        Assert.True(Model.isBreakUpBtnAvailable);
+        Assert.Equal("girlfriend1", Girl.name);
+
+        TalkToHer();
+        Button breakUp = SceneKit.Get<GameObject>(Dialogues, "btnBreakUp").GetComponent<Button>();
+        Assert.True(breakUp.gameObject.activeSelf);
+        breakUp.onClick.Invoke();
+        Assert.Equal("Change_Girl", ServiceVIDE.Instance.assign.assignedDialogue);
+        Assert.True(Model.isReadyForBreakUp);
+        Assert.False(Model.isBreakUpBtnAvailable);
+        Engine.RunFrames(10);
+        Assert.False(breakUp.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void SheWalksToAnActionPointOnHerTimerFacesThePlayerInADialogueAndHerIconFollowsHer()
+    {
+        StartGame();
+        Model.tutorialProgress["Girlfriend"] = true;
+        Vector3 armchair = new Vector3(-8f, 0.5f, -9f);
+        StartWithGirlfriend(("items_furniture1_armchair", armchair));
+        Animator animator = Girl.GetComponent<Animator>();
+
+        Assert.True(Engine.RunUntil(() => animator.GetBool("Journal"), 30 * 30));
+        Assert.True(Flat(Girl.transform.position, armchair) <= 0.2f);
+        Engine.Step();
+        Assert.Equal(Camera.main.WorldToScreenPoint(Girl.transform.position + Vector3.up * 3.5f), Icon.transform.position);
+
+        TalkToHer();
+        Assert.True(animator.GetBool("Dialog"));
+        Assert.False(animator.GetBool("Journal"));
+        Vector3 toPlayer = Player.transform.position - Girl.transform.position;
+        toPlayer.y = 0f;
+        Assert.True(Vector3.Distance(Girl.transform.forward, toPlayer.normalized) < 0.02f);
     }
 }
