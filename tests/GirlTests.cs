@@ -294,13 +294,14 @@ public class GirlTests : GameTest
     [Fact]
     public void SheWalksToAnActionPointOnHerTimerFacesThePlayerInADialogueAndHerIconFollowsHer()
     {
-        StartGame();
-        Model.tutorialProgress["Girlfriend"] = true;
         Vector3 armchair = new Vector3(-8f, 0.5f, -9f);
         StartWithGirlfriend(("items_furniture1_armchair", armchair));
+        Model.tutorialProgress["Girlfriend"] = true;
         Animator animator = Girl.GetComponent<Animator>();
+        Engine.RunFrames(30 * 18);
+        Assert.True(Flat(Girl.transform.position, new Vector3(-3f, 0f, -3f)) < 0.01f);
 
-        Assert.True(Engine.RunUntil(() => animator.GetBool("Journal"), 30 * 30));
+        Assert.True(Engine.RunUntil(() => animator.GetBool("Journal"), 30 * 12));
         Assert.True(Flat(Girl.transform.position, armchair) <= 0.2f);
         Engine.Step();
         Assert.Equal(Camera.main.WorldToScreenPoint(Girl.transform.position + Vector3.up * 3.5f), Icon.transform.position);
