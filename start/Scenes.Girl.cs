@@ -55,7 +55,9 @@ public static partial class Scenes
         IEnumerable<string> clothes = WearSlots.Select(slot => "empty_" + slot)
             .Concat(ServiceXml.Instance.rewards.Where(r => r.location_name == "player").Select(r => r.id))
             .Concat(ServiceXml.Instance.GetAllCollections().SelectMany(c => c.rewardId).Where(id => id.Contains("wear")));
-        foreach (string name in clothes.Distinct())
+        // The empty ones last: a cloth claimed is then one step left of the bare head a new player
+        // starts with, where the character tutorial points (its "hatLeft").
+        foreach (string name in clothes.Distinct().OrderBy(c => c.StartsWith("empty_")))
         {
             GameObject cloth = SceneKit.Child(wardrobe, name);
             if (name.Contains("outerwear") && !name.StartsWith("empty_"))

@@ -100,12 +100,12 @@ public class GirlTests : GameTest
         LongPressPlayer();
         Assert.Equal(RoomState.character, ServiceShareData.roomState);
         Assert.True(Cloth("empty_headwear").activeSelf);
-        Assert.False(MenuButton("hatLeft").interactable);
+        Assert.False(MenuButton("hatRight").interactable);
 
-        MenuButton("hatRight").onClick.Invoke();
+        MenuButton("hatLeft").onClick.Invoke();
         Assert.True(Cloth("items_pirate_hat_headwear").activeSelf);
         Assert.False(Cloth("empty_headwear").activeSelf);
-        Assert.False(MenuButton("hatRight").interactable);
+        Assert.False(MenuButton("hatLeft").interactable);
 
         MenuButton("ConfrimBtn").onClick.Invoke();
         Assert.Equal("items_pirate_hat_headwear", Model.headWear);
@@ -147,7 +147,7 @@ public class GirlTests : GameTest
         Assert.False(torso.activeSelf);
 
         LongPressPlayer();
-        MenuButton("outerLeft").onClick.Invoke();
+        MenuButton("outerRight").onClick.Invoke();
         Assert.True(Cloth("empty_outerwear").activeSelf);
         Assert.True(torso.activeSelf);
         MenuButton("CancelBtn").onClick.Invoke();
@@ -164,10 +164,10 @@ public class GirlTests : GameTest
         Model.collectionClaimed.Add("items_pirate");
         Model.collectionClaimed.Add("items_spy");
         LongPressPlayer();
-        MenuButton("hatRight").onClick.Invoke();
-        Assert.True(Cloth("items_pirate_hat_headwear").activeSelf);
-        Assert.False(Cloth("items_spy_glasses_headwear").activeSelf);
-        Assert.True(MenuButton("hatRight").interactable);
+        MenuButton("hatLeft").onClick.Invoke();
+        Assert.True(Cloth("items_spy_glasses_headwear").activeSelf);
+        Assert.False(Cloth("items_pirate_hat_headwear").activeSelf);
+        Assert.True(MenuButton("hatLeft").interactable);
     }
 
     [Fact]

@@ -108,6 +108,38 @@ public class TutorialTests : GameTest
         SceneKit.Get<Button>(bar, "confirmBtn").onClick.Invoke();
         Assert.True(Model.tutorialProgress["CustomizeRoom"]);
         Assert.Contains(Model.saveReward, r => r.GetName == first.reward.id);
+
+        // The long tap: the camera goes to the bin, the only thing that can be held, then delete.
+        Next(tutorial, "LongTap");
+        Assert.Equal(RoomState.longtap, ServiceShareData.roomState);
+        GameObject bin = GameObject.Find("room_D0_trashbin");
+        Assert.Equal(new[] { bin }, Object.FindObjectsOfType<RewardTransformation>().Where(r => r.GetComponent<Collider>().enabled).Select(r => r.gameObject));
+        var finger = new LeanFinger { ScreenPosition = Camera.main.WorldToScreenPoint(bin.transform.position) };
+        // Held once the placing bar has gone.
+        Assert.True(Engine.RunUntil(() => !bar.gameObject.activeSelf, 30 * 3));
+        LeanTouch.OnFingerDown(finger);
+        Engine.RunFrames(20);
+        LeanTouch.OnFingerUp(finger);
+        Assert.Equal(new[] { "Delete" }, Shown(tutorial));
+        Assert.Equal(new[] { "DeleteBtn" }, Enabled(tutorial.customizeButtons));
+        SceneKit.Get<Button>(bar, "deleteBtn").onClick.Invoke();
+        Assert.True(Model.tutorialProgress["LongTap"]);
+
+        // The quests: open them, claim, and close once the next ones are in.
+        Next(tutorial, "Quests");
+        Assert.Equal(new[] { "btnQuest" }, Enabled(tutorial.inactiveButtons));
+        menu.btnQuests.onClick.Invoke();
+        Assert.Equal(new[] { "ClaimQuests" }, Shown(tutorial));
+        Assert.False(menu.btnCloseQuests.enabled);
+        tutorial.btnClaimQuests.onClick.Invoke();
+        Next(tutorial, "CloseQuests");
+        menu.btnCloseQuests.onClick.Invoke();
+        Assert.True(Model.tutorialProgress["Quests"]);
+        Assert.Equal(new[] { "YouAreFree" }, Shown(tutorial));
+        Assert.False(MainRoot.Instance.IsTutorialRunning());
+        Assert.Equal(RoomState.nothing, ServiceShareData.roomState);
+        Engine.RunFrames(30 * 6);
+        Assert.Empty(Shown(tutorial));
     }
 
     [Fact]
