@@ -2,8 +2,9 @@ using Lean.Touch;
 using UnityEngine;
 
 /// <summary>
-/// The room camera; ServiceShareData.Camera holds the current one. While enabled it hands Lean
-/// Touch's fingers on to the room: each finger is cast as a ray from this camera through its screen
+/// The room camera; ServiceShareData.Camera holds the current one. While the room lives it hands
+/// Lean Touch's fingers on to the room (also while the tutorials switch it off with the camera's
+/// controls, as they lock the room for a step that waits for a tap): each finger is cast as a ray from this camera through its screen
 /// point, what the ray hits first goes into ServiceShareData's under-finger fields (an empty name
 /// and tag when it hits nothing), and then the matching ServiceShareData event is raised, so every
 /// listener reads the same hit. cameraPos and cameraRot keep its pose when the room is left, for the
@@ -16,9 +17,8 @@ public class CameraBehaviour : MonoBehaviour
 
     private Camera cam;
 
-    void OnEnable()
+    void Awake()
     {
-        ServiceShareData.Camera = this;
         cam = GetComponent<Camera>();
 
         LeanTouch.OnFingerDown += FingerDown;
@@ -27,15 +27,23 @@ public class CameraBehaviour : MonoBehaviour
         LeanTouch.OnFingerTap += FingerTap;
     }
 
+    void OnEnable()
+    {
+        ServiceShareData.Camera = this;
+    }
+
     void OnDisable()
+    {
+        cameraPos = transform.position;
+        cameraRot = transform.rotation;
+    }
+
+    void OnDestroy()
     {
         LeanTouch.OnFingerDown -= FingerDown;
         LeanTouch.OnFingerSet -= FingerSet;
         LeanTouch.OnFingerUp -= FingerUp;
         LeanTouch.OnFingerTap -= FingerTap;
-
-        cameraPos = transform.position;
-        cameraRot = transform.rotation;
     }
 
     void FingerDown(LeanFinger finger)

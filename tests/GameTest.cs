@@ -26,6 +26,7 @@ public abstract class GameTest : IDisposable
         PlayerPrefs.DeleteAll();
         PreloaderScene.isFirstPlay = true;
         ServiceShareData.roomState = RoomState.nothing;
+        RewardTransformation.isRewardTransformation = false;
         ViewPresenterBubbleUp.isBubbleUpLoad = false;
         UnityEngine.Random.InitState(7);
     }

@@ -44,6 +44,28 @@ public class TutorialTests : GameTest
             foreach (EventTrigger.Entry entry in trigger.triggers.Where(e => e.eventID == type).ToList()) entry.callback.Invoke(new PointerEventData(null));
     }
 
+    /// <summary>The first step of a new player: the camera sweeps the room, then the way to the unboxing opens 2 s after its hint.</summary>
+    private static void GoToUnboxing()
+    {
+        var tutorial = Object.FindObjectOfType<TutorialRoom>();
+        Assert.Empty(Enabled(tutorial.inactiveButtons));
+        Next(tutorial, "GoToUnboxing", 9);
+        Assert.Equal(Scenes.PlayerStart.x, Camera.main.transform.position.x, 3);
+        Engine.RunFrames(61);
+        Assert.Equal(new[] { "btnUnboxing" }, Enabled(tutorial.inactiveButtons));
+        Scenes.RoomMenu.btnUnboxing.onClick.Invoke();
+        Assert.True(Model.tutorialProgress["GoToUnboxing"]);
+    }
+
+    /// <summary>Loads the room again, as on coming back to it.</summary>
+    private static TutorialRoom ReloadRoom()
+    {
+        TutorialRoom old = Object.FindObjectOfType<TutorialRoom>();
+        MainRoot.Instance.ReloadScene();
+        Assert.True(Engine.RunUntil(() => !old && Object.FindObjectOfType<TutorialRoom>(), 30 * 20));
+        return Object.FindObjectOfType<TutorialRoom>();
+    }
+
     /// <summary>Waits for the next hint and checks which it is.</summary>
     private static void Next(MonoBehaviour tutorial, string hint, int seconds = 5)
     {
@@ -54,18 +76,8 @@ public class TutorialTests : GameTest
     public void ANewPlayersRoomTutorialRunsItsStepsInTurnAndMarksEach()
     {
         StartGame(tutorial: true);
-        var tutorial = Object.FindObjectOfType<TutorialRoom>();
-        ViewMenu menu = Scenes.RoomMenu;
-        Assert.Empty(Enabled(tutorial.inactiveButtons));
         Assert.Equal(RoomState.tutorial, ServiceShareData.roomState);
-
-        // The camera sweeps the room, then points at the way to the unboxing, which opens 2 s later.
-        Next(tutorial, "GoToUnboxing", 9);
-        Assert.Equal(Scenes.PlayerStart.x, Camera.main.transform.position.x, 3);
-        Engine.RunFrames(61);
-        Assert.Equal(new[] { "btnUnboxing" }, Enabled(tutorial.inactiveButtons));
-        menu.btnUnboxing.onClick.Invoke();
-        Assert.True(Model.tutorialProgress["GoToUnboxing"]);
+        GoToUnboxing();
 
         // The unboxing (its tutorial's own test) done: a collection claimed and the quests done.
         foreach (string step in new[] { "UnboxingTutorial", "Upgrade", "CollectionClaim" }) Model.tutorialProgress[step] = true;
@@ -74,8 +86,8 @@ public class TutorialTests : GameTest
         EnterUnboxing();
         View.btnToMainMenu.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room" && Object.FindObjectOfType<TutorialRoom>(), 30 * 30));
-        tutorial = Object.FindObjectOfType<TutorialRoom>();
-        menu = Scenes.RoomMenu;
+        var tutorial = Object.FindObjectOfType<TutorialRoom>();
+        ViewMenu menu = Scenes.RoomMenu;
         var storage = Object.FindObjectOfType<PresenterStorageNew>();
         EventGenerator bar = Scenes.RoomBar;
 
@@ -92,7 +104,6 @@ public class TutorialTests : GameTest
         Pointer(first.trigger, EventTriggerType.PointerDown);
         Engine.RunFrames(15);
         Assert.Equal(new[] { "DragReward" }, Shown(tutorial));
-        GameObject item = GameObject.Find(first.reward.prefab);
         Image anchor = SceneKit.Get<Image>(bar, "anchor");
         Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(2f, 0f, -9f)) - new Vector3(0f, 200f, 0f));
         Pointer(anchor, EventTriggerType.PointerDown);
@@ -140,6 +151,91 @@ public class TutorialTests : GameTest
         Assert.Equal(RoomState.nothing, ServiceShareData.roomState);
         Engine.RunFrames(30 * 6);
         Assert.Empty(Shown(tutorial));
+
+        // Later: level 6, duplicates, and the magazines, the spy and the casino claimed; the room again.
+        Model.level = 6;
+        Model.itemStorage.AddRange(Enumerable.Repeat("items_retrogames_cartridge", 2));
+        Model.collectionClaimed.AddRange(new[] { "items_magazines1", "items_spy", "items_casino" });
+        tutorial = ReloadRoom();
+        menu = Scenes.RoomMenu;
+        bar = Scenes.RoomBar;
+        anchor = SceneKit.Get<Image>(bar, "anchor");
+
+        // The girlfriend comes in, and a tap on her starts her first talk.
+        Next(tutorial, "Girlfriend", 10);
+        Assert.False(GameObject.FindGameObjectWithTag("Player").GetComponent<Collider>().enabled);
+        Tap(Object.FindObjectOfType<BabeBehaviour>().transform.position + Vector3.up);
+        Assert.True(Engine.RunUntil(() => ServiceShareData.roomState == RoomState.dialogues, 30 * 10));
+        Assert.True(Model.tutorialProgress["Girlfriend"]);
+        Assert.Empty(Shown(tutorial));
+        Assert.True(GameObject.FindGameObjectWithTag("Player").GetComponent<Collider>().enabled);
+        Assert.True(Engine.RunUntil(() => VIDE_Data.nodeData != null, 30 * 10));
+        Input.PressKey(KeyCode.Escape, true);
+        Engine.Step();
+        Input.PressKey(KeyCode.Escape, false);
+
+        // Dressing up: a long press on the player opens his outfits, where only the hat's left arrow works.
+        Next(tutorial, "CustomizeChar");
+        Assert.Equal(RoomState.charCustomizeTutor, ServiceShareData.roomState);
+        GameObject player = GameObject.FindGameObjectWithTag("Player");
+        finger = new LeanFinger { ScreenPosition = Camera.main.WorldToScreenPoint(player.transform.position + Vector3.up) };
+        LeanTouch.OnFingerDown(finger);
+        Engine.RunFrames(20);
+        LeanTouch.OnFingerUp(finger);
+        Next(tutorial, "SelectItem");
+        Button hatLeft = tutorial.charCustomizeButtons.Find(b => b.name == "hatLeft");
+        Assert.Equal(new[] { "hatLeft" }, Enabled(tutorial.charCustomizeButtons));
+        Assert.True(hatLeft.interactable);
+        hatLeft.onClick.Invoke();
+        Assert.True(Model.tutorialProgress["CharacterCustomization"]);
+        tutorial.charCustomizeButtons.Find(b => b.name == "ConfrimBtn").onClick.Invoke();
+        Assert.Equal("items_spy_glasses_headwear", Model.headWear);
+
+        // Recycling: the duplicates sent, and the blue container's reward claimed.
+        Next(tutorial, "OpenRecycle");
+        Assert.Equal(new[] { "btnRecycle" }, Enabled(tutorial.inactiveButtons));
+        var recycle = Object.FindObjectOfType<PresenterRecycle>();
+        var previews = new List<object>();
+        MessageBroker.Default.Receive<MessageBase>().Where(m => m.id == ServiceShareData.MSG_NEXT_REWARD_PREVIEW).Subscribe(m => previews.Add(m.data));
+        menu.btnRecycle.onClick.Invoke();
+        Assert.Equal(new[] { "Dublicates" }, Shown(tutorial));
+        Assert.Equal(new[] { "duplicatesButton" }, Enabled(tutorial.recycleButtons));
+        recycle.btnDuplicates.onClick.Invoke();
+        Assert.Equal(new[] { "ConfirmRecycle" }, Shown(tutorial));
+        recycle.btnConfirmYes.onClick.Invoke();
+        Next(tutorial, "ClaimRecycle", 15);
+        Assert.Equal(new object[] { TypePrize.dublicate, TypePrize.other }, previews);
+        recycle.btnBlueClaim.onClick.Invoke();
+        Assert.True(Model.tutorialProgress["Recycle"]);
+
+        // The slots: the casino's machine placed from the storage, then the camera shows it.
+        Next(tutorial, "OpenStorage");
+        menu.storageBtn.onClick.Invoke();
+        storage = Object.FindObjectOfType<PresenterStorageNew>();
+        storage.btnCustomize.onClick.Invoke();
+        first = storage.floorCustItems[0];
+        Assert.Equal("items_casino_slots", first.reward.id);
+        Pointer(first.trigger, EventTriggerType.PointerDown);
+        Engine.RunFrames(15);
+        Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(-3f, 0f, -9f)) - new Vector3(0f, 200f, 0f));
+        Pointer(anchor, EventTriggerType.PointerDown);
+        Engine.RunFrames(3);
+        Pointer(anchor, EventTriggerType.PointerUp);
+        Next(tutorial, "ConfirmCustomize");
+        SceneKit.Get<Button>(bar, "confirmBtn").onClick.Invoke();
+        GameObject slots = GameObject.Find("items_casino_slots");
+        Assert.True(Engine.RunUntil(() => Model.tutorialProgress["Slots"], 60));
+        Assert.Equal(slots.transform.position.x, Camera.main.transform.position.x, 3);
+        Assert.True(tutorial.slotFinger.activeSelf);
+        Tap(slots.transform.position);
+        Assert.True(SceneKit.Get<GameObject>(Object.FindObjectOfType<GameInteraction>(), "notificationGame").activeSelf);
+
+        // Done: the next visit of the room runs none of them again.
+        tutorial = ReloadRoom();
+        Engine.RunFrames(30 * 10);
+        Assert.Empty(Shown(tutorial));
+        Assert.Equal(RoomState.nothing, ServiceShareData.roomState);
+        Assert.False(MainRoot.Instance.IsTutorialRunning());
     }
 
     [Fact]
@@ -148,7 +244,7 @@ public class TutorialTests : GameTest
         StartGame(tutorial: true);
         // The second box's broccoli completes the vegetables.
         Model.itemStorage.AddRange(new[] { "items_vegetables_corn", "items_vegetables_carrot", "items_vegetables_potato" });
-        Scenes.RoomMenu.btnUnboxing.onClick.Invoke();
+        GoToUnboxing();
         EnterUnboxing();
         var tutorial = Object.FindObjectOfType<TutorialUnboxing>();
         Assert.Empty(Enabled(tutorial.sceneButtons));
@@ -197,5 +293,45 @@ public class TutorialTests : GameTest
         Assert.False(View.btnClickArea.gameObject.activeSelf);
         View.btnToMainMenu.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 30 * 30));
+    }
+
+    [Fact]
+    public void WithTheTutorialDisabledEveryStepCountsAsDoneAndNoneRuns()
+    {
+        StartGame();
+        Assert.True(MainRoot.Instance.disableTutorial);
+        Assert.All(Model.tutorialProgress.Values, Assert.True);
+        var room = Object.FindObjectOfType<TutorialRoom>();
+        Engine.RunFrames(30 * 10);
+        Assert.Empty(Shown(room));
+        Assert.Equal(RoomState.nothing, ServiceShareData.roomState);
+        // Only the level info waits for level 2.
+        Assert.Equal(room.inactiveButtons.Select(b => b.name).Where(n => n != "level"), Enabled(room.inactiveButtons));
+
+        Scenes.RoomMenu.btnUnboxing.onClick.Invoke();
+        EnterUnboxing();
+        var unboxing = Object.FindObjectOfType<TutorialUnboxing>();
+        TapUnboxing();
+        Engine.RunFrames(30 * 3);
+        Assert.Empty(Shown(unboxing));
+        Assert.True(View.btnClickArea.gameObject.activeSelf);
+        Assert.Equal(unboxing.sceneButtons.Select(b => b.name).Where(n => n != "level"), Enabled(unboxing.sceneButtons));
+        Assert.False(MainRoot.Instance.IsTutorialRunning());
+    }
+
+    [Fact]
+    public void AGameLeftBetweenTheWayToTheUnboxingAndTheQuestsStartsOverFromANewProfile()
+    {
+        StartGame(tutorial: true);
+        Model.softCurrency = 1234;
+        GoToUnboxing();
+        Engine.Quit();
+
+        Engine.Reset();
+        PreloaderScene.isFirstPlay = true;
+        StartGame(tutorial: true);
+        Assert.False(Model.tutorialProgress["GoToUnboxing"]);
+        Assert.Equal(2000, Model.softCurrency);
+        Next(Object.FindObjectOfType<TutorialRoom>(), "GoToUnboxing", 9);
     }
 }
