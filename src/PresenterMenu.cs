@@ -35,7 +35,7 @@ public class PresenterMenu : MonoBehaviour
                                                 || msg.id == 1082 || msg.id == 1073
                                                 || msg.id == 1031 || msg.id == 1081 
                                                 || msg.id == 1090 || msg.id == 1097
-                                                || msg.id == 1100)
+                                                || msg.id == 1100 || msg.id == 1047)
             .Subscribe(msg => OnMessage(msg))
             .AddTo(this);
 
@@ -295,6 +295,11 @@ public class PresenterMenu : MonoBehaviour
         else if (msg.id == 1100)
         {
             view.StoreNotAvailablePanelSetActive((bool)msg.data);
+        }
+        // A level reached: its panel shows until its own button closes it.
+        else if (msg.id == 1047)
+        {
+            view.levelUpPanel.SetActive(true);
         }
         StartCoroutine(UpdateState(msg.id));
     }

@@ -473,7 +473,8 @@ public class PresenterUnboxing : MonoBehaviour
                 msg.id == ServiceShareData.MSG_RECYCLE                  ||
                 msg.id == ServiceShareData.MSG_RECYCLE_NOT_AVAILABLE    ||
                 msg.id == ServiceShareData.MSG_NOTIFICATION_ACHIEVEMENT ||
-                msg.id == ServiceShareData.MSG_STORE_NOT_AVAILABLE)
+                msg.id == ServiceShareData.MSG_STORE_NOT_AVAILABLE      ||
+                msg.id == ServiceShareData.MSG_LEVEL_UP_PREVIEW)
             .Subscribe(msg =>
             {
                 OnMessage(msg);
@@ -900,6 +901,12 @@ public class PresenterUnboxing : MonoBehaviour
         else if (msg.id == ServiceShareData.MSG_NOTIFICATION_ACHIEVEMENT)
         {
             unboxingView.AchievementsNotification((int)msg.data);
+        }
+
+        // A level reached: its panel shows until its own button closes it.
+        else if (msg.id == ServiceShareData.MSG_LEVEL_UP_PREVIEW)
+        {
+            unboxingView.levelUpPanel.SetActive(true);
         }
     }
 

@@ -9,6 +9,14 @@ public static partial class Scenes
 {
     static partial void BuildRecycle()
     {
+        PresenterRecycle recycle = RecyclePanel();
+        RoomPanels["panelRecycle"] = recycle.recyclePanel;
+        RoomPanels["panelRecycleNotAvailable"] = recycle.recycleNotAvailablePanel;
+    }
+
+    /// <summary>The recycle part on its own root (the Room's, and the Unboxing scene's).</summary>
+    public static PresenterRecycle RecyclePanel()
+    {
         GameObject root = SceneKit.Root("Recycle");
         PresenterRecycle recycle = root.AddComponent<PresenterRecycle>();
         SceneKit.Set(recycle, "softCurrencyPrefab", Coin("SoftCurrency"));
@@ -36,9 +44,7 @@ public static partial class Scenes
         SceneKit.Set(recycle, "backgroundsRecycleBlock", Points(panel, "Background", 2));
         SceneKit.Set(recycle, "softCurrencyStartPos", Points(panel, "SoftStart", 3));
         SceneKit.Set(recycle, "hardCurrencyStartPos", Points(panel, "HardStart", 3));
-
-        RoomPanels["panelRecycle"] = panel;
-        RoomPanels["panelRecycleNotAvailable"] = recycle.recycleNotAvailablePanel;
+        return recycle;
 
         Transform[] Points(GameObject parent, string name, int count)
         {

@@ -29,9 +29,7 @@ public static partial class Scenes
         storage.btnCustomize.name = "CustomizeButton";
         Button close = RoomPanels["panelCollectionClaim"].transform.parent.GetComponent<ShowCollectionClaimPresenter>().btnClosePanel;
         close.name = "btnClose";
-        // The level-up panel's button closes it.
-        Button ok = SceneKit.Child<Button>(view.levelUpPanel, "btnOk");
-        ok.onClick.AddListener(() => view.levelUpPanel.SetActive(false));
+        Button ok = LevelUpOk(view.levelUpPanel);
 
         GameObject root = SceneKit.Root("TutorialRoom");
         var tutorial = root.AddComponent<TutorialRoom>();
@@ -80,6 +78,20 @@ public static partial class Scenes
         view.btnGetMoreSoftCRNC.name = "btnGetMore";
         view.btnQuests.name = "btnQuest";
 
+        // The scene's store and recycle panels, which its buttons open (the tutorial leads there).
+        ViewStore store = StorePanel();
+        store.topCollectionList.GetComponentInChildren<Button>(true).name = "Button";
+        store.bottomCollectionList.GetComponentInChildren<Button>(true).name = "Button";
+        store.confirmationYesBTN.name = "YesBTN";
+        PresenterRecycle recycle = RecyclePanel();
+        foreach (GameObject blank in new[] { view.panelStore, view.panelStoreNotAvailable, view.panelRecycle, view.panelRecycleNotAvailable })
+            Object.Destroy(blank);
+        view.panelStore = store.mainStorePanel;
+        view.panelStoreNotAvailable = store.notAvailablePanel;
+        view.panelRecycle = recycle.recyclePanel;
+        view.panelRecycleNotAvailable = recycle.recycleNotAvailablePanel;
+        Button ok = LevelUpOk(view.levelUpPanel);
+
         GameObject root = SceneKit.Root("TutorialUnboxing");
         var tutorial = root.AddComponent<TutorialUnboxing>();
         tutorial.tutorials = Hints(root, UnboxingHints);
@@ -87,13 +99,22 @@ public static partial class Scenes
             view.btnGetMoreSoftCRNC, view.btnQuests, view.btnStore, view.btnRecycle, view.btnSettings, view.btnAchievements };
         tutorial.clickArea = view.btnClickArea.gameObject;
         tutorial.upgradeViews = view.itemsUpgradingView;
-        tutorial.rareListButtons = new List<Button>();
-        tutorial.recycleButtons = new List<Button>();
+        tutorial.rareListButtons = store.GetComponentsInChildren<Button>(true).Append(ok).ToList();
+        tutorial.scrollStore = store.scrollContent.parent.gameObject.AddComponent<ScrollRect>();
+        tutorial.recycleButtons = recycle.recyclePanel.GetComponentsInChildren<Button>(true).ToList();
         tutorial.lvlUpPanel = view.levelUpPanel;
         var claim = UnboxingClaimPanel.transform.parent.GetComponent<ShowCollectionClaimPresenter>();
         tutorial.btnClaim = claim.btnClaim;
         tutorial.btnClose = claim.btnClosePanel;
         SceneKit.Fill(tutorial);
+    }
+
+    /// <summary>The level-up panel's button, which closes it (the tutorials know it as "btnOk").</summary>
+    private static Button LevelUpOk(GameObject panel)
+    {
+        Button ok = SceneKit.Child<Button>(panel, "btnOk");
+        ok.onClick.AddListener(() => panel.SetActive(false));
+        return ok;
     }
 
     /// <summary>The hints, closed, by the names the tutorial shows them by.</summary>

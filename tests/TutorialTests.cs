@@ -37,6 +37,14 @@ public class TutorialTests : GameTest
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Unboxing" && View && !PreloaderScene.Instance.isClosing(), 60 * 30));
     }
 
+    /// <summary>A tap that brings the next box (from the selection or the last one's reveal), then taps until it breaks.</summary>
+    private static void OpenNextBox()
+    {
+        TapUnboxing();
+        Assert.True(Engine.RunUntil(() => PresenterUnboxing.state == UnboxingState.Tapping && MainRoot.Instance.unboxingModel.boxHealth.Value > 0, 30 * 3));
+        while (MainRoot.Instance.unboxingModel.boxHealth.Value > 0) TapUnboxing();
+    }
+
     /// <summary>Runs the EventTrigger entries of that kind on the object (a press or a release on it).</summary>
     private static void Pointer(Component target, EventTriggerType type)
     {
@@ -293,6 +301,72 @@ public class TutorialTests : GameTest
         Assert.False(View.btnClickArea.gameObject.activeSelf);
         View.btnToMainMenu.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 30 * 30));
+    }
+
+    [Fact]
+    public void LaterUnboxingsPointAtTheLevelAtLevel2TheRareListsAt3AndRecyclingAt6()
+    {
+        string[] pending = { "LevelUp", "RareList", "Recycle" };
+        StartWithSave(m =>
+        {
+            foreach (string step in m.tutorialProgress.Keys.ToList()) m.tutorialProgress[step] = !pending.Contains(step);
+            m.exp = m.level * 150 - 1;
+            m.itemStorage.AddRange(Enumerable.Repeat("items_retrogames_cartridge", 2));
+        }, tutorial: true);
+        Scenes.RoomMenu.btnUnboxing.onClick.Invoke();
+        EnterUnboxing();
+        var tutorial = Object.FindObjectOfType<TutorialUnboxing>();
+
+        // Level 2: everything waits for the level-up panel, then only the level button works.
+        OpenNextBox();
+        Engine.Step();
+        Assert.Equal(2, Model.level);
+        Assert.Empty(Enabled(tutorial.sceneButtons));
+        Next(tutorial, "OpenLvlUp");
+        Assert.True(View.levelUpPanel.activeSelf);
+        Assert.Equal(new[] { "level" }, Enabled(tutorial.sceneButtons));
+        View.btnLevelInfo.onClick.Invoke();
+        Assert.Equal(new[] { "LvlUpTut" }, Shown(tutorial));
+        Engine.RunFrames(30 * 3 + 1);
+        Assert.True(Model.tutorialProgress["LevelUp"]);
+        Assert.Empty(Shown(tutorial));
+        tutorial.rareListButtons.Find(b => b.name == "btnOk").onClick.Invoke();
+        Assert.False(View.levelUpPanel.activeSelf);
+
+        // Level 3: once the level-up panel has closed, the store and a rare list's purchase.
+        Model.exp = ServiceXml.Instance.GetLevel(2).exp - 1;
+        OpenNextBox();
+        Assert.True(Engine.RunUntil(() => View.levelUpPanel.activeSelf, 30 * 5));
+        Assert.Empty(Shown(tutorial));
+        tutorial.rareListButtons.Find(b => b.name == "btnOk").onClick.Invoke();
+        Next(tutorial, "OpenStore");
+        int soft = Model.softCurrency;
+        View.btnStore.onClick.Invoke();
+        Assert.True(View.panelStore.activeSelf);
+        Assert.Equal(soft + 200, Model.softCurrency);
+        Assert.Equal(new[] { "BuyRareList" }, Shown(tutorial));
+        Assert.Equal(new[] { "Button", "YesBTN", "btnOk" }, Enabled(tutorial.rareListButtons));
+        tutorial.rareListButtons.Find(b => b.name == "Button").onClick.Invoke();
+        Assert.Equal(new[] { "ConfirmBuy" }, Shown(tutorial));
+        tutorial.rareListButtons.Find(b => b.name == "YesBTN").onClick.Invoke();
+        Assert.True(Model.tutorialProgress["RareList"]);
+
+        // Level 6: the duplicates recycled, faster while the tutorial waits for the first reward.
+        Model.level = 5;
+        Model.exp = ServiceXml.Instance.GetLevel(5).exp - 1;
+        OpenNextBox();
+        Assert.True(Engine.RunUntil(() => View.levelUpPanel.activeSelf, 30 * 5));
+        tutorial.rareListButtons.Find(b => b.name == "btnOk").onClick.Invoke();
+        Next(tutorial, "OpenRecycle");
+        View.btnRecycle.onClick.Invoke();
+        Assert.Equal(new[] { "Dublicates" }, Shown(tutorial));
+        var recycle = Object.FindObjectOfType<PresenterRecycle>();
+        recycle.btnDuplicates.onClick.Invoke();
+        recycle.btnConfirmYes.onClick.Invoke();
+        Next(tutorial, "ClaimRecycle", 5);
+        recycle.btnBlueClaim.onClick.Invoke();
+        Assert.True(Model.tutorialProgress["Recycle"]);
+        Assert.True(View.btnClickArea.gameObject.activeSelf);
     }
 
     [Fact]
