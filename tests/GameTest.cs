@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Lean.Touch;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -8,25 +12,30 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts from a new frame loop, with no save and no PlayerPrefs, in a folder of its own
-/// run.
+/// Each test starts as a new run of the program: a new frame loop, the game's static fields at
+/// their first values, no save and no PlayerPrefs, in a folder of its own run.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
+    private static readonly List<(FieldInfo field, object value)> firstValues;
+
     static GameTest()
     {
         string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
         Environment.SetEnvironmentVariable(Application.PersistentPathVariable, folder);
+        firstValues = typeof(MainRoot).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            .Where(f => !f.IsLiteral && !f.IsInitOnly)
+            .Select(f => (f, f.GetValue(null))).ToList();
     }
 
     protected GameTest()
     {
         Engine.Reset();
+        foreach ((FieldInfo field, object value) in firstValues)
+            field.SetValue(null, value is IList list && !(value is Array) ? Activator.CreateInstance(list.GetType(), list) : value);
         ServiceGameSave.Instance.Reset();
         PlayerPrefs.DeleteAll();
-        PreloaderScene.isFirstPlay = true;
-        ServiceShareData.roomState = RoomState.nothing;
-        ViewPresenterBubbleUp.isBubbleUpLoad = false;
         UnityEngine.Random.InitState(7);
     }
 
