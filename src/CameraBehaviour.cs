@@ -3,11 +3,11 @@ using UnityEngine;
 
 /// <summary>
 /// The room camera; ServiceShareData.Camera holds the current one. While the room lives it hands
-/// Lean Touch's fingers on to the room (also while the tutorials switch it off with the camera's
-/// controls, as they lock the room for a step that waits for a tap): each finger is cast as a ray from this camera through its screen
-/// point, what the ray hits first goes into ServiceShareData's under-finger fields (an empty name
-/// and tag when it hits nothing), and then the matching ServiceShareData event is raised, so every
-/// listener reads the same hit. cameraPos and cameraRot keep its pose when the room is left, for the
+/// Lean Touch's fingers on to the room, also while the tutorials switch it off with the camera's
+/// controls (a step that locks the room still waits for a tap): each finger is cast as a ray from
+/// this camera through its screen point, what the ray hits first goes into ServiceShareData's
+/// under-finger fields (an empty name and tag when it hits nothing), and then the matching
+/// ServiceShareData event is raised, so every listener reads the same hit. cameraPos and cameraRot keep its pose when the room is left, for the
 /// room to take it up again after a mini-game.
 /// </summary>
 public class CameraBehaviour : MonoBehaviour

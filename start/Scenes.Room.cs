@@ -101,6 +101,7 @@ public static partial class Scenes
 
         BuildGamePrompt(canvas);
         BuildRateUs(canvas);
+        BuildCoinFlight(canvas);
     }
 
     /// <summary>The main camera (tagged MainCamera) with its behaviours, and the virtual cameras CMMain (live), CMCustomize and CMDialogues.</summary>
@@ -318,6 +319,19 @@ public static partial class Scenes
         no.onClick.AddListener(game.CancelGameInteraction);
         no.onClick.AddListener(() => prompt.SetActive(false));
         prompt.SetActive(false);
+    }
+
+    /// <summary>The coins that fly to the counters when a reward is first placed (1068): start and end points side by side.</summary>
+    private static void BuildCoinFlight(GameObject canvas)
+    {
+        var flight = SceneKit.Child<MoveCurrency>(canvas, "MoveCurrency");
+        foreach (string coin in new[] { "softCurrencyPrefab", "hardCurrencyPrefab" })
+        {
+            GameObject prefab = SceneKit.Prefab(coin);
+            prefab.AddComponent<Image>();
+            SceneKit.Set(flight, coin, prefab);
+        }
+        SceneKit.Fill(flight);
     }
 
     private static void BuildRateUs(GameObject canvas)

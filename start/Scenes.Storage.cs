@@ -69,7 +69,10 @@ public static partial class Scenes
         SceneKit.Fill(info);
     }
 
-    /// <summary>The fifteen slots of one customize tab, under a list of their own (the tutorials read a tab from it).</summary>
+    /// <summary>
+    /// The fifteen slots of one customize tab, under a list of their own (the tutorials read a
+    /// tab's slots from it).
+    /// </summary>
     private static RewardItem[] RewardItems(GameObject parent, string tab)
     {
         var items = new RewardItem[15];

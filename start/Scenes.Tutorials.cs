@@ -106,7 +106,6 @@ public static partial class Scenes
         var claim = UnboxingClaimPanel.transform.parent.GetComponent<ShowCollectionClaimPresenter>();
         tutorial.btnClaim = claim.btnClaim;
         tutorial.btnClose = claim.btnClosePanel;
-        SceneKit.Fill(tutorial);
     }
 
     /// <summary>The level-up panel's button, which closes it (the tutorials know it as "btnOk").</summary>

@@ -288,6 +288,7 @@ public class TutorialTests : GameTest
 
         // The second box completes a collection: claim, close, and back to the room.
         Engine.RunFrames(45);
+        Assert.Equal(UnboxingState.Tapping, PresenterUnboxing.state);
         while (MainRoot.Instance.unboxingModel.boxHealth.Value > 0) TapUnboxing();
         Assert.True(Engine.RunUntil(() => Shown(tutorial).Length > 0, 30 * 10));
         Assert.Equal(new[] { "CollectionClaim" }, Shown(tutorial));

@@ -1,9 +1,10 @@
 // Stand-in for UniRx, on System.Reactive: MessageBroker delivers each published message to the
-// subscribers of its type (a new frame loop, Engine.Reset, starts it with none); ReactiveProperty notifies on change (and its current value on
-// subscribe) and is [Serializable] for the saves; the operators as UniRx names them, so the game
-// needs none of System.Reactive's own extension methods. Time runs on the frame clock, never on
-// threads: Timer, Buffer and Take(TimeSpan) use a virtual-time scheduler that each frame advances
-// to Time.time; EveryUpdate, TimerFrame and ObserveEveryValueChanged are polled once a frame.
+// subscribers of its type (a new frame loop, Engine.Reset, starts it with none); ReactiveProperty
+// notifies on change (and its current value on subscribe) and is [Serializable] for the saves;
+// the operators as UniRx names them, so the game needs none of System.Reactive's own extension
+// methods. Time runs on the frame clock, never on threads: Timer, Buffer and Take(TimeSpan) use a
+// virtual-time scheduler that each frame advances to Time.time; EveryUpdate, TimerFrame and
+// ObserveEveryValueChanged are polled once a frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
