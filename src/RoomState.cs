@@ -5,7 +5,6 @@
 public enum RoomState
 {
     nothing,
-    normal,
     tutorial,
     decor,
     dog,
@@ -13,7 +12,6 @@ public enum RoomState
     storage,
     character,
     charCustomizeTutor,
-    player,
     dialogues,
     cutscene,
     longtap
