@@ -199,6 +199,8 @@ public class CustomizerPlayer : MonoBehaviour
     }
     private void Awake()
     {
+        animator = GetComponent<Animator>();
+        player = GetComponent<PlayerBehaviour>();
         // The third child is taken as the clothing root; every child whose name contains "wear" is
         // a candidate item. Done once, so re-enabling adds no item and no arrow listener twice.
         for (int i = 0; i < transform.GetChild(2).childCount; i++)
@@ -212,8 +214,6 @@ public class CustomizerPlayer : MonoBehaviour
     }
     private void OnEnable()
     {
-        animator = GetComponent<Animator>();
-        player = GetComponent<PlayerBehaviour>();
         LoadSaveCloths();
         // Unsubscribed in OnDisable so repeated enable and disable cycles do not stack handlers.
         ServiceShareData.OnFingerDown += FingerDown;
