@@ -7,8 +7,8 @@ using UnityEngine;
 /// controls (a step that locks the room still waits for a tap): each finger is cast as a ray from
 /// this camera through its screen point, what the ray hits first goes into ServiceShareData's
 /// under-finger fields (an empty name and tag when it hits nothing), and then the matching
-/// ServiceShareData event is raised, so every listener reads the same hit. cameraPos and cameraRot keep its pose when the room is left, for the
-/// room to take it up again after a mini-game.
+/// ServiceShareData event is raised, so every listener reads the same hit. cameraPos and cameraRot
+/// keep its pose when the room is left, for the room to take it up again after a mini-game.
 /// </summary>
 public class CameraBehaviour : MonoBehaviour
 {
