@@ -20,15 +20,8 @@ namespace Cinemachine
 
     public class CinemachineBlend
     {
-        public CinemachineBlend(CinemachineVirtualCamera camA, CinemachineVirtualCamera camB, float duration)
-        {
-            CamA = camA;
-            CamB = camB;
-            Duration = duration;
-        }
+        public CinemachineBlend(float duration) { Duration = duration; }
 
-        public CinemachineVirtualCamera CamA { get; }
-        public CinemachineVirtualCamera CamB { get; }
         public float Duration { get; }
         public float TimeInBlend { get; internal set; }
     }
@@ -48,7 +41,7 @@ namespace Cinemachine
                 .OrderByDescending(c => c.Priority).ThenByDescending(c => c.enabledOrder).FirstOrDefault();
             if (live != ActiveVirtualCamera)
             {
-                ActiveBlend = ActiveVirtualCamera != null && live != null ? new CinemachineBlend(ActiveVirtualCamera, live, DefaultBlendTime) : null;
+                ActiveBlend = ActiveVirtualCamera != null && live != null ? new CinemachineBlend(DefaultBlendTime) : null;
                 ActiveVirtualCamera = live;
             }
             else if (ActiveBlend != null)

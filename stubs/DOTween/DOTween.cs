@@ -13,7 +13,7 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum LogBehaviour { Default, Verbose, ErrorsOnly }
+    public enum LogBehaviour { ErrorsOnly }
 
     public enum Ease { Linear, InSine, OutSine, InCubic, OutCubic, InOutCubic, OutQuart, InOutCirc, OutBounce, Flash }
 

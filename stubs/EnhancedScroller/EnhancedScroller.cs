@@ -18,11 +18,6 @@ namespace EnhancedUI.EnhancedScroller
 
     public class EnhancedScrollerCellView : MonoBehaviour
     {
-        public string cellIdentifier;
-        public int cellIndex;
-        public int dataIndex;
-        public bool active;
-
         public virtual void RefreshCellView() { }
     }
 
@@ -41,11 +36,7 @@ namespace EnhancedUI.EnhancedScroller
         public void ReloadData()
         {
             reloadData = false;
-            foreach (EnhancedScrollerCellView old in cellViews)
-            {
-                old.active = false;
-                Destroy(old.gameObject);
-            }
+            foreach (EnhancedScrollerCellView old in cellViews) Destroy(old.gameObject);
             cellViews.Clear();
             if (scrollerDelegate == null) return;
             int count = scrollerDelegate.GetNumberOfCells(this);
@@ -53,11 +44,7 @@ namespace EnhancedUI.EnhancedScroller
             {
                 // The sizes would lay the cells out; nothing is drawn here.
                 scrollerDelegate.GetCellViewSize(this, i);
-                EnhancedScrollerCellView view = scrollerDelegate.GetCellView(this, i, i);
-                view.dataIndex = i;
-                view.cellIndex = i;
-                view.active = true;
-                cellViews.Add(view);
+                cellViews.Add(scrollerDelegate.GetCellView(this, i, i));
             }
         }
 
@@ -70,7 +57,7 @@ namespace EnhancedUI.EnhancedScroller
 
         public void RefreshActiveCellViews()
         {
-            foreach (EnhancedScrollerCellView view in cellViews.ToArray()) if (view.active) view.RefreshCellView();
+            foreach (EnhancedScrollerCellView view in cellViews.ToArray()) view.RefreshCellView();
         }
 
         private void Update()

@@ -12,21 +12,11 @@ namespace Firebase.Messaging
     public class TokenReceivedEventArgs : EventArgs
     {
         public string Token { get; }
-
-        public TokenReceivedEventArgs(string token)
-        {
-            Token = token;
-        }
     }
 
     public class MessageReceivedEventArgs : EventArgs
     {
         public FirebaseMessage Message { get; }
-
-        public MessageReceivedEventArgs(FirebaseMessage message)
-        {
-            Message = message;
-        }
     }
 
     public static class FirebaseMessaging

@@ -79,10 +79,6 @@ namespace GameSparks.Core
 	/// </summary>
 	public class GSRequestData : GSData
 	{
-		public GSRequestData() {}
-
-		public GSRequestData(IDictionary<string, object> data) : base(data) {}
-
 		public GSRequestData AddString(string name, string value) { data[name] = value; return this; }
 
 		public GSRequestData AddNumber(string name, long value) { data[name] = value; return this; }
@@ -99,9 +95,6 @@ namespace GameSparks.Core
 	/// </summary>
 	public class GSObject : GSRequestData
 	{
-		public GSObject() {}
-
-		public GSObject(IDictionary<string, object> data) : base(data) {}
 	}
 
 	/// <summary>

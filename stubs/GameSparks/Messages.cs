@@ -1,11 +1,8 @@
 // Stand-in for the GameSparks SDK's server messages (GameSparks.Api.Messages). SplashScreen and
 // ViewLeaderboard import the namespace and use nothing from it; offline the server sends nothing.
-using GameSparks.Core;
-
 namespace GameSparks.Api.Messages
 {
-	public class ScriptMessage : GSTypedResponse
+	public class ScriptMessage
 	{
-		public ScriptMessage(GSData data) : base(data) {}
 	}
 }

@@ -10,7 +10,6 @@ namespace GameSparks.Core
 		where TResponse : GSTypedResponse
 	{
 		protected GSRequestData request;
-		private bool durable;
 
 		protected GSTypedRequest(string requestType)
 		{
@@ -19,9 +18,9 @@ namespace GameSparks.Core
 
 		protected abstract GSTypedResponse BuildResponse(GSObject response);
 
+		/// <summary>Offline, no connection comes back to resend a durable request on.</summary>
 		public TRequest SetDurable(bool durable)
 		{
-			this.durable = durable;
 			return (TRequest)this;
 		}
 
@@ -42,8 +41,6 @@ namespace GameSparks.Core
 		}
 
 		public bool HasErrors { get { return response.ContainsKey("error"); } }
-
-		public GSData Errors { get { return response.GetGSData("error"); } }
 
 		public GSData ScriptData { get { return response.GetGSData("scriptData"); } }
 

@@ -11,8 +11,7 @@ public class InfiniteScroll : MonoBehaviour
 {
     public enum Direction
     {
-        Top,
-        Bottom
+        Top
     }
 
     public GameObject Prefab;

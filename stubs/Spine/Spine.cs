@@ -8,9 +8,8 @@ namespace Spine
 {
     public class Animation
     {
-        public Animation(string name, float duration) { Name = name; Duration = duration; }
+        public Animation(float duration) { Duration = duration; }
 
-        public string Name { get; }
         public float Duration { get; set; }
         public float duration { get { return Duration; } }
     }
@@ -22,7 +21,7 @@ namespace Spine
         /// <summary>There is no data to look in, so any name answers an animation (kept, so a set duration stays).</summary>
         public Animation FindAnimation(string animationName)
         {
-            if (!animations.TryGetValue(animationName, out Animation a)) animations[animationName] = a = new Animation(animationName, 0f);
+            if (!animations.TryGetValue(animationName, out Animation a)) animations[animationName] = a = new Animation(0f);
             return a;
         }
     }
@@ -30,12 +29,11 @@ namespace Spine
     public class TrackEntry
     {
         public Animation Animation { get; internal set; }
-        public bool Loop { get; internal set; }
     }
 
     public class AnimationState
     {
-        private static readonly Animation EmptyAnimation = new Animation("<empty>", 0f);
+        private static readonly Animation EmptyAnimation = new Animation(0f);
         private readonly Dictionary<int, TrackEntry> tracks = new Dictionary<int, TrackEntry>();
         private readonly SkeletonData data;
         internal object owner;
@@ -44,7 +42,7 @@ namespace Spine
 
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
-            var entry = new TrackEntry { Animation = data.FindAnimation(animationName), Loop = loop };
+            var entry = new TrackEntry { Animation = data.FindAnimation(animationName) };
             tracks[trackIndex] = entry;
             return entry;
         }

@@ -15,7 +15,6 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float timeScale { get; set; } = 1f;
         public static float timeSinceLevelLoad { get; internal set; }
         public static float realtimeSinceStartup { get { return time; } }
         public static int frameCount { get; private set; }
@@ -58,7 +57,6 @@ namespace UnityEngine
         }
 
         public static string version { get { return "1.0"; } }
-        public static bool isPlaying { get { return true; } }
 
         public static void Quit() { Engine.Quit(); }
 
@@ -129,13 +127,10 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { Set(key, "i:" + value); }
-        public static void SetFloat(string key, float value) { Set(key, "f:" + value.ToString("R", System.Globalization.CultureInfo.InvariantCulture)); }
         public static void SetString(string key, string value) { Set(key, "s:" + value); }
 
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { string v = Get(key, 'i'); return v == null ? defaultValue : int.Parse(v); }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { string v = Get(key, 'f'); return v == null ? defaultValue : float.Parse(v, System.Globalization.CultureInfo.InvariantCulture); }
         public static string GetString(string key) { return GetString(key, string.Empty); }
         public static string GetString(string key, string defaultValue) { return Get(key, 's') ?? defaultValue; }
 
@@ -151,8 +146,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         private readonly byte[] content;
-
-        public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text)) { }
 
         internal TextAsset(byte[] content) { this.content = content; }
 
@@ -221,13 +214,11 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture == null ? string.Empty : texture.name };
+            return new Sprite { rect = rect, name = texture == null ? string.Empty : texture.name };
         }
     }
 

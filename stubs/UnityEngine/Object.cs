@@ -129,14 +129,12 @@ namespace UnityEngine
                     Engine.Call(mb, value ? "OnEnable" : "OnDisable");
             }
         }
-
     }
 
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken;
         internal bool started;
-
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
@@ -153,7 +151,6 @@ namespace UnityEngine
         public static void print(object message) { Debug.Log(message); }
 
         public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time); }
-
     }
 
     public sealed class GameObject : Object
@@ -199,8 +196,6 @@ namespace UnityEngine
             }
         }
 
-        public UnityEngine.SceneManagement.Scene scene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene(); } }
-
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
         public Component AddComponent(Type type)
@@ -215,8 +210,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
-
-
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
@@ -282,7 +275,6 @@ namespace UnityEngine
             return Engine.Objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
 
-
         public static GameObject FindGameObjectWithTag(string tag) { return Engine.Objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
 
         public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.Objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
@@ -342,7 +334,6 @@ namespace UnityEngine
         }
 
         public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
 
         public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
@@ -371,9 +362,6 @@ namespace UnityEngine
 
         public Transform GetChild(int index) { return children[index]; }
 
-
-
-
         public Transform Find(string n)
         {
             string[] parts = n.Split('/');
@@ -386,18 +374,9 @@ namespace UnityEngine
             return t;
         }
 
-
         public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
 
         public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle)); }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            Vector3 dir = worldPosition - position;
-            if (dir.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(dir);
-        }
-
-        public void LookAt(Transform target) { LookAt(target.position); }
 
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
     }

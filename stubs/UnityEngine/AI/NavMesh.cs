@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.AI: no navmesh is baked. An agent walks its transform straight toward
-// its destination at its speed each frame (unless stopped) and stops within stoppingDistance;
-// paths are never pending and the agent is always on the mesh. Obstacles are only switched on
-// and off.
+// its destination at its speed each frame and stops within stoppingDistance; paths are never
+// pending and the agent is always on the mesh. Obstacles are only switched on and off.
 namespace UnityEngine.AI
 {
     public class NavMeshAgent : Behaviour, Engine.ITicked
@@ -13,14 +12,11 @@ namespace UnityEngine.AI
 
         public float speed = 3.5f;
         public float stoppingDistance;
-        public bool isStopped;
         public bool updatePosition = true;
         public bool updateRotation = true;
 
-        public Vector3 velocity { get; private set; }
         public bool pathPending { get { return false; } }
         public bool isOnNavMesh { get { return true; } }
-        public bool hasPath { get { return moving; } }
 
         public Vector3 destination
         {
@@ -37,7 +33,7 @@ namespace UnityEngine.AI
         {
             get
             {
-                if (!moving || isStopped || speed <= 0f || remainingDistance <= stoppingDistance + Arrived) return Vector3.zero;
+                if (!moving || speed <= 0f || remainingDistance <= stoppingDistance + Arrived) return Vector3.zero;
                 return (target - transform.position).normalized * speed;
             }
         }
@@ -46,7 +42,6 @@ namespace UnityEngine.AI
         {
             transform.position = newPosition;
             moving = false;
-            velocity = Vector3.zero;
             return true;
         }
 
@@ -54,8 +49,8 @@ namespace UnityEngine.AI
 
         void Engine.ITicked.Tick()
         {
-            velocity = desiredVelocity;
-            if (!moving || isStopped) return;
+            Vector3 velocity = desiredVelocity;
+            if (!moving) return;
             Vector3 toTarget = target - transform.position;
             float left = toTarget.magnitude - stoppingDistance;
             if (left <= Arrived)

@@ -13,8 +13,7 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get { return SceneManager.IndexOf(name); } }
     }
 
-
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public class SceneManager
     {
@@ -40,8 +39,6 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(int sceneBuildIndex) { Engine.LoadScene(indexed[sceneBuildIndex]); }
 
-
         public static AsyncOperation LoadSceneAsync(string sceneName) { return Engine.LoadScene(sceneName); }
-
     }
 }

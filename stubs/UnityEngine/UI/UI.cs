@@ -22,8 +22,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction<T>> listeners = new List<UnityAction<T>>();
         public void AddListener(UnityAction<T> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T> call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke(T arg) { foreach (UnityAction<T> a in listeners.ToArray()) a(arg); }
     }
 
