@@ -39,6 +39,11 @@ public static class SceneKit
         return prefab;
     }
 
+    public static T Prefab<T>(string name) where T : Component
+    {
+        return Prefab(name).AddComponent<T>();
+    }
+
     public static GameObject Child(GameObject parent, string name)
     {
         var child = new GameObject(name);
@@ -50,6 +55,12 @@ public static class SceneKit
     {
         GameObject child = Child(parent, name);
         return typeof(T) == typeof(Transform) ? (T)(Component)child.transform : child.AddComponent<T>();
+    }
+
+    /// <summary>Children named name + 0, name + 1, ... (count of them), each carrying a T.</summary>
+    public static T[] Children<T>(GameObject parent, string name, int count) where T : Component
+    {
+        return Enumerable.Range(0, count).Select(i => Child<T>(parent, name + i)).ToArray();
     }
 
     /// <summary>Adds a component and fills its inspector fields that are still null (see Fill).</summary>

@@ -51,7 +51,7 @@ public static partial class Scenes
     /// <summary>A collection frame: its name, claimed sign and four item slots, each with its preview, counter and button.</summary>
     static GameObject FriendsCollectionFrame(string path)
     {
-        var frame = SceneKit.Prefab(path.Substring(path.LastIndexOf('/') + 1)).AddComponent<StorageCollectionListItem>();
+        var frame = SceneKit.Prefab<StorageCollectionListItem>(path.Substring(path.LastIndexOf('/') + 1));
         frame.items = new ItemView[4];
         for (int i = 0; i < frame.items.Length; i++)
         {

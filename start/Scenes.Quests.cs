@@ -9,8 +9,7 @@ public static partial class Scenes
 {
     static partial void BuildQuestPanels()
     {
-        GameObject coin = SceneKit.Prefab("HardCurrency");
-        coin.AddComponent<Image>();
+        GameObject coin = SceneKit.Prefab<Image>("HardCurrency").gameObject;
 
         // Quests: three rows, the claim button and the countdown.
         GameObject quests = SceneKit.Root("Quests");

@@ -19,8 +19,8 @@ public static partial class Scenes
     {
         GameObject root = SceneKit.Root("Recycle");
         PresenterRecycle recycle = root.AddComponent<PresenterRecycle>();
-        SceneKit.Set(recycle, "softCurrencyPrefab", Coin("SoftCurrency"));
-        SceneKit.Set(recycle, "hardCurrencyPrefab", Coin("HardCurrency"));
+        SceneKit.Set(recycle, "softCurrencyPrefab", SceneKit.Prefab<Image>("SoftCurrency").gameObject);
+        SceneKit.Set(recycle, "hardCurrencyPrefab", SceneKit.Prefab<Image>("HardCurrency").gameObject);
         SceneKit.Fill(recycle);
         GameObject panel = recycle.recyclePanel;
         string[] outside = { "recyclePanel", "recycleNotAvailablePanel", "recycleNotification", "txtRecycleNotification",
@@ -39,24 +39,11 @@ public static partial class Scenes
             recycle.recycleNotification, recycle.recycleNotification2.gameObject })
             hidden.SetActive(false);
 
-        recycle.animatedPreviews = Enumerable.Range(0, 5).Select(i => SceneKit.Child<Image>(recycle.animatedPreviewParent, "Preview" + i)).ToArray();
-        SceneKit.Set(recycle, "endPointsAnimatedPreview", Points(recycle.animatedPreviewParent, "EndPoint", 5));
-        SceneKit.Set(recycle, "backgroundsRecycleBlock", Points(panel, "Background", 2));
-        SceneKit.Set(recycle, "softCurrencyStartPos", Points(panel, "SoftStart", 3));
-        SceneKit.Set(recycle, "hardCurrencyStartPos", Points(panel, "HardStart", 3));
+        recycle.animatedPreviews = SceneKit.Children<Image>(recycle.animatedPreviewParent, "Preview", 5);
+        SceneKit.Set(recycle, "endPointsAnimatedPreview", SceneKit.Children<Transform>(recycle.animatedPreviewParent, "EndPoint", 5));
+        SceneKit.Set(recycle, "backgroundsRecycleBlock", SceneKit.Children<Transform>(panel, "Background", 2));
+        SceneKit.Set(recycle, "softCurrencyStartPos", SceneKit.Children<Transform>(panel, "SoftStart", 3));
+        SceneKit.Set(recycle, "hardCurrencyStartPos", SceneKit.Children<Transform>(panel, "HardStart", 3));
         return recycle;
-
-        Transform[] Points(GameObject parent, string name, int count)
-        {
-            return Enumerable.Range(0, count).Select(i => SceneKit.Child<Transform>(parent, name + i)).ToArray();
-        }
-
-        // A flying currency icon prefab (an Image).
-        GameObject Coin(string name)
-        {
-            GameObject coin = SceneKit.Prefab(name);
-            coin.AddComponent<Image>();
-            return coin;
-        }
     }
 }

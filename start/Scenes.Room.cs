@@ -327,9 +327,7 @@ public static partial class Scenes
         var flight = SceneKit.Child<MoveCurrency>(canvas, "MoveCurrency");
         foreach (string coin in new[] { "softCurrencyPrefab", "hardCurrencyPrefab" })
         {
-            GameObject prefab = SceneKit.Prefab(coin);
-            prefab.AddComponent<Image>();
-            SceneKit.Set(flight, coin, prefab);
+            SceneKit.Set(flight, coin, SceneKit.Prefab<Image>(coin).gameObject);
         }
         SceneKit.Fill(flight);
     }

@@ -95,16 +95,11 @@ public static partial class Scenes
 
         // The box reveal: rows of four previews, the coins won under their own parent.
         view.itemPreviewPanel = SceneKit.Child(panel, "ItemPreview");
-        view.rows = new Transform[4];
-        for (int i = 0; i < view.rows.Length; i++) view.rows[i] = SceneKit.Child<Transform>(view.itemPreviewPanel, "Row" + (i + 1));
+        view.rows = SceneKit.Children<Transform>(view.itemPreviewPanel, "Row", 4);
         view.coinsTxt = SceneKit.Child<TextMeshProUGUI>(SceneKit.Child(view.itemPreviewPanel, "Coins"), "Text");
         view.closeBTN = SceneKit.Child<Button>(view.itemPreviewPanel, "Close");
         view.closeBTN.gameObject.AddComponent<Image>();
-        GameObject preview = SceneKit.Prefab("ItemPreview");
-        SceneKit.Child<Image>(preview, "Light");
-        SceneKit.Child<Image>(SceneKit.Child<Image>(preview, "Back").gameObject, "Preview");
-        Resources.Add("Prefabs/Store/ItemPreview", preview);
-        view.itemPreviewPrefab = preview;
+        view.itemPreviewPrefab = ItemPreviewPrefab("Prefabs/Store/ItemPreview");
 
         SceneKit.Fill(view);
         view.mainStorePanel.SetActive(false);
@@ -128,9 +123,18 @@ public static partial class Scenes
 
     static GameObject ImagePrefab(string path)
     {
-        GameObject prefab = SceneKit.Prefab(path.Substring(path.LastIndexOf('/') + 1));
-        prefab.AddComponent<Image>();
+        GameObject prefab = SceneKit.Prefab<Image>(path.Substring(path.LastIndexOf('/') + 1)).gameObject;
         Resources.Add(path, prefab);
         return prefab;
+    }
+
+    /// <summary>A box reveal's preview card (store, wheel, unboxing): child 0 the light, child 1 the card's backing with the item's picture.</summary>
+    static GameObject ItemPreviewPrefab(string path)
+    {
+        GameObject preview = SceneKit.Prefab("ItemPreview");
+        SceneKit.Child<Image>(preview, "Light");
+        SceneKit.Child<Image>(SceneKit.Child<Image>(preview, "Back").gameObject, "Preview");
+        Resources.Add(path, preview);
+        return preview;
     }
 }

@@ -124,14 +124,10 @@ public static partial class Scenes
             });
         }
 
-        // The item reveal: two rows of four cards; a card is a glow and a card holding the picture.
+        // The item reveal: two rows of four cards.
         view.panelShowItems = SceneKit.Child(go, "panelShowItems");
-        view.rows = new[] { SceneKit.Child<Transform>(view.panelShowItems, "Row0"), SceneKit.Child<Transform>(view.panelShowItems, "Row1") };
-        GameObject card = SceneKit.Prefab("ItemPreview");
-        SceneKit.Child<Image>(card, "Glow");
-        SceneKit.Child<Image>(SceneKit.Child<Image>(card, "Card").gameObject, "Picture");
-        Resources.Add("Unboxing/ItemPreview", card);
-        view.itemPreviewPrefab = card;
+        view.rows = SceneKit.Children<Transform>(view.panelShowItems, "Row", 2);
+        view.itemPreviewPrefab = ItemPreviewPrefab("Unboxing/ItemPreview");
 
         view.idleItemsPanel = SceneKit.Child(go, "idleItemsPanel");
         view.idleItemScroll = SceneKit.Child<Transform>(view.idleItemsPanel, "Content");
@@ -182,12 +178,8 @@ public static partial class Scenes
     {
         GameObject go = SceneKit.Child(canvas, "Drone");
         DroneBehaviour drone = go.AddComponent<DroneBehaviour>();
-        drone.waypoints = new RectTransform[3];
-        for (int i = 0; i < drone.waypoints.Length; i++)
-        {
-            drone.waypoints[i] = SceneKit.Child<RectTransform>(go, "Waypoint" + i);
-            drone.waypoints[i].anchoredPosition = new Vector2(-600f + 600f * i, 600f);
-        }
+        drone.waypoints = SceneKit.Children<RectTransform>(go, "Waypoint", 3);
+        for (int i = 0; i < drone.waypoints.Length; i++) drone.waypoints[i].anchoredPosition = new Vector2(-600f + 600f * i, 600f);
         Image body = SceneKit.Child<Image>(go, "DroneBody");
         drone.drone = body.rectTransform;
         drone.drone.localScale = Vector3.zero;

@@ -2,7 +2,6 @@
 // GetComponent<PresenterWheel>() for the ad's requester), the room's wheel button, the offer
 // window, the wheel canvas with its strip of 35 slots (child 5 is "Reward", with the
 // "StartPosition" the coins fly from) and the box reveal panel with its rows of previews.
-using System.Linq;
 using Spine.Unity;
 using TMPro;
 using UnityEngine;
@@ -33,21 +32,16 @@ public static partial class Scenes
         view.boxSprite = Resources.Load<Sprite>("Sprites/WheelBox");
 
         view.itemPreviewPanel = SceneKit.Child(view.wheelCanvas, "ItemPreviewPanel");
-        view.rows = Enumerable.Range(0, 4).Select(i => SceneKit.Child<Transform>(view.itemPreviewPanel, "Row" + i)).ToArray();
+        view.rows = SceneKit.Children<Transform>(view.itemPreviewPanel, "Row", 4);
         view.coinsTxt = SceneKit.Child<TextMeshProUGUI>(SceneKit.Child(view.itemPreviewPanel, "Coins"), "Text");
         view.btnCloseBoxPreview = SceneKit.Child<Button>(view.itemPreviewPanel, "btnCloseBoxPreview");
         view.btnCloseBoxPreview.gameObject.AddComponent<Image>();
         view.goldBox = SceneKit.Child<SkeletonGraphic>(view.itemPreviewPanel, "GoldBox");
         view.itemPreviewPanel.SetActive(false);
 
-        // The preview card: child 0 the light, child 1 the card's backing with the item's picture.
-        view.itemPreviewPrefab = SceneKit.Prefab("ItemPreview");
-        SceneKit.Child<Image>(view.itemPreviewPrefab, "Light");
-        SceneKit.Child<Image>(SceneKit.Child<Image>(view.itemPreviewPrefab, "Back").gameObject, "Preview");
-        view.softCurrencyPrefab = SceneKit.Prefab("SoftCurrency");
-        view.softCurrencyPrefab.AddComponent<Image>();
-        view.hardCurrencyPrefab = SceneKit.Prefab("HardCurrency");
-        view.hardCurrencyPrefab.AddComponent<Image>();
+        view.itemPreviewPrefab = ItemPreviewPrefab("Prefabs/Wheel/ItemPreview");
+        view.softCurrencyPrefab = SceneKit.Prefab<Image>("SoftCurrency").gameObject;
+        view.hardCurrencyPrefab = SceneKit.Prefab<Image>("HardCurrency").gameObject;
         SceneKit.Fill(view);
 
         root.AddComponent<PresenterWheel>().view = view;
