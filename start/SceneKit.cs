@@ -31,7 +31,9 @@ public static class SceneKit
         foreach (GameObject root in roots) if (root) root.SetActive(true);
     }
 
-    /// <summary>A prefab: built under this inactive object, then handed to Resources under its path.</summary>
+    /// <summary>A prefab: built under this inactive object. Handed to Resources under its path, it
+    /// becomes an asset (out of the scene, its copies active); one held only by a field stays an
+    /// inactive scene object, whose copies start inactive.</summary>
     public static GameObject Prefab(string name)
     {
         var prefab = new GameObject(name);
