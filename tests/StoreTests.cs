@@ -186,9 +186,10 @@ public class StoreTests : GameTest
     }
 
     [Fact]
-    public void TheNextHouseCostsItsValueMovesThereKeepsTheGirlfriendGivesItsItemsAndReloadsTheRoom()
+    public void HousesBoughtInARowCostTheirValueMoveThereKeepTheGirlfriendGiveTheirItemsAndReloadTheRoom()
     {
-        StartGame();
+        // One rare offer left: the store hides its bottom list as it opens, before its Start.
+        StartWithSave(m => m.collectionClaimed.Add("items_pirate"));
         Model.softCurrency = 12000;
         Model.saveReward.Add(new SaveReward("girlfriend_1", Vector3.zero, Vector3.zero, Vector3.one));
         ViewStore view = OpenStore();
@@ -206,6 +207,13 @@ public class StoreTests : GameTest
         Assert.False(view.houseBTNs[0].enabled);
         Assert.Equal("<sprite=0>30000", view.houseBTNs[1].transform.GetChild(0).GetChild(0).GetComponent<TMPro.TextMeshProUGUI>().text);
         Assert.Equal(4, Model.saveReward.Count);
+
+        Model.softCurrency = 31000;
+        Click(view.houseBTNs[1]);
+        Click(view.confirmationYesBTN);
+        Assert.Equal(1000, Model.softCurrency);
+        Assert.Equal(2, Model.currentNumberHouse);
+        Assert.Equal("girlfriend_1", Model.saveReward[0].GetName);
     }
 
     [Fact]

@@ -211,7 +211,7 @@ namespace DG.Tweening
         {
             if (hooked) return;
             hooked = true;
-            Engine.FrameStarted += Update;
+            Engine.Updating += Update;
             Engine.Resetting += playing.Clear;
         }
 

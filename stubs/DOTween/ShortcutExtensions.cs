@@ -74,11 +74,6 @@ namespace DG.Tweening
             return Make(target, () => target.localScale, v => target.localScale = v, endValue, duration, Lerp.Vector3);
         }
 
-        public static Tweener DOScale(this Transform target, float endValue, float duration)
-        {
-            return target.DOScale(new Vector3(endValue, endValue, endValue), duration);
-        }
-
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
             return Make(target, () => target.eulerAngles, v => target.eulerAngles = v, endValue, duration, Lerp.Euler(mode));

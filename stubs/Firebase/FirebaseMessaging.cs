@@ -6,7 +6,7 @@ namespace Firebase.Messaging
 {
     public class FirebaseMessage
     {
-        public string From { get; set; }
+        public string From { get; }
     }
 
     public class TokenReceivedEventArgs : EventArgs

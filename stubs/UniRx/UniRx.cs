@@ -48,7 +48,7 @@ namespace UniRx
     public enum FrameCountType { Update }
 
     /// <summary>
-    /// The frame clock: Engine.FrameStarted advances the scheduler to Time.time and then runs the
+    /// The frame clock: Engine.Updating advances the scheduler to Time.time and then runs the
     /// per-frame pollers in the order they were added. One that throws is logged and dropped, as a
     /// stream that throws ends in UniRx.
     /// </summary>
@@ -59,7 +59,7 @@ namespace UniRx
 
         static FrameClock()
         {
-            Engine.FrameStarted += Tick;
+            Engine.Updating += Tick;
             Engine.Resetting += () =>
             {
                 scheduler = new HistoricalScheduler(Now);
@@ -248,12 +248,6 @@ namespace UniRx
 
     public static class DisposableExtensions
     {
-        /// <summary>Disposes the subscription when the GameObject is destroyed.</summary>
-        public static T AddTo<T>(this T disposable, GameObject gameObject) where T : IDisposable
-        {
-            return disposable.AddTo(gameObject.transform);
-        }
-
         /// <summary>Disposes the subscription when the component's GameObject is destroyed.</summary>
         public static T AddTo<T>(this T disposable, UnityEngine.Component component) where T : IDisposable
         {
@@ -325,7 +319,6 @@ namespace UniRx
     [Serializable]
     public class IntReactiveProperty : ReactiveProperty<int>
     {
-        public IntReactiveProperty() { }
         public IntReactiveProperty(int initialValue) : base(initialValue) { }
     }
 

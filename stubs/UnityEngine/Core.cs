@@ -42,7 +42,7 @@ namespace UnityEngine
         /// <summary>Environment variable that names the folder of saves and PlayerPrefs.</summary>
         public const string PersistentPathVariable = "UNITY_PERSISTENT_DATA_PATH";
 
-        public static string dataPath { get; set; } = AppContext.BaseDirectory.TrimEnd('/', '\\');
+        public static string dataPath { get; } = AppContext.BaseDirectory.TrimEnd('/', '\\');
 
         public static string persistentDataPath
         {
@@ -86,9 +86,7 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write("Log", message); }
-        public static void Log(object message, Object context) { Write("Log", message); }
         public static void LogError(object message) { Write("Error", message); }
-        public static void LogError(object message, Object context) { Write("Error", message); }
         public static void LogException(Exception exception) { Write("Exception", exception); }
     }
 
@@ -129,7 +127,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Set(key, "i:" + value); }
         public static void SetString(string key, string value) { Set(key, "s:" + value); }
 
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { string v = Get(key, 'i'); return v == null ? defaultValue : int.Parse(v); }
         public static string GetString(string key) { return GetString(key, string.Empty); }
         public static string GetString(string key, string defaultValue) { return Get(key, 's') ?? defaultValue; }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity player loop. Not the engine: the host (start/ or a test) drives it with
 // Step/RunFrames/RunUntil; each frame advances Time by a fixed step, calls Start before a
-// behaviour's first Update, then Update, Invoke timers, coroutines, LateUpdate and end-of-frame
-// coroutines, and carries out Destroy and scene loads. Quit/Pause/Focus send the application
+// behaviour's first Update, then FixedUpdate, Update (UniRx's and DOTween's ticks first), Invoke
+// timers, coroutines, LateUpdate and end-of-frame coroutines, and carries out Destroy and scene loads. Quit/Pause/Focus send the application
 // messages when the host says so.
 using System;
 using System.Collections;
@@ -45,10 +45,10 @@ namespace UnityEngine
         private static string sceneToLoad;
 
         /// <summary>Seconds that one frame adds to Time.time.</summary>
-        public static float FrameStep = 1f / 30f;
+        internal const float FrameStep = 1f / 30f;
 
-        /// <summary>Raised at the start of every frame, after Time has advanced.</summary>
-        public static event Action FrameStarted;
+        /// <summary>Raised every frame just before the behaviours' Update, as UniRx's and DOTween's own Update.</summary>
+        internal static event Action Updating;
 
         /// <summary>Raised by Reset, so stand-ins with static state can start anew.</summary>
         public static event Action Resetting;
@@ -57,7 +57,6 @@ namespace UnityEngine
         public static void Step()
         {
             Time.Advance(FrameStep);
-            FrameStarted?.Invoke();
             if (sceneToLoad != null) FinishSceneLoad();
 
             foreach (MonoBehaviour mb in Behaviours())
@@ -70,6 +69,7 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour mb in Behaviours()) if (mb.started && Live(mb)) Call(mb, "FixedUpdate");
             foreach (ITicked c in Ticked()) c.FixedTick();
+            Updating?.Invoke();
             foreach (MonoBehaviour mb in Behaviours()) if (mb.started && Live(mb)) Call(mb, "Update");
             foreach (ITicked c in Ticked()) c.Tick();
             RunTimers();

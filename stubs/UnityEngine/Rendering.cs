@@ -221,7 +221,7 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh = new Mesh();
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
+        public Mesh mesh { get { return sharedMesh; } }
     }
 
     public class Renderer : Component
