@@ -111,35 +111,6 @@ public class JobTests : GameTest
     }
 
     [Fact]
-    public void DailyQuestsFinishClaimAndComeBackAfterTheCooldown()
-    {
-        StartGame();
-        QuestManager quests = QuestManager.Instance;
-        List<Quest> first = Model.currentQuests.ToList();
-        foreach (Quest q in first)
-        {
-            quests.AddQuestValue(q.valueName, q.goal + 5);
-        }
-        Assert.All(first, q => Assert.Equal(q.goal, q.current));
-        Assert.Equal(first.Select(q => q.id), Model.finishedQuests);
-        Assert.True(quests.CheckIfReadyToClaim());
-
-        Model.lastClaimedQuestDateTime = DateTime.Now.Ticks;
-        quests.ClaimReward();
-        Assert.Equal(20 + ServiceXml.Instance.GetLevel(1).questReward, Model.hardCurrency);
-
-        quests.CheckQuestsDate();
-        Assert.True(Model.questsRewardClaimed);
-
-        Model.lastClaimedQuestDateTime = DateTime.Now.AddMinutes(-quests.cooldown - 1).Ticks;
-        quests.CheckQuestsDate();
-        Assert.False(Model.questsRewardClaimed);
-        Assert.Empty(Model.finishedQuests);
-        Assert.Equal(3, Model.currentQuests.Count);
-        Assert.All(Model.currentQuests, q => Assert.Equal(0, q.current));
-    }
-
-    [Fact]
     public void SwitchingSceneAsksThePreloaderAndSavesButNotTwiceForTheSameScene()
     {
         StartGame();

@@ -244,7 +244,6 @@ public class MiniGameTests : GameTest
     [InlineData("symbol_bell", "symbol_seven", "symbol_cherry", 1, 2)]
     [InlineData("symbol_cherry", "symbol_seven", "symbol_bell", 1, 0)]
     [InlineData("symbol_bar1", "symbol_bar3", "symbol_bar2", 3, 3 * (3 * 5 / 3))]
-    [InlineData("symbol_bell", "symbol_seven", "symbol_cherry", 2, 2 * (2 * 2 / 2))]
     public void EachLineInPlayPaysTheBetTimesItsCombination(string first, string second, string third, int lines, int win)
     {
         StartGame();

@@ -57,7 +57,8 @@ public class QuestsTests : GameTest
         Assert.Equal(1f / quests[0].goal, row.stick.fillAmount, 4);
         Assert.Empty(badge);
 
-        foreach (Quest q in quests) QuestManager.Instance.AddQuestValue(q.valueName, q.goal);
+        foreach (Quest q in quests) QuestManager.Instance.AddQuestValue(q.valueName, q.goal + 5);
+        Assert.All(quests, q => Assert.Equal(q.goal, q.current));
         Button claim = panel.btnClaim.GetComponent<Button>();
         Assert.True(panel.btnClaim.activeSelf && claim.interactable);
         Assert.Equal(new[] { true }, badge.Distinct());

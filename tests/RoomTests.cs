@@ -383,6 +383,7 @@ public class RoomTests : GameTest
     {
         StartRoom();
         PlaceSaved(("items_casino_slots", new Vector3(-3f, 0.5f, -9f)));
+        Assert.True(Engine.RunUntil(() => !PreloaderScene.Instance.isClosing(), 300));
         GameObject prompt = Field<GameObject>(Object.FindObjectOfType<GameInteraction>(), "notificationGame");
         Tap(GameObject.Find("items_casino_slots").transform.position);
         Menu.achievementsBtn.onClick.Invoke();

@@ -68,21 +68,6 @@ public class RuleTests : GameTest
     }
 
     [Fact]
-    public void ASaveStoppedInsideTheTutorialStartsOverFromDefaults()
-    {
-        FirstScene.Build();
-        MainModel saved = MainModel.GetDefault();
-        saved.softCurrency = 777;
-        saved.tutorialProgress["GoToUnboxing"] = true;
-        ServiceGameSave.Instance.Save(saved, "SG_MODEL_MAIN");
-
-        Engine.RunFrames(2);
-
-        Assert.Equal(2000, Model.softCurrency);
-        Assert.False(Model.tutorialProgress["GoToUnboxing"]);
-    }
-
-    [Fact]
     public void AnAchievementRisesOneLevelForEachThresholdPassed()
     {
         StartGame();

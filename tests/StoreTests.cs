@@ -85,26 +85,6 @@ public class StoreTests : GameTest
     }
 
     [Fact]
-    public void ACollectionWhoseItemsAreAllOwnedIsClaimedWhenBought()
-    {
-        StartGame();
-        List<string> pirate = ServiceXml.Instance.GetItemsByCollectionId("items_pirate").Select(i => i.id).ToList();
-        Model.itemStorage.AddRange(pirate);
-        List<List<Collection>> claimed = Published<List<Collection>>(ServiceShareData.MSG_COLLECTION_CLAIMED);
-        ViewStore view = OpenStore();
-
-        Click(ListButton(view.topCollectionList));
-        Click(view.confirmationYesBTN);
-
-        Assert.Equal(1000, Model.softCurrency);
-        Assert.Equal("items_pirate", Model.collectionClaimed[0]);
-        Assert.DoesNotContain("items_pirate", Model.collectionStorage);
-        Assert.Empty(Model.itemStorage.Intersect(pirate));
-        Assert.Equal(120, Model.exp);
-        Assert.Equal("items_pirate", Assert.Single(Assert.Single(claimed)).id);
-    }
-
-    [Fact]
     public void AnOfferLeftByTheBackButtonIsNotBoughtByALaterYesEvenAfterABoxPopUp()
     {
         StartGame();

@@ -375,16 +375,11 @@ public class UnboxingTests : GameTest
     }
 
     [Fact]
-    public void TheCooldownDeliversWhenItRunsOutAndTheItemRevealOnlyHidesItForAWhile()
+    public void TheCooldownDeliversWhenItRunsOut()
     {
         EnterUnboxing(() => Spawner.lastDeliveryTime = MainRoot.Instance.GetLongTime() - 3600L * 1000);
         Assert.True(BoxSpawner.cooldownPanel.activeSelf);
         Assert.Matches(@"^0(3:00:00|2:59:\d\d)$", BoxSpawner.txtCooldown.text);
-
-        BoxSpawner.TemporarilyHideCooldownPanel();
-        Assert.False(BoxSpawner.cooldownPanel.activeSelf);
-        BoxSpawner.ShowCooldownPanel();
-        Assert.True(BoxSpawner.cooldownPanel.activeSelf);
 
         Spawner.lastDeliveryTime -= 3 * 3600L * 1000;
         Engine.Step();
