@@ -11,12 +11,16 @@ public static partial class Scenes
     {
         GameObject coin = SceneKit.Prefab<Image>("HardCurrency").gameObject;
 
-        // Quests: three rows, the claim button and the countdown.
+        // Quests: three rows, the claim button (in its claim panel) and the countdown, all in the panel.
         GameObject quests = SceneKit.Root("Quests");
         PresenterQuest presenter = quests.AddComponent<PresenterQuest>();
         presenter.hardCurrencyPrefab = coin;
+        presenter.questPanel = SceneKit.Child(quests, "questPanel");
+        presenter.claimPanel = SceneKit.Child(presenter.questPanel, "claimPanel");
+        presenter.btnClaim = SceneKit.Child<Button>(presenter.claimPanel, "btnClaim").gameObject;
+        presenter.waitPanel = SceneKit.Child(presenter.questPanel, "waitPanel");
+        presenter.countDown = SceneKit.Child<TMPro.TextMeshProUGUI>(presenter.questPanel, "countDown");
         SceneKit.Fill(presenter);
-        presenter.btnClaim.AddComponent<Button>();
         presenter.viewList = new System.Collections.Generic.List<ViewQuest>();
         for (int i = 0; i < 3; i++)
         {

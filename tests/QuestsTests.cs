@@ -82,6 +82,17 @@ public class QuestsTests : GameTest
         Assert.Equal("0/" + Model.currentQuests[0].goal, row.stepsPanel.text);
     }
 
+    [Fact]
+    public void AfterARestartDuringTheCooldownTheClaimButtonCannotBeReached()
+    {
+        StartWithSave(m => m.lastClaimedQuestDateTime = DateTime.Now.AddMinutes(-1).Ticks);
+        PresenterQuest panel = Open<PresenterQuest>("panelQuests");
+        Engine.RunFrames(45);
+        Assert.True(panel.waitPanel.activeInHierarchy);
+        Assert.StartsWith("08:", panel.countDown.text);
+        Assert.False(panel.btnClaim.activeInHierarchy);
+    }
+
     private static AchievementsStorage OpenAchievements(out List<ViewAchievement> rows)
     {
         AchievementsStorage list = Open<AchievementsStorage>("achievementsPanel");
