@@ -37,8 +37,8 @@ public static partial class Scenes
         view.rareListsPanel = SceneKit.Child(content.gameObject, "Rare Lists");
         view.boxesPanel = SceneKit.Child(content.gameObject, "Boxes");
         view.housesPanel = SceneKit.Child(content.gameObject, "Houses");
-        GameObject exchange = SceneKit.Child(content.gameObject, "Currency Exchange");
-        GameObject packs = SceneKit.Child(content.gameObject, "Hard Currencies");
+        GameObject exchange = SceneKit.Child<RectTransform>(content.gameObject, "Currency Exchange").gameObject;
+        GameObject packs = SceneKit.Child<RectTransform>(content.gameObject, "Hard Currencies").gameObject;
 
         view.leftArrow = SceneKit.Child<Button>(view.rareListsPanel, "Left");
         view.rightArrow = SceneKit.Child<Button>(view.rareListsPanel, "Right");

@@ -250,4 +250,24 @@ public class StoreTests : GameTest
         Engine.RunFrames(30 * 3);
         Assert.Equal(1, view.inAppElements[0].childCount);
     }
+
+    [Fact]
+    public void TheGetMoreButtonsOpenTheStoreScrolledToASectionEachTime()
+    {
+        StartGame();
+        Model.level = 3;
+        ViewMenu menu = Object.FindObjectOfType<ViewMenu>();
+        GameObject panel = Scenes.RoomPanels["storePanel"];
+        RectTransform content = panel.GetComponent<ViewStore>().scrollContent;
+        foreach (Button getMore in new[] { menu.btnGetMoreSoftCRNC, menu.btnGetMoreHardCRNC })
+        {
+            Click(getMore);
+            Engine.RunFrames(2);
+            Assert.True(panel.activeSelf);
+            Assert.Equal(-900f, content.anchoredPosition.y);
+            MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_HARDWARE_BACK));
+            Engine.RunFrames(1);
+            Assert.False(panel.activeSelf);
+        }
+    }
 }
