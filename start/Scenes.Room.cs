@@ -233,8 +233,9 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// The placement bar (EventGenerator): confirm, delete, rotation and scale sliders and the anchor
-    /// that drags the item, wired as the scene wires them. The bar is hidden until an item is placed
+    /// The placement bar (EventGenerator): confirm, delete, rotation and scale sliders, the anchor
+    /// that drags the item and the storage's reward popup of a first placing (one object that both
+    /// show or hide), wired as the scene wires them. The bar is hidden until an item is placed
     /// or selected, but its EventGenerator woke with the scene (as the bar was live when the scene
     /// loaded), so it already listens when the first item comes.
     /// </summary>
@@ -250,6 +251,9 @@ public static partial class Scenes
         var delete = SceneKit.Child<Button>(bar, "DeleteBtn");
         SceneKit.Set(events, "confirmBtn", confirm);
         SceneKit.Set(events, "deleteBtn", delete);
+        GameObject popup = SceneKit.Get<GameObject>(RoomPanels["storagePanel"].transform.parent.GetComponent<PresenterStorageNew>(), "rewardPlacement");
+        popup.transform.SetParent(bar.transform, false);
+        SceneKit.Set(events, "rewardPlacement", popup);
         SceneKit.Fill(events);
 
         confirm.onClick.AddListener(events.ConfrimBtn);
@@ -265,7 +269,6 @@ public static partial class Scenes
         var anchor = SceneKit.Get<Image>(events, "anchor");
         OnPointer(anchor, EventTriggerType.PointerDown, events.AnchorDown);
         OnPointer(anchor, EventTriggerType.PointerUp, events.AnchorUp);
-        SceneKit.Get<GameObject>(events, "rewardPlacement").SetActive(false);
 
         bar.SetActive(false);
         bar.transform.SetParent(canvas.transform, false);

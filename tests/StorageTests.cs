@@ -221,6 +221,13 @@ public class StorageTests : GameTest
         Assert.False(CameraMotor.isMoveCamera);
         Engine.RunFrames(15);
         Assert.Equal("items_balls_baseball", Object.FindObjectsOfType<RewardTransformation>().Single(r => r.isActiveTransformation).name);
+
+        // The first placing's reward popup shows while placing; the bar hides it on back.
+        GameObject popup = SceneKit.Get<GameObject>(Storage, "rewardPlacement");
+        Assert.True(popup.activeInHierarchy);
+        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_HARDWARE_BACK));
+        Engine.Step();
+        Assert.False(popup.activeSelf);
     }
 
     [Fact]
