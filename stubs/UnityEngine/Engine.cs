@@ -75,9 +75,16 @@ namespace UnityEngine
             RunTimers();
             RunRoutines(false);
             foreach (MonoBehaviour mb in Behaviours()) if (mb.started && Live(mb)) Call(mb, "LateUpdate");
+            PostRender();
             RunRoutines(true);
             RunDestroys();
             Input.EndFrame();
+        }
+
+        /// <summary>Each enabled camera has rendered (nothing is drawn): OnPostRender goes to the behaviours on its object.</summary>
+        private static void PostRender()
+        {
+            foreach (Camera camera in Object.FindObjectsOfType<Camera>().Where(c => c.enabled)) SendMessage(camera.gameObject, "OnPostRender");
         }
 
         /// <summary>Engine components that move on their own (agents, bodies, directors).</summary>
