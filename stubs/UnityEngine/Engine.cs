@@ -1,8 +1,9 @@
 // Stand-in for the Unity player loop. Not the engine: the host (start/ or a test) drives it with
 // Step/RunFrames/RunUntil; each frame advances Time by a fixed step, calls Start before a
 // behaviour's first Update, then FixedUpdate, Update (UniRx's and DOTween's ticks first), Invoke
-// timers, coroutines, LateUpdate and end-of-frame coroutines, and carries out Destroy and scene loads. Quit/Pause/Focus send the application
-// messages when the host says so.
+// timers, coroutines, LateUpdate, OnPostRender on the cameras and end-of-frame coroutines, and
+// carries out Destroy and scene loads. Quit/Pause/Focus send the application messages when the
+// host says so.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -75,9 +76,16 @@ namespace UnityEngine
             RunTimers();
             RunRoutines(false);
             foreach (MonoBehaviour mb in Behaviours()) if (mb.started && Live(mb)) Call(mb, "LateUpdate");
+            PostRender();
             RunRoutines(true);
             RunDestroys();
             Input.EndFrame();
+        }
+
+        /// <summary>Each enabled camera has rendered (nothing is drawn): OnPostRender goes to the behaviours on its object.</summary>
+        private static void PostRender()
+        {
+            foreach (Camera camera in Object.FindObjectsOfType<Camera>().Where(c => c.enabled)) SendMessage(camera.gameObject, "OnPostRender");
         }
 
         /// <summary>Engine components that move on their own (agents, bodies, directors).</summary>
