@@ -625,13 +625,13 @@ public class ViewUnboxing : MonoBehaviour
                     StartCoroutine(AnimatePreview(preview.transform, row, column));
 
                     items.RemoveAt(0);
+                    // The callback is scheduled once, at the slot just after the last item, also
+                    // when that item fills its row. An empty list schedules nothing.
+                    if (items.Count == 0)
+                        StartCoroutine(CallbackAfterItemPreview(callback, row, column + 1));
                 }
                 else
                 {
-                    // The callback is scheduled only when a row runs out of items before its
-                    // fourth column. If the item count is an exact multiple of 4, or the list
-                    // starts empty, the callback is never scheduled.
-                    StartCoroutine(CallbackAfterItemPreview(callback, row, column));
                     break;
                 }
             }

@@ -161,6 +161,32 @@ public class UnboxingTests : GameTest
     }
 
     [Fact]
+    public void AFourItemBoxThatCompletesACollectionSendsTheClaimAndTheLevelUpOnceItsItemsAreShown()
+    {
+        EnterUnboxing(() =>
+        {
+            Model.level = 2;
+            Model.exp = 300 - 72;
+            Model.hardCodedItems = new List<string> { "items_furniture1_armchair", "items_furniture1_table", "items_furniture1_kitchenchair", "items_furniture1_kitchentable" };
+        });
+        Spawner.boxes.Insert(0, "box_wood");
+        StartBox();
+        Assert.Equal(4, Unboxing.boxItems.Count);
+        var shown = new List<int>();
+        using (MessageBroker.Default.Receive<MessageBase>().Where(m => m.id == ServiceShareData.MSG_COLLECTION_CLAIMED
+            || m.id == ServiceShareData.MSG_LEVEL_UP || m.id == ServiceShareData.MSG_LEVEL_UP_PREVIEW).Subscribe(m => shown.Add(m.id)))
+        {
+            BreakBox();
+            Assert.Equal(new[] { "items_furniture1" }, Model.collectionClaimed);
+            Assert.Equal(3, Model.level);
+            Engine.RunFrames(60);
+        }
+
+        Assert.Equal(new[] { ServiceShareData.MSG_COLLECTION_CLAIMED, ServiceShareData.MSG_LEVEL_UP }, shown);
+        Assert.True(Scenes.UnboxingClaimPanel.activeSelf);
+    }
+
+    [Fact]
     public void UpgradesRiseALevelForTheirPriceAndWithoutEnoughCoinsNothingChanges()
     {
         EnterUnboxing();
