@@ -55,8 +55,7 @@ public class LevelPartManager : MonoBehaviour
         // Relies on the fourth child holding the section's collectables; re-enabling them restores
         // picked-up coins for reuse.
         Transform transformTemp = goTemp.transform.GetChild(3);
-        // Stops one short, so the last child under that node is left as it was.
-        for (int i = 0; i < transformTemp.childCount - 1; ++i)
+        for (int i = 0; i < transformTemp.childCount; ++i)
         {
             transformTemp.GetChild(i).gameObject.SetActive(true);
         }

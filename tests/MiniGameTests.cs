@@ -117,7 +117,7 @@ public class MiniGameTests : GameTest
         Assert.True(game.bubble.transform.position.x < 0f);
 
         Engine.SendMessage(game.bubble.gameObject, "OnTriggerEnter2D", Part(start, 3, 0));
-        Engine.SendMessage(game.bubble.gameObject, "OnTriggerEnter2D", Part(start, 3, 1));
+        Engine.SendMessage(game.bubble.gameObject, "OnTriggerEnter2D", Part(start, 3, 3));
         Assert.False(Part(start, 3, 0).gameObject.activeSelf);
         Assert.Equal(2002, Model.softCurrency);
 
@@ -131,6 +131,7 @@ public class MiniGameTests : GameTest
         Assert.Equal(200f, game.goLevelPartCurrent.transform.position.y);
         Assert.Contains(start, game.levelPartManager.pool);
         Assert.True(Part(start, 3, 0).gameObject.activeSelf);
+        Assert.True(Part(start, 3, 3).gameObject.activeSelf);
 
         int height = (int)game.bubble.transform.position.y + 4;
         Engine.SendMessage(game.bubble.gameObject, "OnCollisionEnter2D", new Collision2D(Part(game.goLevelPartCurrent, 2, 0)));
