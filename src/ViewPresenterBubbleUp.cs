@@ -182,17 +182,13 @@ public class ViewPresenterBubbleUp : MonoBehaviour
     }
 
     /// <summary>
-    /// Death may be reported more than once; the sound plays only for the first, while the later
-    /// steps run again each time.
+    /// Death may be reported more than once; only the first report counts.
     /// </summary>
     public void OnMessage(MessageBase msg)
     {
-        if (msg.id == ServiceShareData.MSG_BUBBLE_DEAD)
+        if (msg.id == ServiceShareData.MSG_BUBBLE_DEAD && !isDead)
         {
-            if (!isDead)
-            {
-                AkSoundEngine.PostEvent("BubbleUpDeath", gameObject);
-            }
+            AkSoundEngine.PostEvent("BubbleUpDeath", gameObject);
 
             isDead = true;
             // The message data must be a boxed float holding the bubble's height at death.

@@ -134,6 +134,10 @@ public class MiniGameTests : GameTest
         Assert.True(Part(start, 3, 3).gameObject.activeSelf);
 
         int height = (int)game.bubble.transform.position.y + 4;
+        long log = new FileInfo(LogPath).Length;
+        // A second contact while it falls does not count the death again.
+        Engine.SendMessage(game.bubble.gameObject, "OnCollisionEnter2D", new Collision2D(Part(game.goLevelPartCurrent, 2, 0)));
+        Engine.RunFrames(10);
         Engine.SendMessage(game.bubble.gameObject, "OnCollisionEnter2D", new Collision2D(Part(game.goLevelPartCurrent, 2, 0)));
         Engine.RunFrames(40);
 
@@ -146,6 +150,7 @@ public class MiniGameTests : GameTest
         Assert.Equal(2, Model.currentQuests[1].current);
         Assert.Equal(height, Model.achievements.Find(a => a.id == "achbubbleupheight").steps);
         Assert.Equal(2, Model.achievements.Find(a => a.id == "achbubbleupcoins").steps);
+        Assert.Single(LogSince(log).Split('\n'), l => l == "Log: Sending Score...");
 
         game.btnBack.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 600));
