@@ -90,9 +90,12 @@ public class FacebookPresenter : MonoBehaviour
         dlgBoxNoBtn.OnClickAsObservable().Subscribe(dis => DialogBoxNo()).AddTo(this.disposable);
 
         StartCoroutine(WaitToConnect());
+    }
 
-        // These subscriptions are tied to the GameObject, not to the disposable, so they last
-        // across disable and enable. Each OnEnable adds another set.
+    private void Awake()
+    {
+        // These subscriptions are made once and tied to the GameObject, not to the disposable, so
+        // they last across disable and enable.
         MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FRIENDS_PANEL_OPEN).Subscribe(_ => OpenPanel()).AddTo(this);
         MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FRIENDS_PANEL_UPDATE).Subscribe(_ => UpdateItems()).AddTo(this);
         MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FRIENDS_PANEL_REVEAL_ITEM).Subscribe(_ => 

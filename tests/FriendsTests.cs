@@ -187,7 +187,16 @@ public class FriendsTests : GameTest
     {
         StartGame();
         SignedIn(new ItemRequest(), Friend("f1", "Ann"));
+
+        // The panel's back button closes the picker with the panel, so it reopens on the list.
         FacebookPresenter friends = OpenFriends();
+        Click(friends.requestButton);
+        Click(friends.backBtn);
+        Assert.False(friends.panel.activeSelf);
+        Assert.False(friends.requestPanel.activeSelf);
+
+        // Opened a second time, one Back still closes one layer.
+        friends = OpenFriends();
         Click(friends.requestButton);
         Click(friends.collectionsParent.GetComponentsInChildren<StorageCollectionListItem>()[0].items[1].button);
 
@@ -199,13 +208,6 @@ public class FriendsTests : GameTest
         Assert.True(friends.friendsPanel.activeSelf);
         PressBack();
         Assert.False(friends.panel.activeSelf);
-
-        // The panel's back button closes the picker with the panel, so it reopens on the list.
-        friends = OpenFriends();
-        Click(friends.requestButton);
-        Click(friends.backBtn);
-        Assert.False(friends.panel.activeSelf);
-        Assert.False(friends.requestPanel.activeSelf);
 
         friends = OpenFriends();
         ServiceFacebook.Instance.LogOut();
