@@ -96,7 +96,7 @@ public class FacebookPresenter : MonoBehaviour
     {
         // These subscriptions are made once and tied to the GameObject, not to the disposable, so
         // they last across disable and enable.
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FRIENDS_PANEL_OPEN).Subscribe(_ => OpenPanel()).AddTo(this);
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FRIENDS_PANEL_OPEN).Subscribe(_ => { panel.SetActive(true); OpenPanel(); }).AddTo(this);
         MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FRIENDS_PANEL_UPDATE).Subscribe(_ => UpdateItems()).AddTo(this);
         MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == (int) ServiceShareData.MSG_FRIENDS_PANEL_REVEAL_ITEM).Subscribe(_ => 
         {

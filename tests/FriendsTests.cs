@@ -141,7 +141,7 @@ public class FriendsTests : GameTest
     }
 
     [Fact]
-    public void RequestingSendingAndClaimingEachGoToTheServerWhichIsOfflineSoNothingChanges()
+    public void RequestingSendingAndClaimingEachGoToTheServerWhichIsOfflineSoNothingChangesAndAnAcceptedClaimIsRevealedThenTheScreenComesBack()
     {
         StartGame();
         Model.itemStorage.Add("items_balls_baseball");
@@ -180,6 +180,19 @@ public class FriendsTests : GameTest
         Click(friends.requestButton);
         Assert.DoesNotContain("items_pirate_hook", Model.itemStorage);
         Assert.False(own.isClaimed);
+
+        // A claim the server accepted asks for the reveal: the item shows, then the friends screen comes back.
+        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_FRIENDS_PANEL_REVEAL_ITEM));
+        Engine.RunFrames(3);
+        ShowItemPresenter reveal = Object.FindObjectOfType<ShowItemPresenter>();
+        Assert.False(friends.panel.activeSelf);
+        Assert.True(reveal.panel.activeSelf);
+        Assert.Equal("Hook", reveal.txtItemName.text);
+        reveal.btnRevealItem.onClick.Invoke();
+        Engine.Step();
+        Assert.False(reveal.panel.activeSelf);
+        Assert.True(friends.panel.activeSelf);
+        Assert.True(friends.friendsPanel.activeSelf);
     }
 
     [Fact]
