@@ -473,4 +473,46 @@ public class UnboxingTests : GameTest
         Tap();
         Assert.True(Unboxing.boxHealth.Value < health);
     }
+
+    [Fact]
+    public void PastLevelTenTheLevelsGoOnAtTwelveTheHammerUnlocksTheNextDeliveryBringsTheLevelsBoxesAndItsQuestsFollow()
+    {
+        EnterUnboxing(() =>
+        {
+            Model.level = 10;
+            Model.exp = 4700 + 5700 - 60;
+            Model.itemStorage.Add("items_paintings1_2");
+        });
+        StartBox();
+        Spawner.boxes.Clear();
+        Assert.True(UpgradeRow("hammer").lockIMG.gameObject.activeSelf);
+
+        // The paintings' claim (60) pays level 10's 4700, the items (9) level 11's 5700.
+        BreakBox();
+        Assert.Equal(12, Model.level);
+        Assert.Equal(9, Model.exp);
+        Assert.False(UpgradeRow("hammer").lockIMG.gameObject.activeSelf);
+        View.btnLevelInfo.onClick.Invoke();
+        Engine.RunFrames(1);
+        PresenterLevelInfo info = View.panelLevelInfo.GetComponent<PresenterLevelInfo>();
+        Assert.Equal("9/6800xp", info.txtExp.text);
+        Assert.Equal(Enumerable.Range(11, 7).Select(l => l.ToString()), info.levelItems.Select(l => l.levelTxt.text));
+        View.btnCloseLevelInfo.onClick.Invoke();
+
+        Tap();
+        Engine.RunFrames(30 * 3);
+        Assert.Equal(15, Spawner.boxes.Count);
+        Assert.Subset(new HashSet<string> { "box_cardboard", "box_wood", "box_metall", "box_silver", "box_stone" }, new HashSet<string>(Spawner.boxes));
+        Assert.Equal(12, Spawner.lastDeliveryLevel);
+        Assert.False(BoxSpawner.cooldownPanel.activeSelf);
+
+        // Back in the room, a set of quests claimed an hour ago is followed by the level's own.
+        Model.questsRewardClaimed = true;
+        Model.lastClaimedQuestDateTime = DateTime.Now.AddHours(-1).Ticks;
+        View.btnToMainMenu.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Room", 30 * 30));
+        Engine.RunFrames(45);
+        Assert.Equal(3, Model.currentQuests.Count);
+        Assert.All(Model.currentQuests, q => Assert.Equal(12, q.level));
+    }
 }
