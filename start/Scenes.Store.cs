@@ -34,11 +34,11 @@ public static partial class Scenes
         // ScrollToPosition looks the sections up by name under it.
         RectTransform content = SceneKit.Child<RectTransform>(SceneKit.Child(view.mainStorePanel, "Scroll View"), "Content");
         view.scrollContent = content;
-        view.rareListsPanel = SceneKit.Child(content.gameObject, "Rare Lists");
-        view.boxesPanel = SceneKit.Child(content.gameObject, "Boxes");
-        view.housesPanel = SceneKit.Child(content.gameObject, "Houses");
-        GameObject exchange = SceneKit.Child<RectTransform>(content.gameObject, "Currency Exchange").gameObject;
-        GameObject packs = SceneKit.Child<RectTransform>(content.gameObject, "Hard Currencies").gameObject;
+        view.rareListsPanel = StoreSection(content, "Rare Lists", 0);
+        view.boxesPanel = StoreSection(content, "Boxes", 1);
+        view.housesPanel = StoreSection(content, "Houses", 2);
+        GameObject exchange = StoreSection(content, "Currency Exchange", 3);
+        GameObject packs = StoreSection(content, "Hard Currencies", 4);
 
         view.leftArrow = SceneKit.Child<Button>(view.rareListsPanel, "Left");
         view.rightArrow = SceneKit.Child<Button>(view.rareListsPanel, "Right");
@@ -108,6 +108,14 @@ public static partial class Scenes
         view.boxesPopUp.SetActive(false);
         view.itemPreviewPanel.SetActive(false);
         return view;
+    }
+
+    /// <summary>The store's sections stand one under the other, a fixed height apart: section index sits at y = -index * 1000.</summary>
+    static GameObject StoreSection(RectTransform content, string name, int index)
+    {
+        var section = SceneKit.Child<RectTransform>(content.gameObject, name);
+        section.anchoredPosition = new Vector2(0f, -1000f * index);
+        return section.gameObject;
     }
 
     /// <summary>A rare list: child 0 the name, child 1 four item slots (each an image under it), child 2 the buy button with its price.</summary>

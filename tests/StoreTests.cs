@@ -247,15 +247,18 @@ public class StoreTests : GameTest
         ViewMenu menu = Object.FindObjectOfType<ViewMenu>();
         GameObject panel = Scenes.RoomPanels["storePanel"];
         RectTransform content = panel.GetComponent<ViewStore>().scrollContent;
-        foreach (Button getMore in new[] { menu.btnGetMoreSoftCRNC, menu.btnGetMoreHardCRNC })
+        var scrolls = new List<float>();
+        foreach (var (getMore, section) in new[] { (menu.btnGetMoreSoftCRNC, "Currency Exchange"), (menu.btnGetMoreHardCRNC, "Hard Currencies") })
         {
             Click(getMore);
             Engine.RunFrames(2);
             Assert.True(panel.activeSelf);
-            Assert.Equal(-900f, content.anchoredPosition.y);
+            scrolls.Add(content.anchoredPosition.y);
+            Assert.Equal(-content.Find(section).GetComponent<RectTransform>().anchoredPosition.y - 900f, scrolls[^1]);
             MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_HARDWARE_BACK));
             Engine.RunFrames(1);
             Assert.False(panel.activeSelf);
         }
+        Assert.NotEqual(scrolls[0], scrolls[1]);
     }
 }
