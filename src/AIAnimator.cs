@@ -23,12 +23,19 @@ public class AIAnimator : AIMotor
         PhoneAnimation();
         JournalAnimation();
         DialogAnimation();
+        PlantsAnimation();
+        DogAnimation();
+        KitchenKnifeAnimation();
+        CleaningRoomAnimation();
+        KitchenCupAnimation();
+        SportAnimation();
+        CasinoAnimation();
 
         LocomotionAnimation(speedAI, directionAI);
     }
 
     /// <summary>
-    /// Only Journal and Phone also set their flag; otherwise the Update call on the next frame
+    /// Each action also sets its flag; otherwise the Update call on the next frame
     /// would reset these bools to false.
     /// </summary>
     protected void UpdateState(string nameAnimation)
@@ -39,6 +46,13 @@ public class AIAnimator : AIMotor
         {
             case "Journal": isJournal = true; break;
             case "Phone": isPhone = true; break;
+            case "Plants": isPlants = true; break;
+            case "Dog": isDog = true; break;
+            case "KitchenKnife": isKitchenKnife = true; break;
+            case "CleaningRoom": isCleaningRoom = true; break;
+            case "KitchenCup": isKitchenCup = true; break;
+            case "Sport": isSport = true; break;
+            case "Casino": isCasino = true; break;
         }
     }
 
