@@ -12,6 +12,7 @@ using System;
 public class AIController : AIAnimator
 {
     CompositeDisposable setUpTargetDisposable = new CompositeDisposable();
+    Coroutine moveCoroutine;
     
     void Start ()
     {
@@ -125,7 +126,11 @@ public class AIController : AIAnimator
                 if (MainRoot.Instance.mainModel.tutorialProgress["Girlfriend"])
                 {
                     AddActionPoints();
-                    StartCoroutine(Move());
+                    if (moveCoroutine != null)
+                    {
+                        StopCoroutine(moveCoroutine);
+                    }
+                    moveCoroutine = StartCoroutine(Move());
                 }
             })
             .AddTo(setUpTargetDisposable);
