@@ -7,8 +7,9 @@ using UnityEngine;
 public class ActivePointsAnimation : MonoBehaviour
 {
     /// <summary>
-    /// The list is private and filled nowhere here, so as written both loops run over nothing.
+    /// The list is private and filled in the Inspector; both loops run over its objects.
     /// </summary>
+    [SerializeField]
     private List<GameObject> listPoint = new List<GameObject>();
     
     private void OnEnable()
