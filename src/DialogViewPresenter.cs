@@ -101,7 +101,7 @@ using TMPro;
                 MainRoot.Instance.mainModel.isReadyForBreakUp = true;
                 RefreshDialogue();
                 StartDialogue();
-            }).AddTo(disposables);
+            }).AddTo(this);
 
             loveAnimation = new ReactiveProperty<float>(MainRoot.Instance.mainModel.lovelevel);
             loveAnimation.ObserveEveryValueChanged(x => x.Value).Subscribe(x =>
@@ -136,6 +136,10 @@ using TMPro;
                 return;
             }
             long timeFromPrev = 0;
+            if(timerDisposable != null)
+            {
+                timerDisposable.Dispose();
+            }
             timerDisposable = new CompositeDisposable();
             // Times are stored as DateTime ticks (100 ns units), so a 20 minute cooldown equals
             // 12,000,000,000 ticks.
@@ -837,7 +841,7 @@ using TMPro;
                     // The clicked button is re-enabled after 1.5 s; ShowInteractable restores all
                     // buttons after 1 s.
                     StartCoroutine(DelayInteractableButton(optionInfo.button, true, 1.5f));
-                }).AddTo(this);
+                }).AddTo(disposables);
                 listOptions.Add(optionInfo);
             }
 
