@@ -349,7 +349,7 @@ public class EventGenerator : MonoBehaviour
     {
         // Throws if no object named BoxSizeItem exists in the scene.
         Vector2 viewportPoint = RectTransformUtility.WorldToScreenPoint(Camera.main, GameObject.Find("BoxSizeItem").transform.position);
-        Vector3 meshSize = RectTransformUtility.WorldToScreenPoint(Camera.main, mesh);
+        Vector3 meshSize = RectTransformUtility.WorldToScreenPoint(Camera.main, pos + Vector3.up * mesh.y * scale.y) - RectTransformUtility.WorldToScreenPoint(Camera.main, pos);
         Vector3 scaleSize = RectTransformUtility.WorldToScreenPoint(Camera.main, scale);
         Vector3 posSize = RectTransformUtility.WorldToScreenPoint(Camera.main, pos);
 
@@ -383,7 +383,7 @@ public class EventGenerator : MonoBehaviour
             cam.DOMoveX(pos.x, 0.5f).OnComplete(() =>
             {
                 // Screen points are computed after the pan because the camera has moved.
-                Vector3 meshSizeVector = RectTransformUtility.WorldToScreenPoint(Camera.main, mesh);
+                Vector3 meshSizeVector = RectTransformUtility.WorldToScreenPoint(Camera.main, pos + Vector3.up * mesh.y * scale.y) - RectTransformUtility.WorldToScreenPoint(Camera.main, pos);
                 Vector3 scaleVector = RectTransformUtility.WorldToScreenPoint(Camera.main, scale);
                 Vector3 posVector = RectTransformUtility.WorldToScreenPoint(Camera.main, pos);
 
@@ -405,7 +405,7 @@ public class EventGenerator : MonoBehaviour
         }
         else
         {
-            Vector3 meshSizeVector = RectTransformUtility.WorldToScreenPoint(Camera.main, mesh);
+            Vector3 meshSizeVector = RectTransformUtility.WorldToScreenPoint(Camera.main, pos + Vector3.up * mesh.y * scale.y) - RectTransformUtility.WorldToScreenPoint(Camera.main, pos);
             Vector3 scaleVector = RectTransformUtility.WorldToScreenPoint(Camera.main, scale);
             Vector3 posVector = RectTransformUtility.WorldToScreenPoint(Camera.main, pos);
 
