@@ -127,6 +127,7 @@ public class FlyingDamageSpawner : MonoBehaviour
         // from being queued twice by this loop, and costs a scan of the queue per child.
         foreach (Transform t in hitsParent)
         {
+            t.DOKill();
             t.localPosition = initialPosition;
             if (!regularHitsPooled.Contains(t.gameObject))
             {
@@ -136,6 +137,7 @@ public class FlyingDamageSpawner : MonoBehaviour
 
         foreach (Transform t in criticalHitsParent)
         {
+            t.DOKill();
             t.localPosition = initialPosition;
             if (!criticalHitsPooled.Contains(t.gameObject))
             {

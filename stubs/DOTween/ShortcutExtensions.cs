@@ -44,6 +44,12 @@ namespace DG.Tweening
             return DOTween.Play(new Tweener<T>(target, getter, setter, end, duration, lerp));
         }
 
+        /// <summary>Kills the tweens made on this target; returns how many.</summary>
+        public static int DOKill(this Component target)
+        {
+            return DOTween.Kill(target);
+        }
+
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
         {
             return Make(target, () => target.position, v => target.position = v, endValue, duration, Lerp.Vector3);
