@@ -5,23 +5,23 @@ public static class NumberToNiceStringHelperExtension {
         float numb = (float) number;
         string abr = string.Empty;
 
-        // Integer division happens before the float conversion, so the fraction is dropped:
-        // 1,234,567 becomes 1 and then "1 M".
+        // Division is done in float, so the fraction is kept:
+        // 1,234,567 becomes 1.234567.
         if (length > 9) {
-            numb = number / 1000000000;
+            numb = number / 1000000000f;
             abr = " B";
         } else if (length > 6) {
-            numb = number / 1000000;
+            numb = number / 1000000f;
             abr = " M";
         } else if (length > 3) {
-            numb = number / 1000;
+            numb = number / 1000f;
             abr = " K";
         }
 
         string str = numb.ToString ();
-        // A value string longer than five characters is cut to four and loses its suffix; shorter
-        // ones get the suffix appended.
-        return str.Length > 5 ? str.Remove (4, str.Length - 4) : str + abr;
+        // A value string longer than five characters is cut to four, without a dangling point;
+        // either way the suffix is appended.
+        return (str.Length > 5 ? str.Remove (4, str.Length - 4).TrimEnd ('.') : str) + abr;
     }
 
     public static string ToUpperLetterSpace (this string textTxt) {
