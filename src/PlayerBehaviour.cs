@@ -276,9 +276,9 @@ public class PlayerBehaviour : MonoBehaviour
 				break;
 			}
 
-			// Also ends the loop on the first frame if the path is not computed yet, since
-			// remainingDistance can read 0 then.
-			if (agent.remainingDistance == 0)
+			// Ends the loop on arrival. While the path is not computed yet remainingDistance can
+			// read 0, so a pending path does not end it.
+			if (!agent.pathPending && agent.remainingDistance == 0)
 			{
 				break;
 			}
