@@ -61,6 +61,9 @@ public class PointsActionsAnimations : MonoBehaviour
                 Czeck = GameObject.Find(MainRoot.Instance.mainModel.saveReward[i].GetName);
             }
 
+            if (Czeck == null)
+                continue;
+
             Czeck.transform.position = MainRoot.Instance.mainModel.saveReward[i].GetPosition;
             Czeck.transform.eulerAngles = MainRoot.Instance.mainModel.saveReward[i].GetRotation;
             Czeck.transform.localScale = MainRoot.Instance.mainModel.saveReward[i].GetScale;
