@@ -664,6 +664,7 @@ public class PresenterStorageNew : MonoBehaviour
                 rewardList.Add(ServiceXml.Instance.GetReward("room_D0_shelf2"));
                 rewardList.Add(ServiceXml.Instance.GetReward("room_D0_shelf3"));
                 rewardList.Add(ServiceXml.Instance.GetReward("room_D1_bookshelf1"));
+                rewardList.Add(ServiceXml.Instance.GetReward("room_D1_bookshelf2"));
                 rewardList.Add(ServiceXml.Instance.GetReward("room_D1_refrigerator"));
                 rewardList.Add(ServiceXml.Instance.GetReward("room_D2_bookshelf1"));
                 rewardList.Add(ServiceXml.Instance.GetReward("room_D2_bookshelf2"));

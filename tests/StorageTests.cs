@@ -195,6 +195,14 @@ public class StorageTests : GameTest
         Assert.True(Storage.floorCustItems[5].deleteButton.gameObject.activeSelf);
         Assert.False(Storage.floorCustItems[0].deleteButton.gameObject.activeSelf);
         Assert.True(Storage.floorCustItems[0].trigger.enabled);
+
+        // In house 2 the defaults of the houses below come too, both house-1 bookshelves among them.
+        Model.collectionClaimed.Clear();
+        Model.currentNumberHouse = 2;
+        ReloadRoom();
+        OpenStorage();
+        Storage.btnCustomize.onClick.Invoke();
+        Assert.Equal(new[] { "room_D0_refrigerator", "room_D0_trashbin", "room_D1_bookshelf1", "room_D1_bookshelf2", "room_D1_refrigerator" }, Shown(Storage.floorCustItems).Take(5));
     }
 
     [Fact]
