@@ -42,8 +42,8 @@ public class PresenterStore : MonoBehaviour
 
 		Init();
 
-		// The panel-open watcher is added to the disposable created in OnEnable, so it is torn
-		// down by the first OnDisable and is not recreated when the object is re-enabled.
+		// The panel-open watcher is bound to this component's lifetime, so it survives disable
+		// and re-enable and is released when the object is destroyed.
 		view.mainStorePanel.ObserveEveryValueChanged(panel => panel.activeSelf)
 										.Subscribe(state =>
 										{
@@ -57,7 +57,7 @@ public class PresenterStore : MonoBehaviour
 												ShowPageNumber(currentPageNumber);
 												view.HideConfirmationPanel();
 											}
-										}).AddTo(disposable);
+										}).AddTo(this);
 	}
 
 	void OnDisable()
