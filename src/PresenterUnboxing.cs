@@ -1118,7 +1118,8 @@ public class PresenterUnboxing : MonoBehaviour
 
             MainRoot.Instance.unboxingModel.boxItems.RemoveAt(0);
 
-            totalIdleCurrency += UnityEngine.Random.Range(box.minCurrency, box.maxCurrency);
+            if (MainRoot.Instance.unboxingModel.boxItems.Count == 0)
+                totalIdleCurrency += UnityEngine.Random.Range(box.minCurrency, box.maxCurrency);
         }
 
         // Boxes and items...
