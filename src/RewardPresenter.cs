@@ -353,12 +353,12 @@ public sealed class RewardPresenter : MonoBehaviour
                 {
                     var o = Instantiate(uiPrefab, scroll);
                     var v = new RewardView(o);
-                    // New views take rewards from index 0 up to diff, which lines up with their
-                    // own position only when scroll started empty.
-                    var reward = rewardHolder.rewardsInfoList[i];
+                    // Each new view takes the index of its own position in rewardsView.
+                    var index = this.rewardsView.Count;
 
-                    // Copies the reward into a local so each button keeps its own item.
-                    v.button.OnClickAsObservable().Subscribe(_ => rewardHolder.MakeInstance(reward.prefab, reward.id)).AddTo(this);
+                    // The click reads the reward at that index from the current holder, so a
+                    // reused view creates the item it now shows.
+                    v.button.OnClickAsObservable().Subscribe(_ => rewardHolder.MakeInstance(rewardHolder.rewardsInfoList[index].prefab, rewardHolder.rewardsInfoList[index].id)).AddTo(this);
                     this.rewardsView.Add(v);
                 }
             }
@@ -452,6 +452,7 @@ public sealed class RewardPresenter : MonoBehaviour
 		for (int i = 0; i < scroll.transform.childCount; i++) {
 			GameObject.Destroy (scroll.transform.GetChild (i).gameObject);
 		}
+		rewardsView.Clear();
 
     }
 
