@@ -26,6 +26,7 @@ public class ScreenShare : MonoBehaviour
             image.Apply();
 
             byte[] byteArray = image.EncodeToPNG();
+            Destroy(image);
             string saveName = "Screenshot.png";
             // A relative path, so every capture overwrites the same file.
             System.IO.File.WriteAllBytes(saveName, byteArray);
