@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
+using System.Globalization;
 using UnityEngine;
 using UniRx;
 using GameSparks.Api.Requests;
@@ -58,6 +59,7 @@ public class ServiceGameSparks : MonoBehaviour
         // WaitWhile yields every frame until the request's Send callback sets the state. If the
         // callback never arrives, this coroutine never moves on.
         yield return new WaitWhile (() => fbLogin.state == RequestState.unknown);
+        if (fbLogin.state != RequestState.complite) yield break;
         // Loads from the server only when the cached SparkUserID is empty or belongs to a
         // different user. If the same user signs in again, the server save is not reloaded and
         // only the friend list is refreshed.
@@ -1015,13 +1017,13 @@ public class ServiceGameSparks : MonoBehaviour
                         modelMain.dogLevel = player_data.GetInt("dogLevel").Value;
 
                     if (player_data.ContainsKey("dogHunger"))
-                        modelMain.dogHunger = float.Parse(player_data.GetString("dogHunger"));
+                        modelMain.dogHunger = ParseSavedFloat(player_data.GetString("dogHunger"));
 
                     if (player_data.ContainsKey("dogPleasure"))
-                        modelMain.dogPleasure = float.Parse(player_data.GetString("dogPleasure"));
+                        modelMain.dogPleasure = ParseSavedFloat(player_data.GetString("dogPleasure"));
 
                     if (player_data.ContainsKey("dogHygiene"))
-                        modelMain.dogHygiene = float.Parse(player_data.GetString("dogHygiene"));
+                        modelMain.dogHygiene = ParseSavedFloat(player_data.GetString("dogHygiene"));
 
                     if (player_data.ContainsKey("dogExp"))
                         modelMain.dogExp = player_data.GetInt("dogExp").Value;
@@ -1142,10 +1144,10 @@ public class ServiceGameSparks : MonoBehaviour
                         helpersLvls.ForEach(tuple => modelUnboxing.helpersLVLs.Add(tuple.key, new UniRx.IntReactiveProperty(tuple.value)));
                     }
                     if (player_data.ContainsKey("boxHealth"))
-                        modelUnboxing.boxHealth = new UniRx.FloatReactiveProperty(float.Parse(player_data.GetString("boxHealth")));
+                        modelUnboxing.boxHealth = new UniRx.FloatReactiveProperty(ParseSavedFloat(player_data.GetString("boxHealth")));
 
                     if (player_data.ContainsKey("boxHealthTotal"))
-                        modelUnboxing.boxHealthTotal = float.Parse(player_data.GetString("boxHealthTotal"));
+                        modelUnboxing.boxHealthTotal = ParseSavedFloat(player_data.GetString("boxHealthTotal"));
 
                     if (player_data.ContainsKey("boxItems"))
                         modelUnboxing.boxItems = new List<string>(JsonHelper.FromJsonWrapped<string>(player_data.GetString("boxItems")).ToList());
@@ -1154,7 +1156,7 @@ public class ServiceGameSparks : MonoBehaviour
                         modelUnboxing.boxType = player_data.GetString("boxType");
 
                     if (player_data.ContainsKey("fortuneChance"))
-                        modelUnboxing.fortuneChance = float.Parse(player_data.GetString("fortuneChance"));
+                        modelUnboxing.fortuneChance = ParseSavedFloat(player_data.GetString("fortuneChance"));
 
                     if (player_data.ContainsKey("tapActiveLvl"))
                         modelUnboxing.tapActiveLVL = new UniRx.IntReactiveProperty(player_data.GetInt("tapActiveLvl").Value);
@@ -1446,6 +1448,11 @@ public class ServiceGameSparks : MonoBehaviour
         return currentEpochTime;
     }
 
+
+    private static float ParseSavedFloat(string value)
+    {
+        return float.Parse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
+    }
 
     private string GenerateRandomLogin()
     {
