@@ -38,6 +38,15 @@ public class ServiceUnityAds : MonoBehaviour
         MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_START_AD).Subscribe(msg => { Show(msg.sender); }).AddTo(disposable);
     }
 
+    void OnDisable()
+    {
+        if (disposable != null)
+        {
+            disposable.Dispose();
+            disposable = null;
+        }
+    }
+
     /// <summary>
     /// Only Finished publishes MSG_AD_WATCHED with the requesting MonoBehaviour, so receivers can
     /// tell whether the reward is theirs. Skipped and failed views are only logged.
