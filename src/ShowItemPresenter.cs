@@ -279,6 +279,7 @@ public class ShowItemPresenter : MonoBehaviour
 
         // setCornerItems tilts the holder on X only. Any Y rotation left on the parent by an
         // earlier spin is overwritten.
+        goItem.transform.parent.transform.DOKill();
         goItem.transform.parent.transform.eulerAngles = new Vector3(setCornerItems, 0, 0);
         
         // This zero-duration tween from zero to the current scale completes at once. Its
