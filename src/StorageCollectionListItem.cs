@@ -68,6 +68,10 @@ public sealed class StorageCollectionListItem : MonoBehaviour
 		{
 			flag &= q.preview.color.Equals(Color.white);
 		}
+		if (flag)
+		{
+			Claim();
+		}
 	}
 
 	private void Claim()
