@@ -51,6 +51,7 @@ public class TutorialRoom : MonoBehaviour {
     private Coroutine startCharLongTapAnimationCor;
     private Coroutine charLongTapAnimationCor;
     private CompositeDisposable claimedDisposable;
+    private bool charCloseHooked;
 
     [Header("Recycle")]
     public List<Button> recycleButtons;
@@ -144,13 +145,14 @@ public class TutorialRoom : MonoBehaviour {
             // pending and "items_spy" is present.
             MainRoot.Instance.mainModel.collectionClaimed.ObserveEveryValueChanged (c => c.Count)
                     .Subscribe (_ => {
-                        if (MainRoot.Instance.mainModel.collectionClaimed.Contains ("items_spy")) {
+                        if (!charCloseHooked && MainRoot.Instance.mainModel.collectionClaimed.Contains ("items_spy")) {
                             if (MainRoot.Instance.mainModel.tutorialProgress.ContainsKey ("Girlfriend") && !MainRoot.Instance.mainModel.tutorialProgress["Girlfriend"]) {
                                 // While the companion step is pending, the close button is hooked
                                 // only if at least one of the two magazines is still unclaimed. If
                                 // both are claimed, the companion tutorial takes priority in
                                 // StartTutorAfterGirl.
                                 if (!MainRoot.Instance.mainModel.collectionClaimed.Contains ("items_magazines1") || !MainRoot.Instance.mainModel.collectionClaimed.Contains ("items_magazines2")) {
+                                    charCloseHooked = true;
                                     charCustomizeButtons.Find (b => b.name == "btnClose").OnClickAsObservable ()
                                         .Subscribe (__ => {
                                             StartCoroutine (WaitLvlUp ());
@@ -158,6 +160,7 @@ public class TutorialRoom : MonoBehaviour {
                                 }
                             }
                             else {
+                                charCloseHooked = true;
                                 charCustomizeButtons.Find (b => b.name == "btnClose").OnClickAsObservable ()
                                     .Subscribe (__ => {
                                         StartCoroutine (WaitLvlUp ());
