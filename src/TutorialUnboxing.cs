@@ -54,15 +54,16 @@ public class TutorialUnboxing : MonoBehaviour
                             StepTwoTuror();
 
                             revealDisposable.Dispose();
-                        }).AddTo(revealDisposable);
+                        }).AddTo(revealDisposable).AddTo(this);
 
                     // Disposing the outer subscription here stops later unboxing-finished messages
                     // from adding more reveal listeners.
                     readyDisposable.Dispose();
-                }).AddTo(readyDisposable);
+                }).AddTo(readyDisposable).AddTo(this);
 
         // This local shadows the field of the same name, so OnDisable does not dispose this
-        // subscription; it ends only when the first card details toggle runs ClaimTutor.
+        // subscription; it ends when the first card details toggle runs ClaimTutor or when this
+        // object is destroyed.
         var collectionDisposable = new CompositeDisposable();
         if (!MainRoot.Instance.mainModel.tutorialProgress["CollectionClaim"])
             MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == ServiceShareData.MSG_COLLECTION_CLAIMED)
@@ -70,7 +71,7 @@ public class TutorialUnboxing : MonoBehaviour
                 {
                     ClaimTutor();
                     collectionDisposable.Dispose();
-                }).AddTo(collectionDisposable);
+                }).AddTo(collectionDisposable).AddTo(this);
 
         // ObserveEveryValueChanged emits the current level first, so a player who is already on
         // level 2 with this step unfinished starts the coroutine at once.
