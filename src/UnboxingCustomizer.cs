@@ -22,9 +22,10 @@ public class UnboxingCustomizer : MonoBehaviour
     public IEnumerator Init()
     {
         MainModel model = MainRoot.Instance.mainModel;
-        // The model is read once before the wait, so the lambda checks that captured local and not
-        // the current root value.
-        yield return new WaitWhile(() => model == null);
+        // The wait checks the current root value and not a captured local, and the model is read
+        // again once it has been assigned.
+        yield return new WaitWhile(() => MainRoot.Instance.mainModel == null);
+        model = MainRoot.Instance.mainModel;
         foreach (GameObject decor in unboxingDecorView)
         {
             // Uses the indexer and not Add, so re-enabling overwrites entries without throwing on
