@@ -59,7 +59,7 @@ public class ViewWheel : MonoBehaviour
     public SkeletonGraphic itemBGLight;
 
     /// <summary>
-    /// Holds the button subscriptions made in Start. It is created in OnEnable and disposed in
+    /// Holds the button subscriptions made in OnEnable. It is created in OnEnable and disposed in
     /// OnDisable, so they end when the component is disabled.
     /// </summary>
     private CompositeDisposable disposable;
@@ -69,6 +69,13 @@ public class ViewWheel : MonoBehaviour
     private void OnEnable()
     {
         disposable = new CompositeDisposable();
+
+        // Every button goes through one handler, which tells them apart by instance id.
+        btnWatch.OnClickAsObservable().Subscribe(_ => { OnClick(btnWatch.GetInstanceID()); }).AddTo(disposable);
+        btnDontWatch.OnClickAsObservable().Subscribe(_ => { OnClick(btnDontWatch.GetInstanceID()); }).AddTo(disposable);
+        btnOpenAdOffer.OnClickAsObservable().Subscribe(_ => { OnClick(btnOpenAdOffer.GetInstanceID()); }).AddTo(disposable);
+        btnCloseBoxPreview.OnClickAsObservable().Subscribe(_ => { OnClick(btnCloseBoxPreview.GetInstanceID()); }).AddTo(disposable);
+        btnCloseWheel.OnClickAsObservable().Subscribe(_ => { OnClick(btnCloseWheel.GetInstanceID()); }).AddTo(disposable);
     }
 
     private void OnDisable()
@@ -78,13 +85,6 @@ public class ViewWheel : MonoBehaviour
 
     private void Start()
     {
-        // Every button goes through one handler, which tells them apart by instance id.
-        btnWatch.OnClickAsObservable().Subscribe(_ => { OnClick(btnWatch.GetInstanceID()); }).AddTo(disposable);
-        btnDontWatch.OnClickAsObservable().Subscribe(_ => { OnClick(btnDontWatch.GetInstanceID()); }).AddTo(disposable);
-        btnOpenAdOffer.OnClickAsObservable().Subscribe(_ => { OnClick(btnOpenAdOffer.GetInstanceID()); }).AddTo(disposable);
-        btnCloseBoxPreview.OnClickAsObservable().Subscribe(_ => { OnClick(btnCloseBoxPreview.GetInstanceID()); }).AddTo(disposable);
-        btnCloseWheel.OnClickAsObservable().Subscribe(_ => { OnClick(btnCloseWheel.GetInstanceID()); }).AddTo(disposable);
-
         wheelCanvas.SetActive(false);
         offerCanvas.SetActive(false);
     }
@@ -323,6 +323,7 @@ public class ViewWheel : MonoBehaviour
         coinsTxt.transform.parent.gameObject.SetActive(false);
 
         // Emptying and clearing track 0 makes "boxOpen" replay from its first frame on a reopen.
+        goldBox.gameObject.SetActive(true);
         goldBox.AnimationState.SetEmptyAnimation(0, 0f);
         goldBox.AnimationState.ClearTrack(0);
         goldBox.AnimationState.SetAnimation(0, "boxOpen", false);

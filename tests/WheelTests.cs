@@ -118,6 +118,13 @@ public class WheelTests : GameTest
         Assert.Equal(Model.collectionClaimed.OrderBy(c => c), ((List<Collection>)shown[0].data).Select(c => c.id).OrderBy(c => c));
         Assert.False(View.wheelCanvas.activeSelf);
         Assert.False(View.itemPreviewPanel.activeSelf);
+
+        // A later box spin in the same session shows the box again.
+        View.btnOpenAdOffer.onClick.Invoke();
+        OpenWheelOn(View.boxSprite);
+        AdWatchedForTheWheel();
+        Engine.RunFrames(30 * 5 + 1);
+        Assert.True(View.goldBox.gameObject.activeSelf);
     }
 
     [Fact]
