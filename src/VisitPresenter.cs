@@ -98,8 +98,11 @@ public class VisitPresenter : MonoBehaviour {
                 levelModelVisit = Instantiate (levelModelVisit);
             } else {
                 // When no prefab exists, an object with the same name already in the scene is
-                // reused and moved; if none is found, the next line throws.
+                // reused and moved; if none is found, the entry is skipped.
                 levelModelVisit = GameObject.Find (ServiceGameSparks.Instance.visitedUserInfo.saveReward[i].GetName);
+            }
+            if (levelModelVisit == null) {
+                continue;
             }
             levelModelVisit.transform.position = ServiceGameSparks.Instance.visitedUserInfo.saveReward[i].GetPosition;
             levelModelVisit.transform.eulerAngles = ServiceGameSparks.Instance.visitedUserInfo.saveReward[i].GetRotation;
