@@ -123,8 +123,9 @@ public class FlyingDamageSpawner : MonoBehaviour
 
     public void PoolEverything()
     {
-        // Re-queues every child, including labels still mid-rise. The Contains check keeps a label
-        // from being queued twice by this loop, and costs a scan of the queue per child.
+        // Re-queues every child, including labels still mid-rise; their rise is killed first so its
+        // OnComplete does not queue them again. The Contains check keeps a label from being queued
+        // twice by this loop, and costs a scan of the queue per child.
         foreach (Transform t in hitsParent)
         {
             t.DOKill();

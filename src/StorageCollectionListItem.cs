@@ -58,7 +58,7 @@ public sealed class StorageCollectionListItem : MonoBehaviour
 
 	/// <summary>
 	/// Returns at once when already claimed. Otherwise the flag ends true only if every slot's
-	/// preview is exactly white, meaning every item is owned.
+	/// preview is exactly white, meaning every item is owned, and then the frame shows as claimed.
 	/// </summary>
 	public void Check()
 	{
