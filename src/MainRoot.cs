@@ -114,12 +114,26 @@ public class MainRoot : MonoBehaviour {
 
 	private void InitProgress() {
 
+		// Each model is read in a try of its own, so one that fails to load or cast leaves the
+		// others read; each null model is then rebuilt with defaults below.
 		try
 		{
-			// A failed load or cast leaves the remaining models unread; each null model is then
-			// rebuilt with defaults below.
 			mainModel = (MainModel)ServiceGameSave.Instance.Load("SG_MODEL_MAIN");
+		}
+		catch (Exception ex)
+		{
+            Debug.Log(ex.Message);
+		}
+		try
+		{
 			boxSpawnerModel = (ModelBoxSpawner)ServiceGameSave.Instance.Load("SG_MODEL_BOX_SPAWNER");
+		}
+		catch (Exception ex)
+		{
+            Debug.Log(ex.Message);
+		}
+		try
+		{
 			unboxingModel = (ModelUnboxing)ServiceGameSave.Instance.Load("SG_MODEL_UNBOXING");
 		}
 		catch (Exception ex)
@@ -292,7 +306,8 @@ public class MainRoot : MonoBehaviour {
 		// Only one step of history is kept, so going back twice returns to the same scene.
 		if (sceneCurrent != scenePrevious) {
 			sceneCurrent = scenePrevious;
-			CustomSceneManager.LoadScenePreloader (sceneCurrent, false);
+			// A null scene is the room the game starts in.
+			CustomSceneManager.LoadScenePreloader (GetCurrentSceneName(), false);
 		}
 	}
 

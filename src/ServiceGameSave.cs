@@ -1,10 +1,16 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using UniRx;
 using UnityEngine;
 
 public class ServiceGameSave {
     private static readonly ServiceGameSave instance = new ServiceGameSave();
-    private BinaryFormatter binaryFormatter = new BinaryFormatter();
+    // The save folder can be written by the user or another program, so a save may name only the
+    // types that the saved models are made of.
+    private BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new SaveTypesBinder() };
 
     private string dir = "/SaveGame/";
 
@@ -41,10 +47,12 @@ public class ServiceGameSave {
     {
         if (File.Exists(Application.persistentDataPath + dir + fileName + ".bin"))
         {
-            FileStream fileStream = File.Open(Application.persistentDataPath + dir + fileName + ".bin", FileMode.Open);
-            object objectSave = binaryFormatter.Deserialize(fileStream);
-            fileStream.Close();
-            return objectSave;
+            // Closed also when the file can't be read, so that the next save can replace it.
+            using (FileStream fileStream = File.Open(Application.persistentDataPath + dir + fileName + ".bin", FileMode.Open))
+            {
+                object objectSave = binaryFormatter.Deserialize(fileStream);
+                return objectSave;
+            }
         }
         return null;
     }
@@ -72,5 +80,43 @@ public class ServiceGameSave {
             }
         }
         PlayerPrefs.DeleteKey("SparkUserID");
+    }
+
+    /// <summary>
+    /// Binds only what the saved models are made of: the game's own types, primitives, strings and
+    /// enums, the reactive properties, and the generic collections (with their comparers) over
+    /// those. Any other type in a save stops its load with a SerializationException.
+    /// </summary>
+    private sealed class SaveTypesBinder : SerializationBinder
+    {
+        private static readonly Type[] collections =
+        {
+            typeof(List<>), typeof(Queue<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>),
+            EqualityComparer<int>.Default.GetType().GetGenericTypeDefinition()
+        };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || !IsSaveType(type))
+            {
+                throw new SerializationException("A save may not hold " + typeName);
+            }
+            return type;
+        }
+
+        private static bool IsSaveType(Type type)
+        {
+            if (type.IsArray)
+            {
+                return IsSaveType(type.GetElementType());
+            }
+            if (type.IsGenericType)
+            {
+                return Array.IndexOf(collections, type.GetGenericTypeDefinition()) >= 0 && Array.TrueForAll(type.GetGenericArguments(), IsSaveType);
+            }
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(IntReactiveProperty) || type == typeof(FloatReactiveProperty)
+                || type.Assembly == typeof(MainModel).Assembly;
+        }
     }
 }

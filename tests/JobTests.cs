@@ -48,6 +48,18 @@ public class JobTests : GameTest
         Assert.Equal(3, MainRoot.Instance.unboxingModel.tapActiveLVL.Value);
         Assert.Equal(quests, Model.currentQuests.Select(q => q.id));
 
+        // A main save that can't be read starts the player anew, keeps the unboxing model and is
+        // written again at the next quit.
+        Engine.Quit();
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "SaveGame", "SG_MODEL_MAIN.bin"), "not a save");
+        Engine.Reset();
+        PreloaderScene.isFirstPlay = true;
+        StartGame();
+        Assert.Equal(2000, Model.softCurrency);
+        Assert.Equal(3, MainRoot.Instance.unboxingModel.tapActiveLVL.Value);
+        Engine.Quit();
+        Assert.IsType<MainModel>(ServiceGameSave.Instance.Load("SG_MODEL_MAIN"));
+
         MainRoot.Instance.ResetData();
         Assert.Null(ServiceGameSave.Instance.Load("SG_MODEL_MAIN"));
         Assert.Null(ServiceGameSave.Instance.Load("SG_MODEL_UNBOXING"));
