@@ -43,6 +43,15 @@ public class DroneBehaviour : MonoBehaviour
 			.Where(msg => msg.id == 1038)
 			.Subscribe(msg => OnMessage(msg))
 			.AddTo(disposables);
+		// Started on each enable, as OnDisable disposes it.
+		Observable
+			.Timer(TimeSpan.FromSeconds(dronePeriod))
+			.RepeatSafe()
+			.Subscribe(_ =>
+			{
+				if(PresenterUnboxing.state == UnboxingState.Tapping) StartDrone();
+			})
+			.AddTo(disposables);
 	}
 
 	private void OnDisable()
@@ -54,14 +63,6 @@ public class DroneBehaviour : MonoBehaviour
 	private void Start()
 	{
 		window.SetActive(false);
-		Observable
-			.Timer(TimeSpan.FromSeconds(dronePeriod))
-			.RepeatSafe()
-			.Subscribe(_ =>
-			{
-				if(PresenterUnboxing.state == UnboxingState.Tapping) StartDrone();
-			})
-			.AddTo(disposables);
 		droneButton
 			.OnClickAsObservable()
 			.Subscribe(_ => OnClick(droneButton.GetInstanceID()));

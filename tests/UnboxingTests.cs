@@ -336,6 +336,9 @@ public class UnboxingTests : GameTest
         Assert.Equal(Vector3.zero, drone.drone.localScale);
 
         StartBox();
+        // Hidden and shown again, it still flies on its timer.
+        drone.gameObject.SetActive(false);
+        drone.gameObject.SetActive(true);
         Assert.True(Engine.RunUntil(() => drone.drone.localScale == Vector3.one, 30 * 61));
         int soft = Model.softCurrency;
         drone.droneButton.onClick.Invoke();
