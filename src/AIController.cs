@@ -12,7 +12,8 @@ using System;
 public class AIController : AIAnimator
 {
     CompositeDisposable setUpTargetDisposable = new CompositeDisposable();
-    Coroutine moveCoroutine;
+    // Read by RewardHolder, which stops the walk when a girl's holder is clicked.
+    internal Coroutine moveCoroutine;
     
     void Start ()
     {

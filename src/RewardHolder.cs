@@ -42,7 +42,10 @@ public class RewardHolder : MonoBehaviour {
         if (current != null && gameObject.name.Contains("girl"))
         {
             AIController cur = current.GetComponent<AIController>();
-            cur.StopCoroutine(cur.Move());
+            if (cur.moveCoroutine != null)
+            {
+                cur.StopCoroutine(cur.moveCoroutine);
+            }
 
         }
     }
