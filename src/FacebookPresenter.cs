@@ -303,8 +303,8 @@ public class FacebookPresenter : MonoBehaviour
                     
                     var localId = request.requestID;
                     var localItem = request.itemID;
-                    // Each call adds another click subscription that is tied to this component's
-                    // lifetime, not to the row.
+                    // The click subscription is tied to this component's lifetime, not to the row;
+                    // UpdateItems, which runs next, replaces it.
                     fInfo.sendItemButton.OnClickAsObservable().Subscribe(_ =>
                     {
                         FullfillRequestConfirm(localId, localItem);
@@ -333,9 +333,9 @@ public class FacebookPresenter : MonoBehaviour
         UpdateRequest();
 
         foreach (UserInfo user in ServiceGameSparks.Instance.friendsInfo) {
-            // Assumes every friend was present when InitItems ran. A friend added later has no key
-            // here, and the indexer throws KeyNotFoundException.
-            FriendInfo fInfo = friendInfos[user.id];
+            // A friend added after InitItems ran has no row until the next login builds the rows.
+            FriendInfo fInfo;
+            if (!friendInfos.TryGetValue(user.id, out fInfo)) continue;
             fInfo.nameBox.text = user.first_name + "\n" + user.last_name;
             fInfo.levelBox.text = "Level " + user.level;
             // Replaces the visit listener rather than adding one, so repeated updates do not open
@@ -371,6 +371,9 @@ public class FacebookPresenter : MonoBehaviour
                     
                     var localId = request.requestID;
                     var localItem = request.itemID;                    
+                    // Replaces the earlier click subscription, so one click sends one request, the
+                    // current one.
+                    fInfo.sendItemButton.onClick.RemoveAllListeners();
                     fInfo.sendItemButton.OnClickAsObservable().Subscribe(_ =>
                     {
                         FullfillRequestConfirm(localId, localItem);

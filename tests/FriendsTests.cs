@@ -138,6 +138,13 @@ public class FriendsTests : GameTest
         own.dateCooldownReady = Now - 1;
         Engine.RunFrames(16);
         Assert.Equal("Request Item", friends.requestButtonText.text);
+
+        // A friend who arrives after the rows were built gets none; the other rows still update.
+        ServiceGameSparks.Instance.friendsInfo.Insert(0, Friend("f5", "Eve"));
+        ServiceGameSparks.Instance.friendsInfo[1].level = 5;
+        MessageBroker.Default.Publish(MessageBase.Create(null, ServiceShareData.MSG_FRIENDS_PANEL_UPDATE));
+        Assert.Equal("Level 5", Row(friends, 0).levelBox.text);
+        Assert.Equal(4, friends.friendsScrollParent.GetComponentsInChildren<FriendInfo>(true).Length);
     }
 
     [Fact]
@@ -163,8 +170,9 @@ public class FriendsTests : GameTest
         Assert.True(friends.friendsPanel.activeSelf);
         Assert.Null(own.requestID);
 
-        // Send: the friend's request, confirmed.
+        // Send: the friend's request, confirmed. One click opens the dialog once.
         Click(Row(friends, 0).sendItemButton);
+        Assert.Equal(1, DG.Tweening.DOTween.Kill(friends.dialogBoxPanel.transform));
         Assert.Equal("Send Baseball to friend?", friends.dialogBoxMessageText.text);
         Click(friends.dlgBoxYesBtn);
         Assert.Equal(new[] { "items_balls_baseball" }, Model.itemStorage);
