@@ -871,8 +871,7 @@ public class ViewStore : MonoBehaviour
         int itemCount = items.Count;
         for (int i = 0; i < rows.Length; i++)
         {
-            // Rows fill in order. The first row reached with no items left is hidden and ends the
-            // loop, and any rows after it keep their previous state.
+            // Rows fill in order. Every row reached with no items left is hidden.
             if (items.Count > 0)
             {
                 rows[i].gameObject.SetActive(true);
@@ -884,7 +883,7 @@ public class ViewStore : MonoBehaviour
             else
             {
                 rows[i].gameObject.SetActive(false);
-                break;
+                continue;
             }
 
             // Each row holds at most four items.

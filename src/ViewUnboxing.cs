@@ -583,9 +583,8 @@ public class ViewUnboxing : MonoBehaviour
         panelShowItems.SetActive(true);
         for (int row = 0; row < rows.Length; row++)
         {
-            // Clears the old previews of a row only when there is something left to show. The
-            // first row with nothing left is hidden and the loop stops, so rows past it keep their
-            // old state.
+            // Clears the old previews of a row only when there is something left to show. Every
+            // row with nothing left is hidden, so no row keeps the previews of an earlier reveal.
             if (items.Count > 0)
             {
                 rows[row].gameObject.SetActive(true);
@@ -595,7 +594,7 @@ public class ViewUnboxing : MonoBehaviour
             else
             {
                 rows[row].gameObject.SetActive(false);
-                break;
+                continue;
             }
 
             // Each preview gets a start delay from its row and column, which AnimatePreview uses

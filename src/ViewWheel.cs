@@ -349,8 +349,7 @@ public class ViewWheel : MonoBehaviour
 
         for (int i = 0; i < rows.Length; i++)
         {
-            // Rows fill in order. The first row reached with no items left is hidden, and the loop
-            // stops there. Rows after it keep their previous active state.
+            // Rows fill in order. Every row reached with no items left is hidden.
             if (items.Count > 0)
             {
                 rows[i].gameObject.SetActive(true);
@@ -364,7 +363,7 @@ public class ViewWheel : MonoBehaviour
             else
             {
                 rows[i].gameObject.SetActive(false);
-                break;
+                continue;
             }
 
             // Each row holds at most 4 previews. Items left over after the last row are still

@@ -139,6 +139,18 @@ public class StoreTests : GameTest
         Assert.Equal(5, view.rows.Sum(r => r.childCount));
         Click(view.closeBTN);
         Assert.False(view.itemPreviewPanel.activeSelf);
+
+        // The gold box's fifteen items fill every row; the next copper box hides the rows it leaves empty.
+        Click(view.goldboxBTNs[2]);
+        Click(view.buyBoxBTN);
+        Assert.True(Engine.RunUntil(() => view.closeBTN.gameObject.activeSelf, 30 * 10));
+        Assert.All(view.rows, r => Assert.True(r.gameObject.activeSelf));
+        Click(view.closeBTN);
+        Model.hardCurrency = 50;
+        Click(view.goldboxBTNs[0]);
+        Click(view.buyBoxBTN);
+        Assert.True(Engine.RunUntil(() => view.closeBTN.gameObject.activeSelf, 30 * 10));
+        Assert.Equal(new[] { true, true, false, false }, view.rows.Select(r => r.gameObject.activeSelf));
     }
 
     [Fact]
