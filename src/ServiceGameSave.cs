@@ -107,10 +107,6 @@ public class ServiceGameSave {
 
         private static bool IsSaveType(Type type)
         {
-            if (type.IsArray)
-            {
-                return IsSaveType(type.GetElementType());
-            }
             if (type.IsGenericType)
             {
                 return Array.IndexOf(collections, type.GetGenericTypeDefinition()) >= 0 && Array.TrueForAll(type.GetGenericArguments(), IsSaveType);
